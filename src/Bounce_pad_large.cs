@@ -1,0 +1,31 @@
+using UnityEngine;
+
+public class Bounce_pad_large : MonoBehaviour
+{
+    public GameObject parent;
+    GameObject boundPad;
+    BoxCollider2D bounce_pad_l_collider;
+    Animator animator;
+    // Start is called before the first frame update
+    void Start()
+    {
+        // The first child of parent is the pad; its collider is stored here.
+        boundPad = parent.transform.GetChild(0).gameObject;
+        animator = parent.GetComponent<Animator>();
+        bounce_pad_l_collider = boundPad.GetComponent<BoxCollider2D>();
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+
+    }
+
+    private void OnCollisionEnter2D(Collision2D collision)
+    {
+		// Only objects tagged Player start the bounce animation.
+		if (collision.gameObject.tag == "Player") {
+            animator.Play("Base Layer.Bounce_pad_l_animation");
+        }
+}
+}

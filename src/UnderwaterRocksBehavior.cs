@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UnderwaterRocksBehavior : MonoBehaviour
+{
+    public GameObject Explosion;
+    public float ExplosionForce;
+
+    public List<GameObject> UnderwaterScaffolds;
+
+    private void OnTriggerEnter2D(Collider2D collision)
+    {
+        // When the Boss-tagged object enters, every rigidbody in the listed scaffolds and their
+        // descendants starts taking 5 damage per second, and an explosion is spawned at the boss.
+        if(collision.gameObject.tag == "Boss")
+        {
+            foreach(GameObject scaffold in UnderwaterScaffolds)
+            {
+                foreach(GameObject scaffoldChild in GameManager.GetSelfAndAllChildren(scaffold, true))
+                {
+                    if(scaffoldChild.GetComponent<Rigidbody2D>() != null)
+                    {
+                        BrokenBoardScript brokenBoardScript = scaffoldChild.AddComponent<BrokenBoardScript>();
+                        brokenBoardScript.AutoDamagePerSecond = 5;
+                    }
+                }
+            }
+
+            GameObject dBlastObj = Instantiate(Explosion, collision.gameObject.transform.position, collision.transform.rotation);
+            ExplosionBehavior exBehavior = dBlastObj.GetComponent<ExplosionBehavior>();
+            // Setting min and max to the same value keeps the blast force fixed.
+            exBehavior.MaxExplosionForce = ExplosionForce;
+            exBehavior.MinExplosionForce = ExplosionForce;
+
+            this.enabled = false;
+        }
+    }
+}
