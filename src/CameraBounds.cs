@@ -120,6 +120,7 @@ public class CameraBounds : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
+        SaveOrLoadBounds();
         if (useCameraGameObjects)
         {
             if (cameraTopObj != null)

@@ -14,7 +14,8 @@ public class CatAction
         Ragdoll,
         DeathMangle,
         Celebrate,
-        Throw
+        Throw,
+        None
     }
 
     public CatAction(CatActions action,List<CatMovement> catMovements)

@@ -1384,7 +1384,7 @@ public class CatControllerScript : MonoBehaviour
         /// Stores an action for applyPendingAction and a launch velocity that init applies. Ragdoll
         /// takes effect immediately for 10 s. Velocity set after init has run is not applied.
         /// </summary>
-        public void SetCatAction(CatAction.CatActions action, Vector2 velocity)
+        public void SetCatAction(CatAction.CatActions action, Vector2 velocity = default(Vector2))
         {
             pendingAction = action;
             initialVelocity = velocity;

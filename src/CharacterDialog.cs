@@ -109,7 +109,7 @@ public class CharacterDialog : MonoBehaviour
         }
     }
 
-    public void Speak(string statement, bool autoTalk)
+    public void Speak(string statement, bool autoTalk = true)
     {
         // Speaking by any route restarts the random speech interval.
         timeLastSpoke = Time.time;

@@ -839,7 +839,7 @@ public class GameManager : ScriptableObject
         SceneManager.LoadScene(GameManager.NextSceneToLoad);
     }
 
-    private static string serverUrl = "https://scores.flingycat.example/";
+    private static string serverUrl = Environment.GetEnvironmentVariable("SCORE_SERVER_URL") ?? "https://scores.flingycat.example/";
 
     /// <summary>
     /// Coroutine that sends per-level stats as JSON. loading is cleared on both success and
@@ -1042,7 +1042,7 @@ public class GameManager : ScriptableObject
             }
             var unitsMap = new[] { "zero", "one", "two", "three", "four", "five", "six", "seven", "eight", "nine", "ten", "eleven", "twelve", "thirteen", "fourteen", "fifteen", "sixteen", "seventeen", "eighteen", "nineteen" };
             // Index 0 is never used here, because a number of zero never reaches this point.
-            var placeMap = new[] { "th", "first", "second", "third", "fourth", "fifth", "sixth", "seventh", "eighth", "nineth", "tenth", "eleventh", "twelveth", "thirteenth", "fourteenth", "fifteenth", "sixteenth", "seventeenth", "eighteenth", "nineteenth" };
+            var placeMap = new[] { "th", "first", "second", "third", "fourth", "fifth", "sixth", "seventh", "eighth", "ninth", "tenth", "eleventh", "twelfth", "thirteenth", "fourteenth", "fifteenth", "sixteenth", "seventeenth", "eighteenth", "nineteenth" };
             var tensMap = new[] { "zero", "ten", "twenty", "thirty", "forty", "fifty", "sixty", "seventy", "eighty", "ninety" };
             if (number < 20) {
                 words += place ? placeMap[number] : unitsMap[number];

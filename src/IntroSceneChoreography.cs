@@ -35,6 +35,7 @@ public class IntroSceneChoreography : MonoBehaviour
    // Start is called before the first frame update
    void Start()
    {
+      GameManager.EstablishSessionId();
       // Player control is off for the intro and only re-enabled as the scene ends.
       FindObjectOfType<FlingyCatsController>().enabled = false;
       this.WorldPanelImage = WorldPanel.GetComponent<UnityEngine.UI.Image>();

@@ -216,7 +216,7 @@ public class LauncherController : MonoBehaviour
                     if (rubberBand == null)
                     {
                         //hide links and knot render
-                        GameObject[] pieces = GameManager.GetSelfAndAllChildren(FlingAnchor, true);
+                        GameObject[] pieces = GameManager.GetSelfAndAllChildren(FlingAnchor, true).ToArray();
                         foreach (GameObject piece in pieces)
                         {
                             if (piece.name.ToLower().Contains("link") || piece.name.ToLower().Contains("knot"))
@@ -424,7 +424,7 @@ public class LauncherController : MonoBehaviour
         // sprites get rebuilt.
         rubberBand = null;
 
-        GameObject[] pieces = GameManager.GetSelfAndAllChildren(FlingAnchor, true);
+        GameObject[] pieces = GameManager.GetSelfAndAllChildren(FlingAnchor, true).ToArray();
         foreach (GameObject piece in pieces)
         {
             if (piece.name.ToLower().Contains("link") || piece.name.ToLower().Contains("knot"))

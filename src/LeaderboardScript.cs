@@ -19,7 +19,7 @@ public class LeaderboardScript : MonoBehaviour
     public void UpdateLeaderboard()
     {
         //delete all old leaderboard items
-        GameObject[] old = GameManager.GetSelfAndAllChildren(gameObject, false);
+        GameObject[] old = GameManager.GetSelfAndAllChildren(gameObject, false).ToArray();
         foreach (GameObject item in old)
         {
             // The template is kept so later rebuilds still have something to copy.

@@ -156,7 +156,7 @@ public class MineCartRiderScript : MonoBehaviour {
 
 	public void FlipCart() {
 		DisconnectCat(GameManager.GetPlayer1());
-		GameObject[] children = GameManager.GetSelfAndAllChildren(gameObject, true);
+		GameObject[] children = GameManager.GetSelfAndAllChildren(gameObject, true).ToArray();
 		foreach (GameObject child in children) {
 			Rigidbody2D rb = child.GetComponent<Rigidbody2D>();
 			if (rb != null) {

@@ -505,7 +505,7 @@ public class Water_boss : MonoBehaviour
                                 // start shooting cycle if path object to shoot is set and progress to
                                 // shoot cycle
                                 rotationSpeed = currentBossPathPointVars.rotationSpeed;
-                                if (currentBossPathPointVars.ObjectToShoot != BossPathPointVars.SpitObjects.None)
+                                if (currentBossPathPointVars.ObjectToShoot != BossPathPointVars.SpitObjects.empty)
                                 {
                                     doShoot = true;
                                     animator.SetBool("isSpit1", true);

@@ -501,11 +501,11 @@ public class WheelController : MonoBehaviour
     /// Motor is neutralised before switching control, so a wheel handed over never keeps its last
     /// motor setting.
     /// </summary>
-    public void SetIsActivated(bool value, GameObject connectedCat)
+    public void SetIsActivated(bool isActive, GameObject connectedCat)
     {
         MotorNeutral();
 
-        isActivated = value;
+        isActivated = isActive;
         cat = connectedCat;
 
         if (isActivated)

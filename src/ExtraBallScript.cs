@@ -1,0 +1,34 @@
+using UnityEngine;
+
+/// <summary>
+/// An extra ball earned from coins, a crate or a bottle: it shows the ball where it was earned,
+/// flies to the lives counter at the top left of the screen and, on arriving, gives the player
+/// one more ball.
+/// </summary>
+public class ExtraBallScript : MonoBehaviour
+{
+    public Sprite ballSprite;
+    public Vector3 startPosition;
+    public float flightTime = 1f;
+
+    float startTime;
+
+    void Start()
+    {
+        gameObject.AddComponent<SpriteRenderer>().sprite = ballSprite;
+        startTime = Time.time;
+    }
+
+    void Update()
+    {
+        Vector3 livesCounter = Camera.main.ScreenToWorldPoint(new Vector3(0, Screen.height));
+        livesCounter.z = startPosition.z;
+        float flown = (Time.time - startTime) / flightTime;
+        transform.position = Vector3.Lerp(startPosition, livesCounter, flown);
+        if (flown >= 1)
+        {
+            GameManager.numBalls += 1;
+            Destroy(gameObject);
+        }
+    }
+}
