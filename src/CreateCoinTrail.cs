@@ -21,11 +21,10 @@ public class CreateCoinTrail : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // A coin is placed at the last recorded position, not the current one. The first frame
-        // always places one because prevCoin starts null.
+        // The first frame always places one because prevCoin starts null.
         if (prevCoin == null || Vector3.Distance(prevPos, transform.position) > distanceBetweenCoins)
         {
-            prevCoin = Instantiate(CoinPrefab, prevPos, Quaternion.identity, CoinTrail.transform);
+            prevCoin = Instantiate(CoinPrefab, transform.position, Quaternion.identity, CoinTrail.transform);
             prevPos = transform.position;
         }
     }
