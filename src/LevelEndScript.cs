@@ -228,10 +228,11 @@ public class LevelEndScript : MonoBehaviour {
 	public void goToNextScene() {
 		if (alreadyWentToNextScene)
 			return;
-		alreadyWentToNextScene = true;
-		if (pendingGoingToNextScene && GameManager.loading) {
+		pendingGoingToNextScene = true;
+		if (GameManager.loading) {
 			return;
 		}
+		alreadyWentToNextScene = true;
 		pendingGoingToNextScene = false;
 		GameManager.CurrentGameplayScene++;
 		if (SceneManager.GetActiveScene ().buildIndex == SceneManager.sceneCountInBuildSettings - 1) {
