@@ -1,10 +1,27 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 /// <summary>Builders for the breakables and hazards a level's scene holds, under the names and
 /// with the parts their scripts use.</summary>
 public static class Collect
 {
+    /// <summary>Builds as a scene holds it and hands back what was built.</summary>
+    public static T Built<T>(Func<T> build)
+    {
+        T built = default(T);
+        EngineHost.Build(() => built = build());
+        return built;
+    }
+
+    public static GameObject Cat(Vector3 at)
+    {
+        return Object.Instantiate(Object.FindObjectOfType<FlingyCatsController>().CatPrefab, at, Quaternion.identity);
+    }
+
+    public static Collider2D Part(GameObject root, string name) { return GameManager.getDescendant(root, name).GetComponent<Collider2D>(); }
+
     public static Collider2D Body(string name, Vector3 position, float mass = 1, string tag = "Untagged", RigidbodyType2D type = RigidbodyType2D.Dynamic)
     {
         GameObject body = new GameObject(name) { tag = tag };
@@ -86,10 +103,58 @@ public static class Collect
 
     public static MetalBarrelCollision Barrel(Vector3 position)
     {
-        GameObject barrel = Breakable<CircleCollider2D>("Barrel", position);
-        MetalBarrelCollision script = barrel.AddComponent<MetalBarrelCollision>();
+        MetalBarrelCollision script = Breakable<CircleCollider2D>("Barrel", position).AddComponent<MetalBarrelCollision>();
         script.ImpactSounds = new List<AudioClip> { Level.Sound("Clang") };
         script.ExplosionPrefab = Explosion();
         return script;
+    }
+
+    public static GameObject WasteDrum(int count)
+    {
+        GameObject waste = EngineHost.Prefab("ToxicWaste", w =>
+        {
+            w.transform.localScale = new Vector3(0.1f, 0.1f, 1);
+            w.AddComponent<SpriteRenderer>().sprite = Level.Sprite("ToxicWaste");
+            ToxicSpillage spill = w.AddComponent<ToxicSpillage>();
+            spill.TargetScale = Vector3.one;
+            spill.scaleSpeed = 1;
+            spill.dissipateSpeed = 0.5f;
+        });
+        SpillWaste drum = Body("Drum", new Vector3(3, 3)).gameObject.AddComponent<SpillWaste>();
+        drum.ToxicWastePrefab = waste;
+        drum.ReleaseRate = 0.1f;
+        drum.ReleaseRadius = 0.5f;
+        drum.WasteCount = count;
+        return drum.gameObject;
+    }
+
+    /// <summary>A fire on a torch: particles, a fizzle sound and a trigger.</summary>
+    public static FireController Fire()
+    {
+        GameObject flame = Level.Child(new GameObject("Torch"), "Fire");
+        flame.AddComponent<ParticleSystem>();
+        flame.AddComponent<AudioSource>().clip = Level.Sound("Fizzle");
+        flame.AddComponent<BoxCollider2D>().isTrigger = true;
+        return flame.AddComponent<FireController>();
+    }
+
+    /// <summary>The goal on a mine cart, with the warp it calls up once won.</summary>
+    public static WinTriggerScript GoalOnCart(Vector3 position)
+    {
+        GameObject cart = Body("MineCart", position + Vector3.down).gameObject;
+        cart.AddComponent<MineCartRiderScript>();
+        WinTriggerScript win = Level.Goal(position);
+        win.transform.parent.parent = cart.transform;
+        win.warpControllerPrefab = EngineHost.Prefab("Warp", w =>
+        {
+            w.SetActive(false);
+            w.AddComponent<AudioSource>();
+            WarpScript warp = w.AddComponent<WarpScript>();
+            warp.SuckSound = Level.Sound("Suck");
+            warp.BlackHoleSprite = Level.Sprite("BlackHole", 2, 2);
+            warp.WhitePixelSprite = Level.Sprite("WhitePixel", 0.01f, 0.01f);
+            warp.NumStars = 10;
+        });
+        return win;
     }
 }

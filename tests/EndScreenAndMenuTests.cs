@@ -85,7 +85,7 @@ public class EndScreenAndMenuTests : GameTest
         Assert.Null(GameObject.Find("NewBall"));
 
         Tap();
-        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().buildIndex == 1));
+        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().buildIndex == 1, 30));
         Assert.Equal(lives + 3, GameManager.numBalls);
         Assert.Equal(2, GameManager.CurrentGameplayScene);
     }
@@ -96,7 +96,7 @@ public class EndScreenAndMenuTests : GameTest
         EndScreen();
         GameManager.levelState = GameManager.LevelState.Success;
         EngineHost.Frame();
-        Assert.True(EngineHost.RunUntil(() => !GameManager.loading));
+        Assert.True(EngineHost.RunUntil(() => !GameManager.loading, 30));
         GameManager.loading = true;
 
         Tap();
@@ -124,7 +124,7 @@ public class EndScreenAndMenuTests : GameTest
         }
         GameManager.levelState = GameManager.LevelState.Success;
         EngineHost.Frame();
-        EngineHost.RunUntil(() => !GameManager.loading);
+        EngineHost.RunUntil(() => !GameManager.loading, 30);
 
         Tap();
         EngineHost.Frame();
