@@ -603,7 +603,7 @@ public class GameManager : ScriptableObject
 
         if (p_vector2.x < 0)
         {
-            return 360 - (Mathf.Atan2 (p_vector2.x, p_vector2.y) * angle * -1);
+            return (inDegrees ? 360 : 2 * Mathf.PI) - (Mathf.Atan2 (p_vector2.x, p_vector2.y) * angle * -1);
         }
 
         return (Mathf.Atan2 (p_vector2.x, p_vector2.y) * angle);
