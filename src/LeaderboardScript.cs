@@ -35,13 +35,13 @@ public class LeaderboardScript : MonoBehaviour
         foreach (FlingyCatHighScores score in GameManager.leaderboard)
         {
             place += 1;
-            GameObject placeItem = Instantiate(GameManager.getDescendant(contentTemplate, "PlaceText"), contentTemplate.transform);
+            GameObject placeItem = Instantiate(GameManager.getDescendant(contentTemplate, "PlaceText"), transform);
             placeItem.GetComponent<TextMeshProUGUI>().text = "#" + place.ToString();
 
-            GameObject nameItem = Instantiate(GameManager.getDescendant(contentTemplate, "NameText"), contentTemplate.transform);
+            GameObject nameItem = Instantiate(GameManager.getDescendant(contentTemplate, "NameText"), transform);
             nameItem.GetComponent<TextMeshProUGUI>().text = score.PlayerName;
 
-            GameObject scoreItem = Instantiate(GameManager.getDescendant(contentTemplate, "LBScoreText"), contentTemplate.transform);
+            GameObject scoreItem = Instantiate(GameManager.getDescendant(contentTemplate, "LBScoreText"), transform);
             scoreItem.GetComponent<TextMeshProUGUI>().text = score.TotalScore.ToString();
         }
     }

@@ -41,15 +41,17 @@ namespace ScoreServer
             Url = url;
         }
 
-        public static InMemoryScoreServer Start()
+        /// <summary>Starts on a free port, or on the given one (a host restarting a server it
+        /// disposed, at the address the game already has).</summary>
+        public static InMemoryScoreServer Start(int port = 0)
         {
             for (int attempt = 0; ; attempt++) {
-                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                TcpListener probe = new TcpListener(IPAddress.Loopback, port);
                 probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                int freePort = ((IPEndPoint)probe.LocalEndpoint).Port;
                 probe.Stop();
 
-                string url = "http://127.0.0.1:" + port + "/";
+                string url = "http://127.0.0.1:" + freePort + "/";
                 HttpListener listener = new HttpListener();
                 listener.Prefixes.Add(url);
                 try {
