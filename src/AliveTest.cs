@@ -51,8 +51,8 @@ public class AliveTest : MonoBehaviour
         }
         ballBody = GetComponent<Rigidbody2D>();
 
-        // shotGlassY starts at 0, so trigger heights above 0 never lower it. With no triggers, the
-        // ball's own start height is used instead.
+        // shotGlassY is the lowest win trigger's height. With no triggers, the ball's own start
+        // height is used instead.
         GameObject[] WinTriggers = GameObject.FindGameObjectsWithTag("WinTrigger");
         if (WinTriggers.Length == 0)
         {
@@ -62,7 +62,7 @@ public class AliveTest : MonoBehaviour
         {
             for (int i = 0; i < WinTriggers.Length; i++)
             {
-                if (WinTriggers[i].transform.position.y < shotGlassY)
+                if (i == 0 || WinTriggers[i].transform.position.y < shotGlassY)
                 {
                     shotGlassY = WinTriggers[i].transform.position.y;
                 }
