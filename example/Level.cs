@@ -127,7 +127,9 @@ public static class Level
             flingBall.CatPrefab = catPrefab;
             flingBall.CatsBallingPrefabs = new List<GameObject> { frame, frame, frame };
             flingBall.FurPoofPrefabs = new List<GameObject>();
-            ball.AddComponent<AliveTest>().cat = catPrefab;
+            AliveTest aliveTest = ball.AddComponent<AliveTest>();
+            aliveTest.cat = catPrefab;
+            aliveTest.DoesAnimate = true;
             ball.AddComponent<BallBounce>().bounceSound = Sound("Bounce");
         });
     }
