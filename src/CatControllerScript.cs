@@ -628,8 +628,7 @@ public class CatControllerScript : MonoBehaviour
                         }
                     }
 
-                    if ((catAction != null) &&
-                        (!catAction.HasEnded))
+                    if (catAction != null)
                     {
                         // Removal of angular momentum after the launch. Using torque for a certain time period.
                         if ((catAction.Action == CatAction.CatActions.Ball) &&
@@ -719,12 +718,12 @@ public class CatControllerScript : MonoBehaviour
                 }
             }
 
-            // A Ragdoll action is used as a gap in which a pending Celebrate, Throw or None
+            // A Ragdoll action is used as a gap in which a pending Celebrate, Throw or Flail
             // replaces it before it runs.
             if (catAction != null)
             {
                 if (catAction.Action == CatAction.CatActions.Ragdoll &&
-                (pendingAction == CatAction.CatActions.Celebrate || pendingAction == CatAction.CatActions.Throw || pendingAction == CatAction.CatActions.None))
+                (pendingAction == CatAction.CatActions.Celebrate || pendingAction == CatAction.CatActions.Throw || pendingAction == CatAction.CatActions.Flail))
                 {
                     this.applyPendingAction();
                 }
@@ -1414,7 +1413,7 @@ public class CatControllerScript : MonoBehaviour
             { 
                 catAction = CatActionFactory.GetThrow(neck, leftShoulder, leftElbow, rightShoulder, rightElbow, leftHip, leftKnee, rightHip, rightKnee, tailJointsBodyToTip);
             }
-            else if (pendingAction == CatAction.CatActions.None)
+            else if (pendingAction == CatAction.CatActions.Flail)
             {
                 catAction = CatActionFactory.GetFlail(neck, leftShoulder, leftElbow, rightShoulder, rightElbow, leftHip, leftKnee, rightHip, rightKnee, tailJointsBodyToTip, 10);
             }

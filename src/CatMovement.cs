@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Runs its motions side by side and repeats them NumLoops times once all have ended.
+/// Runs its motions one after another and repeats them NumLoops times once all have ended.
 /// </summary>
 public class CatMovement
 {
@@ -28,6 +28,7 @@ public class CatMovement
             {
                 motion.Run();
                 endMotionNotReached = true;
+                break;
             }
         }
 
