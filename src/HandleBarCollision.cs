@@ -4,7 +4,9 @@ using UnityEngine;
 /// Sits on every handlebar. A cat that touches a free bar gets hold of it: the bar becomes the
 /// cat's ConnectedHandleBar, and the cat makes its grip joints on its next physics step. A bar
 /// does not grab while it ignores collisions, nor a dead cat, one already holding a bar, or one
-/// that has just let go of this bar. The rope the bar hangs from learns that a cat holds it.
+/// that has just let go of this bar. The rope the bar hangs from learns that a cat holds it. A bar
+/// switched off while held, or while a flung ball leaves it, comes back on once it stops ignoring
+/// collisions and no cat holds it.
 /// </summary>
 public class HandleBarCollision : MonoBehaviour
 {
@@ -33,6 +35,14 @@ public class HandleBarCollision : MonoBehaviour
         if (launcherController == null)
         {
             launcherController = GetComponentInParent<LauncherController>();
+        }
+    }
+
+    void Update()
+    {
+        if (ignoreCollisionUntil > 0 && Time.time >= ignoreCollisionUntil && catControllerScript == null)
+        {
+            GetComponent<Collider2D>().enabled = true;
         }
     }
 

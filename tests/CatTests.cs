@@ -147,13 +147,16 @@ public class CatTests : CatTest
 
         cat.disconnectCat();
         EngineHost.Frames(40);
+        Assert.True(bar.GetComponent<Collider2D>().enabled);
         Grab(cat, bar);
         Assert.Null(cat.ConnectedHandleBar);
 
         other.KillCat();
         Grab(other, bar);
         Assert.Null(other.ConnectedHandleBar);
-        Assert.True(other.isDead);
+        EngineHost.Frames(60);
+        Grab(cat, bar);
+        Assert.Equal(bar.gameObject, cat.ConnectedHandleBar);
     }
 
     [Fact]
