@@ -1185,7 +1185,7 @@ public class CatControllerScript : MonoBehaviour
             foreach (GameObject cam in camerasFollowingMe)
             {
                 FollowPlayer followPlayerScript = cam.GetComponent<FollowPlayer>();
-                GameObject objToFollow = null;
+                GameObject objToFollow = catBody;
 
                 // With Average, this rig still follows the cat's body.
                 if ((handleBarCollisionScript.ToFollow == HandleBarCollision.ObjectToFollow.Cat) || 

@@ -1,28 +1,28 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>The cat rig of example/Level.cs instantiated in a built scene, with the level's input
-/// controller and cat catalogue, gravity off so nothing falls away.</summary>
+/// <summary>The cat rig of example/Level.cs instantiated in a built scene with the level's input
+/// controller and cat catalogue; gravity off so nothing falls away.</summary>
 public abstract class CatTest : GameTest
 {
-    protected GameObject CatPrefab;
+    protected GameObject CatPrefab, Holder;
     protected FlingyCatsController Controller;
-    protected GameObject Holder;
+    bool withCamera;
 
     protected CatTest() { Physics2D.gravity = Vector2.zero; }
 
-    /// <summary>The prefab and controller; the camera rig when it is to follow the first cat.</summary>
+    /// <summary>The prefab and controller; with a camera rig to follow the first cat spawned.</summary>
     protected void Scene(bool camera = false)
     {
-        EngineHost.Build(() =>
-        {
-            CatPrefab = Level.CatPrefab();
-            Controller = Level.Controller(Level.BallPrefab(CatPrefab), CatPrefab);
-        });
+        EngineHost.Build(() => Controller = Level.Controller(Level.BallPrefab(CatPrefab = Level.CatPrefab()), CatPrefab));
         withCamera = camera;
     }
 
-    bool withCamera;
+    protected CatControllerScript Cat(bool camera = false)
+    {
+        Scene(camera);
+        return SpawnCat(Vector3.zero);
+    }
 
     protected CatControllerScript SpawnCat(Vector3 at, CatObject look = null, PlayerControllerScript.AICats ai = PlayerControllerScript.AICats.Player1)
     {
@@ -45,10 +45,7 @@ public abstract class CatTest : GameTest
     protected static GameObject Make(string name, params System.Type[] components)
     {
         GameObject go = new GameObject(name);
-        foreach (System.Type type in components)
-        {
-            go.AddComponent(type);
-        }
+        System.Array.ForEach(components, type => go.AddComponent(type));
         return go;
     }
 
@@ -58,16 +55,15 @@ public abstract class CatTest : GameTest
 
     protected static Rigidbody2D Body(CatControllerScript cat) { return Part(cat, "Cat_body").GetComponent<Rigidbody2D>(); }
 
-    /// <summary>A free handlebar under a fixed frame (the root it hangs from).</summary>
-    protected static HandleBarCollision Bar(Vector3 at, GameObject root = null)
+    /// <summary>A free handlebar hanging from a root (a plain frame unless given).</summary>
+    protected static HandleBarCollision Bar(GameObject root = null)
     {
         GameObject bar = null;
         EngineHost.Build(() =>
         {
-            root = root ?? new GameObject("Frame");
             bar = Level.Handlebar();
-            bar.transform.parent = root.transform;
-            bar.transform.position = at;
+            bar.transform.parent = (root ?? new GameObject("Frame")).transform;
+            bar.transform.position = new Vector3(0.4f, 0.4f);
             bar.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Static;
             bar.GetComponent<HandleBarCollision>().Anchor = bar;
         });
@@ -94,47 +90,33 @@ public abstract class CatTest : GameTest
         return System.Array.Find(Part(cat, on).GetComponents<HingeJoint2D>(), j => j.connectedBody == target);
     }
 
-    /// <summary>Neck, left shoulder and elbow, right shoulder and elbow, left hip and knee, right hip and knee.</summary>
-    protected static HingeJoint2D[] Joints(CatControllerScript cat)
-    {
-        return new[]
-        {
-            Hinge(cat, "Cat_body", "Cat_head"), Hinge(cat, "Cat_body", "Cat_arm"), Hinge(cat, "Cat_arm", "Cat_forearm_left"),
-            Hinge(cat, "Cat_body", "Cat_arm_front"), Hinge(cat, "Cat_arm_front", "Cat_forearm_right"),
-            Hinge(cat, "Cat_body", "Cat_leg left"), Hinge(cat, "Cat_leg left", "Cat_foot left"),
-            Hinge(cat, "Cat_body", "Cat_leg right"), Hinge(cat, "Cat_leg right", "Cat_foot right"),
-        };
-    }
-
-    protected static List<HingeJoint2D> Tail(CatControllerScript cat)
-    {
-        return new List<HingeJoint2D> { Hinge(cat, "Cat_body", "Tail_long"), Hinge(cat, "Tail_long", "Tail_short"), Hinge(cat, "Tail_short", "Tail_end") };
-    }
-
+    /// <summary>A factory action on the cat's neck, shoulders, elbows, hips, knees and tail.</summary>
     protected static CatAction Pose(CatAction.CatActions action, CatControllerScript cat)
     {
-        HingeJoint2D[] j = Joints(cat);
-        List<HingeJoint2D> t = Tail(cat);
+        HingeJoint2D n = Hinge(cat, "Cat_body", "Cat_head"), ls = Hinge(cat, "Cat_body", "Cat_arm"), le = Hinge(cat, "Cat_arm", "Cat_forearm_left"),
+            rs = Hinge(cat, "Cat_body", "Cat_arm_front"), re = Hinge(cat, "Cat_arm_front", "Cat_forearm_right"),
+            lh = Hinge(cat, "Cat_body", "Cat_leg left"), lk = Hinge(cat, "Cat_leg left", "Cat_foot left"),
+            rh = Hinge(cat, "Cat_body", "Cat_leg right"), rk = Hinge(cat, "Cat_leg right", "Cat_foot right");
+        List<HingeJoint2D> t = new List<HingeJoint2D> { Hinge(cat, "Cat_body", "Tail_long"), Hinge(cat, "Tail_long", "Tail_short"), Hinge(cat, "Tail_short", "Tail_end") };
         switch (action)
         {
-            case CatAction.CatActions.Flail: return CatActionFactory.GetFlail(j[0], j[1], j[2], j[3], j[4], j[5], j[6], j[7], j[8], t, 1);
-            case CatAction.CatActions.StartFlip: return CatActionFactory.GetStartFrontFlip(j[0], j[1], j[2], j[3], j[4], j[5], j[6], j[7], j[8]);
-            case CatAction.CatActions.Ball: return CatActionFactory.GetBall(j[0], j[1], j[2], j[3], j[4], j[5], j[6], j[7], j[8], t, 1);
-            case CatAction.CatActions.ArmScratch: return CatActionFactory.GetScratchEar(j[0], j[1], j[2], j[3], j[4], j[5], j[6], j[7], j[8], t, 3);
-            case CatAction.CatActions.Pullup: return CatActionFactory.GetPullup(j[0], j[1], j[2], j[3], j[4], j[5], j[6], j[7], j[8], t, 200);
-            case CatAction.CatActions.StretchOut: return CatActionFactory.GetStretchedOut(j[0], j[1], j[2], j[3], j[4], j[5], j[6], j[7], j[8], t, 1);
-            case CatAction.CatActions.Ragdoll: return CatActionFactory.GetRagdoll(j[0], j[1], j[2], j[3], j[4], j[5], j[6], j[7], j[8], t, 1);
-            case CatAction.CatActions.DeathMangle: return CatActionFactory.GetDeathMangle(j[0], j[1], j[2], j[3], j[4], j[5], j[6], j[7], j[8], t);
-            case CatAction.CatActions.Celebrate: return CatActionFactory.GetCelebration(j[0], j[1], j[2], j[3], j[4], j[5], j[6], j[7], j[8], t, 3);
-            default: return CatActionFactory.GetThrow(j[0], j[1], j[2], j[3], j[4], j[5], j[6], j[7], j[8], t);
+            case CatAction.CatActions.Flail: return CatActionFactory.GetFlail(n, ls, le, rs, re, lh, lk, rh, rk, t, 1);
+            case CatAction.CatActions.StartFlip: return CatActionFactory.GetStartFrontFlip(n, ls, le, rs, re, lh, lk, rh, rk);
+            case CatAction.CatActions.Ball: return CatActionFactory.GetBall(n, ls, le, rs, re, lh, lk, rh, rk, t, 1);
+            case CatAction.CatActions.ArmScratch: return CatActionFactory.GetScratchEar(n, ls, le, rs, re, lh, lk, rh, rk, t, 3);
+            case CatAction.CatActions.Pullup: return CatActionFactory.GetPullup(n, ls, le, rs, re, lh, lk, rh, rk, t, 200);
+            case CatAction.CatActions.StretchOut: return CatActionFactory.GetStretchedOut(n, ls, le, rs, re, lh, lk, rh, rk, t, 1);
+            case CatAction.CatActions.Ragdoll: return CatActionFactory.GetRagdoll(n, ls, le, rs, re, lh, lk, rh, rk, t, 1);
+            case CatAction.CatActions.DeathMangle: return CatActionFactory.GetDeathMangle(n, ls, le, rs, re, lh, lk, rh, rk, t);
+            case CatAction.CatActions.Celebrate: return CatActionFactory.GetCelebration(n, ls, le, rs, re, lh, lk, rh, rk, t, 3);
+            default: return CatActionFactory.GetThrow(n, ls, le, rs, re, lh, lk, rh, rk, t);
         }
     }
 
     /// <summary>Runs frames until the condition holds, at most the given seconds of game time.</summary>
     protected static void Until(System.Func<bool> condition, float seconds)
     {
-        float end = Time.time + seconds;
-        while (!condition() && Time.time < end)
+        for (float end = Time.time + seconds; !condition() && Time.time < end;)
         {
             EngineHost.Frame();
         }

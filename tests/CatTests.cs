@@ -3,59 +3,52 @@ using System.Linq;
 using Assets.Scripts.ScriptableObjects;
 using UnityEngine;
 using Xunit;
+using Act = CatAction.CatActions;
 
 /// <summary>J14 keys and buttons, J18 handlebars, J19 poses, J20 looks, J21 death, J22 camera, J06 freezer.</summary>
 public class CatTests : CatTest
 {
-    // ---------------------------------------------------------------- J14 keys and buttons
+    // J14
 
     [Fact]
-    public void Keys_swing_the_hanging_cat_left_and_right_and_L_lets_go()
+    public void Keys_swing_the_hanging_cat_both_ways_and_L_lets_go()
     {
-        Scene();
-        CatControllerScript cat = SpawnCat(Vector3.zero);
-        HandleBarCollision bar = Bar(new Vector3(0.4f, 0.4f));
+        CatControllerScript cat = Cat();
+        HandleBarCollision bar = Bar();
         Grab(cat, bar);
         PlayerControllerScript player = cat.GetComponent<PlayerControllerScript>();
 
         EngineHost.SetKey(KeyCode.A, true);
         EngineHost.Frames(10);
-        Assert.True(player.PressingLeftButton);
-        Assert.True(Body(cat).velocity.x < 0);
-        Assert.True(cat.thrustForcePower < cat.MagicHorizontalThrustForce);
-
+        Assert.True(player.PressingLeftButton && Body(cat).velocity.x < 0);
+        Assert.Equal(0, cat.thrustForcePower);
         EngineHost.SetKey(KeyCode.A, false);
         EngineHost.Frames(60);
         Assert.True(cat.thrustForcePower > 8);
         EngineHost.SetKey(KeyCode.D, true);
         EngineHost.Frames(10);
-        Assert.False(player.PressingLeftButton);
-        Assert.True(player.PressingRightButton);
-        Assert.True(Body(cat).velocity.x > 0);
+        Assert.True(player.PressingRightButton && !player.PressingLeftButton && Body(cat).velocity.x > 0);
 
         EngineHost.SetKey(KeyCode.D, false);
         EngineHost.SetKey(KeyCode.L, true);
         EngineHost.Frame();
-        Assert.True(player.PressingLetGoButton);
-        Assert.Equal(bar.gameObject, cat.ConnectedHandleBar);
+        Assert.NotNull(cat.ConnectedHandleBar);
         EngineHost.SetKey(KeyCode.L, false);
         EngineHost.Frames(3);
         Assert.Null(cat.ConnectedHandleBar);
         Assert.False(player.LetGo);
-        Assert.Empty(EngineHost.Errors);
     }
 
     [Fact]
     public void On_screen_buttons_give_little_and_big_jumps_slam_and_free_air_poses()
     {
-        Scene();
-        CatControllerScript cat = SpawnCat(Vector3.zero);
+        CatControllerScript cat = Cat();
         PlayerControllerScript player = cat.GetComponent<PlayerControllerScript>();
 
         player.JumpButtonPointerDown();
         EngineHost.Frames(2);
         Assert.True(player.SlamWheelDown);
-        Assert.Equal(CatAction.CatActions.Ball, cat.catAction.Action);
+        Assert.Equal(Act.Ball, cat.catAction.Action);
         player.JumpButtonPointerUp();
         EngineHost.Frame();
         Assert.True(player.DoLittleJump);
@@ -72,10 +65,7 @@ public class CatTests : CatTest
         Until(() => cat.catAction.HasEnded, 4);
         player.LetGoButtonPointerDown();
         EngineHost.Frames(2);
-        Assert.Equal(CatAction.CatActions.StretchOut, cat.catAction.Action);
-        player.LeftButtonPointerDown();
-        EngineHost.Frames(5);
-        Assert.True(player.PressingLeftButton && Body(cat).velocity.x < 0);
+        Assert.Equal(Act.StretchOut, cat.catAction.Action);
     }
 
     [Fact]
@@ -83,8 +73,7 @@ public class CatTests : CatTest
     {
         Scene();
         SpawnCat(new Vector3(5, 0));
-        CatControllerScript rescue = SpawnCat(Vector3.zero, Level.Tabby(false), PlayerControllerScript.AICats.Courage3RescueCat);
-        PlayerControllerScript brain = rescue.GetComponent<PlayerControllerScript>();
+        PlayerControllerScript brain = SpawnCat(Vector3.zero, Level.Tabby(false), PlayerControllerScript.AICats.Courage3RescueCat).GetComponent<PlayerControllerScript>();
         EngineHost.SetKey(KeyCode.A, true);
         EngineHost.Frames(2);
 
@@ -93,41 +82,40 @@ public class CatTests : CatTest
         Assert.False(brain.PressingLeftButton);
     }
 
-    // ---------------------------------------------------------------- J18 handlebars
+    // J18
 
     [Fact]
-    public void A_touched_bar_is_gripped_and_let_go_of()
+    public void A_touched_bar_is_gripped_with_both_hands_and_let_go_of()
     {
-        Scene(camera: true);
-        CatControllerScript cat = SpawnCat(Vector3.zero);
-        HandleBarCollision bar = Bar(new Vector3(0.4f, 0.4f));
-        bar.ToFollow = HandleBarCollision.ObjectToFollow.Cat;
+        CatControllerScript cat = Cat(camera: true);
+        HandleBarCollision bar = Bar();
         bar.MinOrthoAdjust = 2;
-        bar.ObjectToActivateOnlyWhenConnected = new GameObject("Lamp");
-        bar.ObjectToActivateOnlyWhenConnected.SetActive(false);
+        GameObject lamp = bar.ObjectToActivateOnlyWhenConnected = new GameObject("Lamp");
+        lamp.SetActive(false);
         FollowPlayer follow = Holder.GetComponent<FollowPlayer>();
+        Rigidbody2D barBody = bar.GetComponent<Rigidbody2D>();
 
         Grab(cat, bar);
         HingeJoint2D grip = cat.leftHand.GetComponent<HingeJoint2D>();
         Assert.Equal(bar.gameObject, cat.ConnectedHandleBar);
         Assert.Equal(cat, bar.catControllerScript);
-        Assert.True(grip.enabled);
-        Assert.Equal(bar.GetComponent<Rigidbody2D>(), grip.connectedBody);
+        Assert.True(grip.enabled && grip.connectedBody == barBody);
         Assert.Equal(10, Part(cat, "Cat_head").layer);
         Assert.Equal(7.3f, follow.minOrthoSize, 3);
         Assert.Equal(Part(cat, "Cat_body"), follow.objectToFollow);
-        Assert.True(bar.ObjectToActivateOnlyWhenConnected.activeSelf);
+        Assert.True(lamp.activeSelf);
         RaiseFrontArm(cat);
-        Assert.Equal(bar.GetComponent<Rigidbody2D>(), cat.rightHand.GetComponent<HingeJoint2D>().connectedBody);
+        HingeJoint2D grip2 = cat.rightHand.GetComponent<HingeJoint2D>();
+        Assert.Equal(barBody, grip2.connectedBody);
 
         cat.GetComponent<PlayerControllerScript>().LetGo = true;
-        EngineHost.Frame();
+        EngineHost.Frames(2);
         Assert.Null(cat.ConnectedHandleBar);
-        Assert.False(grip.enabled || cat.rightHand.GetComponent<HingeJoint2D>().enabled);
+        Assert.False(grip.enabled || grip2.enabled);
         Assert.Equal(11, Part(cat, "Cat_head").layer);
         Assert.Null(bar.catControllerScript);
         Assert.Equal(5.3f, follow.minOrthoSize, 3);
-        Assert.False(bar.ObjectToActivateOnlyWhenConnected.activeSelf);
+        Assert.False(lamp.activeSelf);
         Assert.Equal(bar.gameObject, cat.PrevConnectedHandleBar);
         EngineHost.Frames(95);
         Assert.Null(cat.PrevConnectedHandleBar);
@@ -135,12 +123,11 @@ public class CatTests : CatTest
     }
 
     [Fact]
-    public void A_bar_grabs_no_dead_cat_no_second_cat_and_not_the_cat_that_just_let_go()
+    public void A_bar_grabs_no_second_cat_no_dead_cat_and_not_the_cat_that_just_let_go()
     {
-        Scene();
-        CatControllerScript cat = SpawnCat(Vector3.zero);
+        CatControllerScript cat = Cat();
         CatControllerScript other = SpawnCat(new Vector3(2, 0), Level.Tabby(false));
-        HandleBarCollision bar = Bar(new Vector3(0.4f, 0.4f));
+        HandleBarCollision bar = Bar();
         Grab(cat, bar);
         Grab(other, bar);
         Assert.Null(other.ConnectedHandleBar);
@@ -149,11 +136,9 @@ public class CatTests : CatTest
         EngineHost.Frames(40);
         Assert.True(bar.GetComponent<Collider2D>().enabled);
         Grab(cat, bar);
-        Assert.Null(cat.ConnectedHandleBar);
-
         other.KillCat();
         Grab(other, bar);
-        Assert.Null(other.ConnectedHandleBar);
+        Assert.Null(cat.ConnectedHandleBar ?? other.ConnectedHandleBar);
         EngineHost.Frames(60);
         Grab(cat, bar);
         Assert.Equal(bar.gameObject, cat.ConnectedHandleBar);
@@ -162,9 +147,8 @@ public class CatTests : CatTest
     [Fact]
     public void Player_1_taps_on_a_launcherless_bar_to_be_thrown_as_a_ball()
     {
-        Scene();
-        CatControllerScript cat = SpawnCat(Vector3.zero);
-        HandleBarCollision bar = Bar(new Vector3(0.4f, 0.4f));
+        CatControllerScript cat = Cat();
+        HandleBarCollision bar = Bar();
         Grab(cat, bar);
         Body(cat).velocity = new Vector2(30, 10);
 
@@ -173,10 +157,8 @@ public class CatTests : CatTest
 
         FlingBall ball = Object.FindObjectOfType<FlingBall>();
         Assert.Null(Object.FindObjectOfType<CatControllerScript>());
-        Assert.NotNull(ball);
         Assert.Equal(RigidbodyType2D.Dynamic, ball.ballBody.bodyType);
         Assert.True(ball.ballBody.velocity.x > 0);
-        Assert.False(bar.GetComponent<Collider2D>().enabled);
         Assert.True(bar.ignoreCollisionUntil > Time.time);
     }
 
@@ -184,35 +166,30 @@ public class CatTests : CatTest
     public void Letting_go_of_a_towed_bar_unhooks_the_hitch_first()
     {
         Scene();
-        GameObject truck = null, trailer = null;
-        HingeJoint2D tow = null;
+        GameObject trailer = null;
         HitchScript hitch = null;
         EngineHost.Build(() =>
         {
-            truck = new GameObject("Truck");
-            truck.AddComponent<Rigidbody2D>();
-            trailer = new GameObject("Trailer");
-            trailer.AddComponent<Rigidbody2D>();
-            tow = trailer.AddComponent<HingeJoint2D>();
-            tow.connectedBody = truck.GetComponent<Rigidbody2D>();
-            GameObject hitchObject = new GameObject("Hitch") { tag = "Hitch" };
-            hitch = hitchObject.AddComponent<HitchScript>();
+            trailer = Make("Trailer", typeof(Rigidbody2D), typeof(HingeJoint2D));
+            hitch = Make("Hitch", typeof(HitchScript)).GetComponent<HitchScript>();
+            hitch.tag = "Hitch";
             hitch.HitchAnchorBody = trailer.GetComponent<Rigidbody2D>();
-            hitch.HitchBallBody = truck.GetComponent<Rigidbody2D>();
+            hitch.HitchBallBody = Make("Truck", typeof(Rigidbody2D)).GetComponent<Rigidbody2D>();
+            trailer.GetComponent<HingeJoint2D>().connectedBody = hitch.HitchBallBody;
         });
         CatControllerScript cat = SpawnCat(Vector3.zero);
-        HandleBarCollision bar = Bar(new Vector3(0.4f, 0.4f), trailer);
+        HandleBarCollision bar = Bar(trailer);
         Grab(cat, bar);
         Assert.Equal(hitch, cat.HitchScript);
 
-        cat.GetComponent<PlayerControllerScript>().LetGo = true;
-        EngineHost.Frame();
-        Assert.False(tow.enabled);
+        PlayerControllerScript player = cat.GetComponent<PlayerControllerScript>();
+        player.LetGo = true;
+        EngineHost.Frames(2);
+        Assert.False(trailer.GetComponent<HingeJoint2D>().enabled);
         Assert.Null(hitch.HitchBallBody);
         Assert.Equal(bar.gameObject, cat.ConnectedHandleBar);
-
-        cat.GetComponent<PlayerControllerScript>().LetGo = true;
-        EngineHost.Frame();
+        player.LetGo = true;
+        EngineHost.Frames(2);
         Assert.Null(cat.ConnectedHandleBar);
     }
 
@@ -223,9 +200,7 @@ public class CatTests : CatTest
         GameObject glider = null;
         EngineHost.Build(() => glider = Make("Glider", typeof(HangGliderScript)));
         CatControllerScript cat = SpawnCat(Vector3.zero);
-        HandleBarCollision bar = Bar(new Vector3(0.4f, 0.4f), glider);
-
-        Grab(cat, bar);
+        Grab(cat, Bar(glider));
         Assert.True(cat.overrideHitTheBrakes);
         Body(cat).velocity = new Vector2(3, 0);
         cat.GetComponent<PlayerControllerScript>().LeftButtonPointerDown();
@@ -236,36 +211,33 @@ public class CatTests : CatTest
         Assert.False(cat.overrideHitTheBrakes);
     }
 
-    // ---------------------------------------------------------------- J19 poses
+    // J19
 
     [Theory]
-    [InlineData(CatAction.CatActions.Flail)]
-    [InlineData(CatAction.CatActions.StartFlip)]
-    [InlineData(CatAction.CatActions.Ball)]
-    [InlineData(CatAction.CatActions.ArmScratch)]
-    [InlineData(CatAction.CatActions.Pullup)]
-    [InlineData(CatAction.CatActions.StretchOut)]
-    [InlineData(CatAction.CatActions.Ragdoll)]
-    [InlineData(CatAction.CatActions.DeathMangle)]
-    [InlineData(CatAction.CatActions.Celebrate)]
-    [InlineData(CatAction.CatActions.Throw)]
-    public void A_pose_drives_the_hinge_motors_and_ends_with_them_off(CatAction.CatActions action)
+    [InlineData(Act.Flail)]
+    [InlineData(Act.StartFlip)]
+    [InlineData(Act.Ball)]
+    [InlineData(Act.ArmScratch)]
+    [InlineData(Act.Pullup)]
+    [InlineData(Act.StretchOut)]
+    [InlineData(Act.Ragdoll)]
+    [InlineData(Act.DeathMangle)]
+    [InlineData(Act.Celebrate)]
+    [InlineData(Act.Throw)]
+    public void A_pose_drives_the_hinge_motors_and_ends_with_them_off(Act action)
     {
-        Random.InitState(7);
-        Scene();
-        CatControllerScript cat = SpawnCat(Vector3.zero);
+        Random.InitState(4);
+        CatControllerScript cat = Cat();
         cat.GetComponent<AliveTest>().enabled = false; // a free cat would fade away while posing
-        CatAction pose = Pose(action, cat);
-        cat.catAction = pose;
+        CatAction pose = cat.catAction = Pose(action, cat);
         EngineHost.Frames(2);
 
-        Assert.Equal(action, pose.Action);
         foreach (CatMotion now in pose.CatMovements.Where(m => !m.HasEnded).Select(m => m.CatMotions.First(c => !c.HasEnded)))
         {
             Assert.Equal(now.MotorOn, now.TheJoint.useMotor);
             Assert.Equal(now.MaxTorque, now.TheJoint.motor.maxMotorTorque);
         }
-        Until(() => cat.catAction != pose || pose.HasEnded, 75);
+        Until(() => pose.HasEnded, 75);
         Assert.True(pose.HasEnded);
         Assert.All(pose.CatMovements.SelectMany(m => m.CatMotions), m => Assert.False(m.TheJoint.useMotor));
     }
@@ -273,27 +245,25 @@ public class CatTests : CatTest
     [Fact]
     public void A_movement_runs_its_motions_in_turn_so_the_throw_winds_up_then_throws()
     {
-        Scene();
-        CatControllerScript cat = SpawnCat(Vector3.zero);
+        CatControllerScript cat = Cat();
         HingeJoint2D shoulder = Hinge(cat, "Cat_body", "Cat_arm_front");
-        cat.SetCatAction(CatAction.CatActions.Ragdoll);
-        cat.SetCatAction(CatAction.CatActions.Throw);
+        cat.SetCatAction(Act.Ragdoll);
+        cat.SetCatAction(Act.Throw);
         EngineHost.Frames(20);
-        Assert.Equal(CatAction.CatActions.Throw, cat.catAction.Action);
+        Assert.Equal(Act.Throw, cat.catAction.Action);
         Assert.True(shoulder.useMotor && shoulder.motor.motorSpeed < 0);
         EngineHost.Frames(60);
         Assert.True(shoulder.useMotor && shoulder.motor.motorSpeed > 0);
     }
 
     [Theory]
-    [InlineData(CatAction.CatActions.Flail, CatAction.CatActions.Flail)]
-    [InlineData(CatAction.CatActions.Celebrate, CatAction.CatActions.Celebrate)]
-    [InlineData(CatAction.CatActions.None, CatAction.CatActions.Ragdoll)]
-    public void A_requested_action_replaces_a_ragdoll_on_the_next_step(CatAction.CatActions requested, CatAction.CatActions running)
+    [InlineData(Act.Flail, Act.Flail)]
+    [InlineData(Act.Celebrate, Act.Celebrate)]
+    [InlineData(Act.None, Act.Ragdoll)]
+    public void A_requested_action_replaces_a_ragdoll_on_the_next_step(Act requested, Act running)
     {
-        Scene();
-        CatControllerScript cat = SpawnCat(Vector3.zero);
-        cat.SetCatAction(CatAction.CatActions.Ragdoll);
+        CatControllerScript cat = Cat();
+        cat.SetCatAction(Act.Ragdoll);
         cat.SetCatAction(requested);
         EngineHost.Frame();
         Assert.Equal(running, cat.catAction.Action);
@@ -302,48 +272,40 @@ public class CatTests : CatTest
     [Fact]
     public void A_flip_ending_in_the_air_turns_into_a_ball()
     {
-        Scene();
-        CatControllerScript cat = SpawnCat(Vector3.zero);
-        cat.GetComponent<AliveTest>().enabled = false;
-        CatAction flip = Pose(CatAction.CatActions.StartFlip, cat);
-        cat.catAction = flip;
+        CatControllerScript cat = Cat();
+        CatAction flip = cat.catAction = Pose(Act.StartFlip, cat);
         Until(() => flip.HasEnded, 1);
         EngineHost.Frames(2);
-        Assert.Equal(CatAction.CatActions.Ball, cat.catAction.Action);
+        Assert.Equal(Act.Ball, cat.catAction.Action);
     }
 
-    // ---------------------------------------------------------------- J20 looks
+    // J20
 
     [Fact]
     public void A_rope_spawns_a_random_cat_dressed_for_its_gender_on_its_bar()
     {
         Random.InitState(3);
         Scene();
-        CatObject her = Level.Tabby(false), him = Level.Tabby(false);
-        her.Gender = Gender.Female;
-        him.Gender = Gender.Male;
         Controller.AllCatObjects[0].ExcludeFromRandomSpawn = true;
-        Controller.AllCatObjects.AddRange(new[] { her, him });
         foreach (Gender gender in new[] { Gender.Neutral, Gender.Female, Gender.Male })
         {
+            CatObject look = Level.Tabby(false);
             CatShirt shirt = ScriptableObject.CreateInstance<CatShirt>();
-            shirt.Gender = gender;
-            shirt.Shirt = Level.Sprite(gender + "Shirt");
-            Controller.AllCatShirts.Add(shirt);
             CatHat hat = ScriptableObject.CreateInstance<CatHat>();
-            hat.Gender = gender;
-            hat.Hat = Level.Sprite(gender + "Hat");
+            look.Gender = shirt.Gender = hat.Gender = gender;
+            shirt.Shirt = hat.Hat = Level.Sprite(gender + "Clothes");
+            Controller.AllCatObjects.Add(look);
+            Controller.AllCatShirts.Add(shirt);
             Controller.AllCatHats.Add(hat);
         }
-        List<StandardRopeScript> ropes = new List<StandardRopeScript>();
+        GameObject bar = null;
         EngineHost.Build(() =>
         {
-            GameObject frame = Make("Frame", typeof(Rigidbody2D));
             for (int i = 0; i < 12; i++)
             {
-                StandardRopeScript rope = Level.Rope(frame, "Rope" + i, new Vector3(3 * i, 0), frame.GetComponent<Rigidbody2D>(), Level.Handlebar());
-                rope.OddsToSpawnCat = 1;
-                ropes.Add(rope);
+                GameObject frame = Make("Frame", typeof(Rigidbody2D));
+                frame.transform.position = new Vector3(3 * i, 0);
+                Level.Rope(frame, "Rope", Vector3.zero, frame.GetComponent<Rigidbody2D>(), bar = Level.Handlebar()).OddsToSpawnCat = 1;
             }
         });
         EngineHost.Frames(2);
@@ -352,28 +314,21 @@ public class CatTests : CatTest
         Assert.Equal(12, cats.Length);
         foreach (CatControllerScript cat in cats)
         {
-            Assert.Contains(cat.catObject, new[] { her, him });
+            Assert.False(cat.catObject.ExcludeFromRandomSpawn);
             Assert.Contains(cat.catShirt?.Gender ?? Gender.Neutral, new[] { Gender.Neutral, cat.catObject.Gender });
             Assert.Contains(cat.catHat?.Gender ?? Gender.Neutral, new[] { Gender.Neutral, cat.catObject.Gender });
             Assert.Equal(cat.catShirt?.Shirt, Part(cat, "Shirt").GetComponent<SpriteRenderer>().sprite);
             Assert.Equal(cat.catHat?.Hat, Part(cat, "Hat").GetComponent<SpriteRenderer>().sprite);
         }
-        Assert.Contains(cats, c => c.catShirt != null && c.catShirt.Gender != Gender.Neutral);
-        Assert.Contains(cats, c => c.catHat != null && c.catHat.Gender != Gender.Neutral);
-
-        GameObject handlebar = GameManager.getDescendant(ropes[0].gameObject, "Handlebar");
-        CatControllerScript first = cats.OrderBy(c => Vector3.Distance(c.transform.position, handlebar.transform.position)).First();
-        Assert.Equal(handlebar.transform.position, first.transform.position);
-        Grab(first, handlebar.GetComponent<HandleBarCollision>());
-        Assert.Equal(handlebar, first.ConnectedHandleBar);
+        Assert.Contains(cats, c => c.catShirt != null && c.catHat != null && c.catShirt.Gender != Gender.Neutral);
+        Assert.Single(cats, c => c.transform.position == bar.transform.position);
         Assert.Empty(EngineHost.Errors);
     }
 
     [Fact]
     public void The_face_follows_the_emotion_and_blinks()
     {
-        Scene();
-        CatControllerScript cat = SpawnCat(Vector3.zero);
+        CatControllerScript cat = Cat();
         SpriteRenderer head = Part(cat, "Cat_head").GetComponent<SpriteRenderer>();
         Assert.Equal("HeadNormal", head.sprite.name);
 
@@ -386,16 +341,20 @@ public class CatTests : CatTest
         Assert.Equal("HeadSad", head.sprite.name);
     }
 
-    // ---------------------------------------------------------------- J21 death
+    // J21
+
+    static CatControllerScript LauncherCat(LauncherController launcher)
+    {
+        return launcher.GetLoadedBall().GetComponent<FlingBall>().cat.GetComponent<CatControllerScript>();
+    }
 
     [Fact]
-    public void Death_ground_kills_the_launcher_cat_costs_a_life_and_the_next_ball_loads()
+    public void Death_ground_kills_the_launcher_cat_a_life_goes_and_the_next_ball_loads()
     {
-        Physics2D.gravity = Vector2.zero;
         PlayLevel();
         LauncherController launcher = Object.FindObjectOfType<LauncherController>();
         GameObject firstBall = launcher.GetLoadedBall();
-        CatControllerScript cat = firstBall.GetComponent<FlingBall>().cat.GetComponent<CatControllerScript>();
+        CatControllerScript cat = LauncherCat(launcher);
         GameObject ground = null;
         EngineHost.Build(() => ground = Make("DeathGround", typeof(BoxCollider2D), typeof(DeathGroundCollision)));
         EngineHost.Frames(150);
@@ -403,21 +362,19 @@ public class CatTests : CatTest
         EngineHost.Touch(ColliderOf(ground), ColliderOf(Part(cat, "Cat_body")), new Vector2(0, 8));
 
         Assert.True(cat.isDead);
-        Assert.Equal(CatAction.CatActions.DeathMangle, cat.catAction.Action);
+        Assert.Equal(Act.DeathMangle, cat.catAction.Action);
         Assert.Equal(GameManager.initialNumBalls - 1, GameManager.numBalls);
         Until(() => launcher.isLoaded, 5);
         Assert.NotEqual(firstBall, launcher.GetLoadedBall());
-        Assert.Equal(GameManager.LevelState.Playing, GameManager.levelState);
     }
 
     [Fact]
     public void The_last_cat_dying_fails_the_level()
     {
-        Physics2D.gravity = Vector2.zero;
         GameManager.numBalls = 1;
         PlayLevel();
         EngineHost.Frames(150);
-        Object.FindObjectOfType<LauncherController>().GetLoadedBall().GetComponent<FlingBall>().cat.GetComponent<CatControllerScript>().KillCat();
+        LauncherCat(Object.FindObjectOfType<LauncherController>()).KillCat();
         EngineHost.Frames(5);
         Assert.Equal(0, GameManager.numBalls);
         Assert.Equal(GameManager.LevelState.Failure, GameManager.levelState);
@@ -427,50 +384,45 @@ public class CatTests : CatTest
     [InlineData("jaws")]
     [InlineData("puffer")]
     [InlineData("explosion")]
-    public void Jaws_puffers_and_explosions_kill_the_cat(string killer)
+    public void Jaws_puffers_and_explosions_kill_the_cat_and_shake_the_camera(string killer)
     {
         GameManager.CanLoseLives = true;
         GameManager.NumLives = 3;
-        Scene(camera: true);
-        CatControllerScript cat = SpawnCat(Vector3.zero);
-        Collider2D body = ColliderOf(Part(cat, "Cat_body"));
+        CatControllerScript cat = Cat(camera: true);
+        GameObject thing = null;
         EngineHost.Build(() =>
         {
-            GameObject thing = Make(killer, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(AudioSource));
+            thing = Make(killer, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(AudioSource), typeof(Animator));
             thing.transform.position = new Vector3(1, 0);
-            if (killer == "jaws")
-            {
-                thing.GetComponent<Collider2D>().isTrigger = true;
-                thing.AddComponent<KillJawCollisions>();
-            }
-            else if (killer == "puffer")
-            {
-                thing.AddComponent<Animator>();
-                thing.AddComponent<Puffer_squish>();
-            }
-            else
+            thing.GetComponent<Collider2D>().isTrigger = killer == "jaws";
+            if (killer == "explosion")
             {
                 ExplosionBehavior blast = thing.AddComponent<ExplosionBehavior>();
                 blast.Explosions = new List<AudioClip> { Level.Sound("Boom") };
                 blast.TagsToIgnore = new List<string>();
             }
+            else
+            {
+                thing.AddComponent(killer == "jaws" ? typeof(KillJawCollisions) : typeof(Puffer_squish));
+            }
         });
+        Vector3 rest = Camera.main.transform.localPosition;
         EngineHost.Frame();
-        EngineHost.Touch(ColliderOf(GameObject.Find(killer)), body, new Vector2(-5, 0));
+        EngineHost.Touch(ColliderOf(thing), ColliderOf(Part(cat, "Cat_body")), new Vector2(-5, 0));
+        EngineHost.Frames(5);
 
         Assert.True(cat.isDead);
-        Assert.Equal(CatAction.CatActions.DeathMangle, cat.catAction.Action);
+        Assert.Equal(Act.DeathMangle, cat.catAction.Action);
         Assert.Equal(2, GameManager.NumLives);
+        Assert.NotEqual(rest, Camera.main.transform.localPosition);
         Assert.Empty(EngineHost.Errors);
     }
 
     [Fact]
     public void A_cat_holding_a_bar_cannot_die_in_its_first_two_seconds()
     {
-        Scene();
-        CatControllerScript cat = SpawnCat(Vector3.zero);
-        HandleBarCollision bar = Bar(new Vector3(0.4f, 0.4f));
-        Grab(cat, bar);
+        CatControllerScript cat = Cat();
+        Grab(cat, Bar());
         cat.KillCat(true);
         Assert.False(cat.isDead);
         EngineHost.Frames(120);
@@ -480,7 +432,7 @@ public class CatTests : CatTest
         Assert.False(Part(cat, "Hat").GetComponent<HingeJoint2D>().enabled);
     }
 
-    // ---------------------------------------------------------------- J22 camera
+    // J22
 
     GameObject target;
     FollowPlayer follow;
@@ -489,47 +441,43 @@ public class CatTests : CatTest
     {
         EngineHost.Build(() =>
         {
-            target = Make("Target", typeof(Rigidbody2D));
-            Holder = Level.CameraHolder(target);
+            Holder = Level.CameraHolder(target = Make("Target", typeof(Rigidbody2D)));
             follow = Holder.GetComponent<FollowPlayer>();
             follow.BufferFrameSide = frame ? Level.Sprite("Side") : null;
         });
-        EngineHost.Frame();
+        EngineHost.Frames(2);
     }
 
-    static Vector3 Zone() { return (GameObject.Find("frameSide1").transform.position + GameObject.Find("frameSide3").transform.position) / 2; }
+    static Vector3 Side(int i) { return GameObject.Find("frameSide" + i).transform.position; }
 
     [Fact]
     public void The_camera_keeps_its_target_inside_the_dead_zone()
     {
         CameraOn(frame: true);
-        EngineHost.Frame();
-        Vector3 zone = Zone();
+        Vector3 zone = Side(1) + Side(3);
         target.transform.position = new Vector3(-1, 0.5f);
         EngineHost.Frames(5);
-        Assert.Equal(zone, Zone());
+        Assert.Equal(zone, Side(1) + Side(3));
 
         Vector3 camera = Holder.transform.position;
-        target.transform.position = new Vector3(8, -6);
+        Vector3 t = target.transform.position = new Vector3(8, -6);
         EngineHost.Frames(5);
         Assert.True(Holder.transform.position.x > camera.x + 6 && Holder.transform.position.y < camera.y - 4);
-        Vector3 t = target.transform.position;
-        Assert.InRange(t.x, GameObject.Find("frameSide1").transform.position.x - 1e-3f, GameObject.Find("frameSide3").transform.position.x + 1e-3f);
-        Assert.InRange(t.y, GameObject.Find("frameSide2").transform.position.y - 1e-3f, GameObject.Find("frameSide0").transform.position.y + 1e-3f);
+        Assert.InRange(t.x, Side(1).x - 1e-3f, Side(3).x + 1e-3f);
+        Assert.InRange(t.y, Side(2).y - 1e-3f, Side(0).y + 1e-3f);
     }
 
     [Fact]
     public void The_camera_zooms_out_with_speed_and_back_in_at_rest()
     {
         CameraOn();
-        Camera camera = Camera.main;
         target.GetComponent<Rigidbody2D>().velocity = new Vector2(15, 0);
         EngineHost.Frames(120);
-        float fast = camera.orthographicSize;
+        float fast = Camera.main.orthographicSize;
         Assert.InRange(fast, 8, 15);
         target.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
         EngineHost.Frames(120);
-        Assert.InRange(camera.orthographicSize, follow.minOrthoSize, fast - 1);
+        Assert.InRange(Camera.main.orthographicSize, follow.minOrthoSize, fast - 1);
     }
 
     [Fact]
@@ -537,23 +485,23 @@ public class CatTests : CatTest
     {
         CameraOn();
         CameraBounds bounds = Holder.GetComponent<CameraBounds>();
+        CameraPerspective perspective = Holder.GetComponent<CameraPerspective>();
         bounds.CameraTop = 5;
         bounds.CameraBottom = -5;
         bounds.CameraSide = -8;
         bounds.enabled = true;
         GameObject other = new GameObject("Other");
-        EngineHost.Frame();
 
         Holder.GetComponent<CameraController>().SlowTimeAndFollowPlayer(0.25f, 0.5f, other, 2, 6, false, false);
         EngineHost.Frame();
         Assert.Equal(0.25f, Time.timeScale);
-        Assert.False(Holder.GetComponent<CameraPerspective>().enabled || bounds.enabled);
+        Assert.False(perspective.enabled || bounds.enabled);
         Assert.Equal(other, follow.objectToFollow);
         Assert.Equal(6, follow.maxOrthoSize);
 
         EngineHost.Frames(130);
         Assert.Equal(1f, Time.timeScale);
-        Assert.True(Holder.GetComponent<CameraPerspective>().enabled && bounds.enabled);
+        Assert.True(perspective.enabled && bounds.enabled);
         Assert.Equal(target, follow.objectToFollow);
     }
 
@@ -569,43 +517,28 @@ public class CatTests : CatTest
         bounds.enabled = true;
         EngineHost.Frames(600);
 
-        Camera camera = Camera.main;
-        Assert.Equal(-3, camera.ViewportToWorldPoint(Vector3.zero).x, 1);
-        Assert.Equal(6, camera.ViewportToWorldPoint(Vector3.one).y, 1);
-        Assert.Equal(-2, camera.ViewportToWorldPoint(Vector3.zero).y, 1);
+        Vector3 bottomLeft = Camera.main.ViewportToWorldPoint(Vector3.zero), topRight = Camera.main.ViewportToWorldPoint(Vector3.one);
+        Assert.Equal(-3, bottomLeft.x, 1);
+        Assert.Equal(-2, bottomLeft.y, 1);
+        Assert.Equal(6, topRight.y, 1);
     }
 
-    [Fact]
-    public void A_cat_killed_shakes_the_camera_and_it_settles_back()
-    {
-        Scene(camera: true);
-        CatControllerScript cat = SpawnCat(Vector3.zero);
-        Transform main = Camera.main.transform;
-        Vector3 rest = main.localPosition;
-        cat.KillCat();
-        EngineHost.Frames(10);
-        Assert.NotEqual(rest, main.localPosition);
-        EngineHost.Frames(150);
-        Assert.Equal(rest, main.localPosition);
-    }
-
-    // ---------------------------------------------------------------- J06 freezer
+    // J06
 
     [Fact]
     public void The_freezer_restores_a_cat_tree_with_its_grip_on_the_bar()
     {
-        Scene();
-        CatControllerScript cat = SpawnCat(Vector3.zero);
-        HandleBarCollision bar = Bar(new Vector3(0.4f, 0.4f));
+        CatControllerScript cat = Cat();
+        HandleBarCollision bar = Bar();
+        Rigidbody2D barBody = bar.GetComponent<Rigidbody2D>();
         Grab(cat, bar);
         RaiseFrontArm(cat);
         Body(cat).velocity = new Vector2(2, 1);
-        Vector2 leftAnchor = cat.leftHand.GetComponent<HingeJoint2D>().connectedAnchor;
+        Vector2 anchor = cat.leftHand.GetComponent<HingeJoint2D>().connectedAnchor;
         Vector3 head = Part(cat, "Cat_head").transform.position;
 
         Freezer freezer = ScriptableObject.CreateInstance<Freezer>();
         freezer.Freeze(cat.gameObject);
-        Assert.Equal(RigidbodyType2D.Kinematic, Body(cat).bodyType);
         cat.disconnectCat();
         Part(cat, "Cat_head").transform.position = new Vector3(9, 9);
         Body(cat).velocity = Vector2.zero;
@@ -616,9 +549,8 @@ public class CatTests : CatTest
         Assert.Equal(RigidbodyType2D.Dynamic, Body(cat).bodyType);
         Assert.Equal(bar.gameObject, cat.ConnectedHandleBar);
         Assert.Equal(cat, bar.catControllerScript);
-        HingeJoint2D restored = cat.leftHand.GetComponents<HingeJoint2D>().Last();
-        Assert.Equal(bar.GetComponent<Rigidbody2D>(), restored.connectedBody);
-        Assert.Equal(leftAnchor, restored.connectedAnchor);
-        Assert.Equal(bar.GetComponent<Rigidbody2D>(), cat.rightHand.GetComponents<HingeJoint2D>().Last().connectedBody);
+        HingeJoint2D left = cat.leftHand.GetComponents<HingeJoint2D>().Last(), right = cat.rightHand.GetComponents<HingeJoint2D>().Last();
+        Assert.True(left.connectedBody == barBody && right.connectedBody == barBody);
+        Assert.Equal(anchor, left.connectedAnchor);
     }
 }

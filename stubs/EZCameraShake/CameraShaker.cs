@@ -38,7 +38,7 @@ namespace EZCameraShake
             {
                 float age = Time.time - shake[4];
                 float strength = age < shake[2] ? age / shake[2] : 1 - (age - shake[2]) / shake[3];
-                if (strength <= 0)
+                if (age >= shake[2] && strength <= 0)
                 {
                     shakes.Remove(shake);
                     continue;
