@@ -85,9 +85,9 @@ public static class Level
             GameObject rightLeg = Part(body, "Cat_leg right", new Vector3(-0.15f, -0.45f));
             GameObject rightFoot = Part(rightLeg, "Cat_foot right", new Vector3(0, -0.25f));
             GameObject tail = Child(body, "Tail", new Vector3(-0.3f, -0.3f));
-            GameObject tailLong = Part(tail, "Tail_long", Vector3.zero);
-            GameObject tailShort = Part(tail, "Tail_short", new Vector3(-0.2f, 0));
-            GameObject tailEnd = Part(tail, "Tail_end", new Vector3(-0.4f, 0));
+            GameObject tailLong = Part(tail, "Cat_tail_long", Vector3.zero);
+            GameObject tailShort = Part(tail, "Cat_tail_short", new Vector3(-0.2f, 0));
+            GameObject tailEnd = Part(tail, "Cat_tail_end", new Vector3(-0.4f, 0));
 
             Hinge(body, leftArm, -180, 180);
             Hinge(body, rightArm, -180, 180);

@@ -1126,6 +1126,13 @@ public class CatControllerScript : MonoBehaviour
                 wheelControllerScript.SetIsActivated(isActive: true, gameObject);
             }
 
+            // A cart's handlebar sits under the cart: grabbing it boards the cart.
+            MineCartRiderScript mineCartRiderScript = ConnectedHandleBar.transform.parent?.GetComponent<MineCartRiderScript>();
+            if (mineCartRiderScript != null)
+            {
+                mineCartRiderScript.ConnectCat(gameObject);
+            }
+
             if (ConnectedHandleBar.GetComponentInParent<HangGliderScript>() != null)
             {
                 overrideHitTheBrakes = true;

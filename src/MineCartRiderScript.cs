@@ -102,7 +102,7 @@ public class MineCartRiderScript : MonoBehaviour {
 			// Two seconds after connecting the tail hinge is released and the arm colliders are
 			// restored.
 			if (Time.fixedTime - connectedTime > 2) {
-				GameObject topLevelParent = GameManager.getTopLevelParent(tailJoint.gameObject);
+				GameObject topLevelParent = GameManager.getTopLevelParent(tailJoint.connectedBody.gameObject);
 				GameObject catArm = GameManager.getDescendant(topLevelParent, "Cat_arm");
 				if (catArm != null) {
 					catArm.GetComponent<BoxCollider2D>().enabled = true;
