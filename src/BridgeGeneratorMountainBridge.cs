@@ -167,8 +167,9 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
             if (totalcount > 1) {
                 newPos = new Vector2(Mathf.Cos(rotationInRadians) * length + previousLink.position.x, Mathf.Sin(rotationInRadians) * length + previousLink.position.y);
                 // Stops once the rope climbs above the nearest top link; the cap of 100 links ends
-                // the loop if it never does.
+                // the loop if it never does. The link made for this pass is not used.
                 if (newPos.y > closest.transform.position.y || totalcount >= 100) {
+                    DestroyImmediate(go);
                     done = true;
                     break;
                 }
@@ -371,12 +372,12 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
         return closest;
     }
     /// <summary>
-    /// Returns null when link is null or no child carries a HingeJoint2D.
+    /// Returns null when link is null or no child carries a HingeJoint2D hung on link.
     /// </summary>
     private HingeJoint2D getHingeJointConnectedTo(Rigidbody2D link) {
         if (link != null) {
             for (int i = this.gameObject.transform.childCount - 1; i >= 0; i--) {
-                HingeJoint2D[] hinges = this.gameObject.transform.GetChild(i).gameObject.GetComponents<HingeJoint2D>();
+                HingeJoint2D[] hinges = System.Array.FindAll(this.gameObject.transform.GetChild(i).gameObject.GetComponents<HingeJoint2D>(), hinge => hinge.connectedBody == link);
                 if (hinges.Length == 1) {
                     return hinges[0];
                 } else if (hinges.Length > 1) {

@@ -1,8 +1,9 @@
 // Plain stand-in for the Unity engine's 2D physics (the engine is not part of this project).
 // Bodies integrate velocity, forces, impulses, torque and gravity; there is no collision
 // detection or response: the host delivers contacts (EngineHost.Touch). Ignored pairs are kept
-// and honoured, queries test the colliders' shapes, and joints keep their settings, connected
-// bodies and the angle or translation their bodies have.
+// and honoured, queries test the colliders' shapes (a sprite shape's edge collider lies on its
+// spline), and joints keep their settings, connected bodies and the angle or translation their
+// bodies have.
 using System;
 using System.Collections.Generic;
 
@@ -214,12 +215,29 @@ namespace UnityEngine
     {
         public Vector2[] points = { new Vector2(-0.5f, 0), new Vector2(0.5f, 0) };
 
-        public int pointCount { get { return points.Length; } }
+        public int pointCount { get { return Points().Length; } }
+
+        /// <summary>On a sprite shape the engine keeps the edge collider on the shape's spline.</summary>
+        Vector2[] Points()
+        {
+            U2D.SpriteShapeController shape = GetComponent<U2D.SpriteShapeController>();
+            if (shape == null)
+            {
+                return points;
+            }
+            Vector2[] onSpline = new Vector2[shape.spline.GetPointCount()];
+            for (int i = 0; i < onSpline.Length; i++)
+            {
+                onSpline[i] = shape.spline.GetPosition(i);
+            }
+            return onSpline;
+        }
 
         internal override float? Cast(Vector2 a, Vector2 b, out Vector2 normal)
         {
             float? best = null;
             normal = Vector2.zero;
+            Vector2[] points = Points();
             for (int i = 0; i + 1 < points.Length; i++)
             {
                 Vector2 p = transform.position + transform.rotation * Vector3.Scale(points[i], transform.lossyScale);
