@@ -35,12 +35,13 @@ public class SpawnerScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Spawns only while fewer than MaxAliveSpawnedObjects are tracked and, when required, nothing
+    /// Spawns only while fewer than MaxAliveSpawnedObjects are alive and, when required, nothing
     /// is inside the trigger. A random impulse and torque within the min/max ranges is applied only
     /// if the spawned object has a Rigidbody2D.
     /// </summary>
     void Spawn()
     {
+        cleanUpList();
         //Check if spawn condition is true
         if (spawnedObjects.Count < MaxAliveSpawnedObjects)
         {

@@ -34,9 +34,9 @@ public class WaterShimmer : MonoBehaviour
 
         for (int i = 0; i < NumRows; i++)
         {
-            // Spacing grows with the row index and is multiplied by i again below, so rows spread
-            // quadratically; with NumRows 0 the loop never runs.
-            float YSpacing = WaveArea.y * i / NumRows;
+            // Rows are spaced evenly down from the top of the area; with NumRows 0 the loop never
+            // runs.
+            float YSpacing = WaveArea.y / NumRows;
             float y = top - i * YSpacing;
             // The bound is a float product, so a fractional WaveArea.x * WaveDensity rounds the
             // per-row count up.

@@ -1,6 +1,7 @@
 // Plain stand-in for the Unity engine's camera, renderers, animator, audio, particles and assets
 // (the engine is not part of this project). There is no rendering or sound: they hold their
-// values; the camera projects orthographically; AudioSource and Animator remember what played.
+// values; the camera projects orthographically; AudioSource (with the volume) and Animator
+// remember what played.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -145,6 +146,7 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         internal readonly List<AudioClip> played = new List<AudioClip>();
+        internal readonly List<float> playedVolumes = new List<float>();
         float startedAt, endsAt = -1;
 
         public AudioClip clip;
@@ -164,6 +166,7 @@ namespace UnityEngine
         public void Play()
         {
             played.Add(clip);
+            playedVolumes.Add(volume);
             startedAt = Time.realTime;
             endsAt = startedAt + (clip != null ? clip.length : 0);
         }
@@ -173,6 +176,7 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip oneShot, float volumeScale = 1.0f)
         {
             played.Add(oneShot);
+            playedVolumes.Add(volume * volumeScale);
             if (oneShot != null)
             {
                 endsAt = Mathf.Max(isPlaying ? endsAt : 0, Time.realTime + oneShot.length);

@@ -140,6 +140,10 @@ namespace UnityEngine
         /// <summary>The clips an audio source played, in order.</summary>
         public static List<AudioClip> Played(AudioSource source) { return source.played; }
 
+        /// <summary>The volume each of those clips played at (the source's volume times a one-shot's
+        /// scale).</summary>
+        public static List<float> PlayedVolumes(AudioSource source) { return source.playedVolumes; }
+
         /// <summary>The state an animator was last told to play.</summary>
         public static string PlayedState(Animator animator) { return animator.state; }
 
