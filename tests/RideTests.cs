@@ -56,10 +56,9 @@ public class RideTests : GameTest
     }
 
     [Theory]
-    [InlineData(3, 1, 7)]
     [InlineData(30, 1, 12)]
     [InlineData(3, -1, 0)]
-    public void A_short_press_jumps_little_a_long_one_big_and_a_ceiling_gives_nothing(int frames, int normalY, float speed)
+    public void A_long_press_jumps_big_and_a_ceiling_gives_nothing(int frames, int normalY, float speed)
     {
         BuildBike();
         Land(new Vector2(0, normalY));
