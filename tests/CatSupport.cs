@@ -97,7 +97,7 @@ public abstract class CatTest : GameTest
             rs = Hinge(cat, "Cat_body", "Cat_arm_front"), re = Hinge(cat, "Cat_arm_front", "Cat_forearm_right"),
             lh = Hinge(cat, "Cat_body", "Cat_leg left"), lk = Hinge(cat, "Cat_leg left", "Cat_foot left"),
             rh = Hinge(cat, "Cat_body", "Cat_leg right"), rk = Hinge(cat, "Cat_leg right", "Cat_foot right");
-        List<HingeJoint2D> t = new List<HingeJoint2D> { Hinge(cat, "Cat_body", "Tail_long"), Hinge(cat, "Tail_long", "Tail_short"), Hinge(cat, "Tail_short", "Tail_end") };
+        List<HingeJoint2D> t = new List<HingeJoint2D> { Hinge(cat, "Cat_body", "Cat_tail_long"), Hinge(cat, "Cat_tail_long", "Cat_tail_short"), Hinge(cat, "Cat_tail_short", "Cat_tail_end") };
         switch (action)
         {
             case CatAction.CatActions.Flail: return CatActionFactory.GetFlail(n, ls, le, rs, re, lh, lk, rh, rk, t, 1);
