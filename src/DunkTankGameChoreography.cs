@@ -276,6 +276,33 @@ public class DunkTankGameChoreography : MonoBehaviour
                     // Clearing the flag makes one hit produce one ouch line.
                     carneyCatController.wasHit = false;
                 }
+
+                // One shot, as in the milk bottle game: the launcher is relocked once the ball is
+                // flung, and a flung ball that goes out of play without hitting the button loses.
+                if (DunkTankGameState == DunkTankGameStates.TakingShot)
+                {
+                    if (GameManager.numBalls < numBallsBeforeShot)
+                    {
+                        launcherController.launcherDisabled = true;
+                        DunkTankGameState = DunkTankGameStates.ShotTaken;
+                    }
+                }
+                else if (DunkTankGameState == DunkTankGameStates.ShotTaken)
+                {
+                    if (!aliveTestFound)
+                    {
+                        flungBall = GameObject.Find("RubberBall" + numBallsBeforeShot.ToString());
+                        if (flungBall != null)
+                        {
+                            flungBallAliveTest = flungBall.GetComponent<AliveTest>();
+                            aliveTestFound = true;
+                        }
+                    }
+                    else if (flungBallAliveTest == null || !flungBallAliveTest.isAlive || flungBallAliveTest.isDead)
+                    {
+                        DunkTankGameState = DunkTankGameStates.Lost;
+                    }
+                }
             }
         }
     }

@@ -300,6 +300,24 @@ public class RailRollGameChoreography : MonoBehaviour
                 }
 
             }
+            // As in the milk bottle game, the flung ball is found by name; once it goes out of
+            // play outside the trough the round is lost.
+            else if (RailRollGameState == RailRollGameStates.TakingShot && GameManager.numBalls < numBallsBeforeShot)
+            {
+                if (!aliveTestFound)
+                {
+                    flungBall = GameObject.Find("RubberBall" + numBallsBeforeShot.ToString());
+                    if (flungBall != null)
+                    {
+                        flungBallAliveTest = flungBall.GetComponent<AliveTest>();
+                        aliveTestFound = true;
+                    }
+                }
+                else if (flungBallAliveTest == null || !flungBallAliveTest.isAlive || flungBallAliveTest.isDead)
+                {
+                    RailRollGameState = RailRollGameStates.Lost;
+                }
+            }
         }
     }
 

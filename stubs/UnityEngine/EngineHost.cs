@@ -659,6 +659,11 @@ namespace UnityEngine
             {
                 return map.TryGetValue(o, out Object copy) ? copy : o;
             }
+            if (value is Events.UnityEvent || (value != null && value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(Events.UnityEvent<>)))
+            {
+                // Listeners added at run time are not cloned: a copy starts with none.
+                return Activator.CreateInstance(value.GetType());
+            }
             if (value is Array array)
             {
                 Array copy = (Array)array.Clone();
