@@ -731,8 +731,8 @@ public class Water_boss : MonoBehaviour
 
         if (animator.GetBool("isRoar"))
         {
-            // Roaring emits 5 bubbles per frame while fewer than 100 pooled bubbles are active.
-            if (ObjectPool.WaterBubbles.Where(entry => entry.activeSelf).Count() < 100)
+            // Roaring emits 5 bubbles per frame while fewer than 100 bubbles are active.
+            if (FindObjectsOfType<WaterBubbleScript>().Length < 100)
             {
                 for(int i = 0; i < 5; i++)
                 {
