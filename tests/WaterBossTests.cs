@@ -289,4 +289,78 @@ public class WaterBossTests : GameTest
         Assert.True(Carnival.Until(() => boards.All(b => b == null), 20));
         Assert.Empty(EngineHost.Errors);
     }
+
+    /// <summary>Runs frames to the given time, noting each new line the dialog panel shows.</summary>
+    static void RunTo(float time, List<string> said)
+    {
+        DialogScript dialog = Carnival.Panel("DialogPanel").GetComponent<DialogScript>();
+        while (Time.time < time)
+        {
+            EngineHost.Frame();
+            // A line is noted once the panel has taken its cue digits out.
+            if (!string.IsNullOrEmpty(dialog.statement) && !char.IsDigit(dialog.statement[0]) && (said.Count == 0 || said.Last() != dialog.Speaker + ": " + dialog.statement))
+            {
+                said.Add(dialog.Speaker + ": " + dialog.statement);
+            }
+        }
+    }
+
+    [Fact]
+    public void The_opening_tumbles_the_barrels_turns_the_water_green_kills_the_fish_and_says_its_lines_in_order()
+    {
+        Water water = null;
+        List<Rigidbody2D> barrels = new List<Rigidbody2D>();
+        FishScript fish = null;
+        Puffer_squish puffer = null;
+        Water_boss boss = Boss(null, b =>
+        {
+            b.enabled = false;
+            GameObject music = new GameObject("MusicManager");
+            music.AddComponent<AudioSource>();
+            MusicManager manager = music.AddComponent<MusicManager>();
+            manager.SpringBirds = Level.Sound("SpringBirds");
+            manager.WaterBossMusic = Level.Sound("WaterBossMusic");
+            Carnival.HangingCat(Level.CatPrefab(), new Vector3(-5, 2)).gameObject.AddComponent<CharacterDialog>();
+            GameObject lake = new GameObject("Water");
+            lake.AddComponent<SpriteRenderer>().color = Color.blue;
+            Level.Child(lake, "WaterSurface").AddComponent<SpriteRenderer>().color = Color.blue;
+            water = lake.AddComponent<Water>();
+            for (int i = 0; i < 2; i++)
+            {
+                GameObject barrel = Level.Part(new GameObject("Barrels"), "ToxicBarrel", new Vector3(20 + i, 5), 0.5f, 0.8f);
+                barrel.tag = "ToxicBarrel";
+                barrels.Add(barrel.GetComponent<Rigidbody2D>());
+            }
+            GameObject swimmer = Level.Part(new GameObject("School"), "Fish", new Vector3(5, -3));
+            swimmer.GetComponent<Rigidbody2D>().gravityScale = 0;
+            swimmer.AddComponent<AudioSource>();
+            fish = swimmer.AddComponent<FishScript>();
+            fish.FishSprites = new List<Sprite> { Level.Sprite("Fish0"), Level.Sprite("Fish1") };
+            puffer = UnityEngine.Object.Instantiate(b.PufferPrefab).GetComponent<Puffer_squish>();
+            new GameObject("WaterBossChoreography").AddComponent<WaterBossChoreography>().ColorToChangeTo = Color.green;
+        });
+        List<string> said = new List<string>();
+        RunTo(0.1f, said);
+        Assert.Equal(GameManager.LevelState.PrePlaying, GameManager.levelState);
+        Assert.All(barrels, b => Assert.True(b.velocity.x < -50 && b.velocity.y > 30));
+
+        RunTo(4.5f, said);
+        Assert.Equal(0.5f, water.GetCurrentWaterColor().g, 1);
+        Assert.False(fish.isDead || boss.enabled);
+        RunTo(6.5f, said);
+        Assert.Equal(1, water.GetCurrentWaterColor().g, 1);
+        Assert.Equal(0, water.GetCurrentWaterColor().b, 1);
+        Assert.Equal(water.GetCurrentWaterColor(), GameObject.Find("WaterSurface").GetComponent<SpriteRenderer>().color);
+        Assert.True(fish.isDead && fish.GetComponent<Rigidbody2D>().gravityScale < 0);
+        Assert.True(puffer.lifeSpan < 7);
+        Assert.True(boss.enabled);
+
+        RunTo(11.5f, said);
+        Assert.Equal(new[] { "Cat: YUM", "Cat: OH MAN", "WaterBoss: RAAAAAAAAAAAAAAA", "Cat: EEEEEEK" }, said.Select(l => l.Substring(0, l.IndexOfAny(new[] { '!', '.' }))));
+        Assert.Contains(EngineHost.Played(boss.GetComponent<AudioSource>()), c => c.name == "Roar");
+        Assert.Equal("WaterBossMusic", UnityEngine.Object.FindObjectOfType<MusicManager>().audioSource.clip.name);
+        Assert.Equal(GameManager.LevelState.Playing, GameManager.levelState);
+        Assert.True(UnityEngine.Object.FindObjectOfType<CharacterDialog>().enabled);
+        Assert.Empty(EngineHost.Errors);
+    }
 }
