@@ -49,15 +49,17 @@ public static class Carnival
         panel.GetComponentsInChildren<Button>().First(b => b.GetComponentInChildren<TextMeshProUGUI>().text == choice).onClick.Invoke();
     }
 
-    /// <summary>A cat from Level.CatPrefab holding a handlebar fixed to a post.</summary>
-    public static CatControllerScript HangingCat(GameObject catPrefab, Vector3 position)
+    /// <summary>A cat from Level.CatPrefab holding a handlebar fixed to a post (or to the holder given).</summary>
+    public static CatControllerScript HangingCat(GameObject catPrefab, Vector3 position, GameObject holder = null)
     {
-        GameObject post = new GameObject("Post");
-        post.transform.position = position + new Vector3(0, 1);
-        post.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Static;
+        GameObject post = holder ?? new GameObject("Post");
+        if (holder == null)
+        {
+            post.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Static;
+        }
         GameObject bar = Level.Handlebar();
         bar.transform.parent = post.transform;
-        bar.transform.localPosition = Vector3.zero;
+        bar.transform.position = position + new Vector3(0, 1);
         bar.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Static;
         bar.GetComponent<HandleBarCollision>().Anchor = post;
         GameObject cat = UnityEngine.Object.Instantiate(catPrefab, position, Quaternion.identity);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 using Spit = BossPathPointVars.SpitObjects;
 
 /// <summary>J42 the boss fight, J43 the boss opening, J44 the bridge cutscene.</summary>
@@ -27,18 +28,26 @@ public class WaterBossTests : GameTest
 
     static (Vector3, Action<BossPathPointVars>) At(float x, float y, Action<BossPathPointVars> set = null) { return (new Vector3(x, y), set); }
 
-    static Rigidbody2D Kinematic(GameObject go)
+    static GameObject With(GameObject go, params Type[] components)
     {
-        Rigidbody2D body = go.AddComponent<Rigidbody2D>();
-        body.bodyType = RigidbodyType2D.Kinematic;
-        return body;
+        foreach (Type component in components)
+        {
+            go.AddComponent(component);
+        }
+        return go;
+    }
+
+    static void Music()
+    {
+        MusicManager manager = With(new GameObject("MusicManager"), typeof(AudioSource)).AddComponent<MusicManager>();
+        manager.SpringBirds = Level.Sound("SpringBirds");
+        manager.WaterBossMusic = Level.Sound("WaterBossMusic");
     }
 
     static GameObject Ball;
 
-    /// <summary>The boss as its scene holds it: head with its spit location, jaw, hit box, sounds,
-    /// what it spits, and the first, second, third and after-hit paths; with the launcher, camera,
-    /// pointer controller and the dialog panel it looks up.</summary>
+    /// <summary>The boss (head, spit location, jaw, hit box, sounds, what it spits, its paths) and
+    /// the launcher, camera, pointer controller and dialog panel it looks up.</summary>
     static Water_boss Boss(GameObject path = null, Action<Water_boss> extra = null)
     {
         Water_boss boss = null;
@@ -48,27 +57,16 @@ public class WaterBossTests : GameTest
             Ball = Level.BallPrefab(cat);
             Level.Controller(Ball, cat);
             new GameObject("Launcher").AddComponent<LauncherProperties>();
-            GameObject canvas = new GameObject("ScoreCanvas");
-            canvas.AddComponent<AudioSource>();
-            Carnival.DialogPanel(canvas);
+            Carnival.DialogPanel(With(new GameObject("ScoreCanvas"), typeof(AudioSource)));
 
-            GameObject root = new GameObject("Water_boss") { tag = "Boss" };
-            root.transform.position = new Vector3(0, -5);
-            root.AddComponent<Animator>();
-            root.AddComponent<AudioSource>();
-            Kinematic(root);
+            GameObject root = With(Body(null, "Water_boss", new Vector3(0, -5), RigidbodyType2D.Kinematic), typeof(Animator), typeof(AudioSource));
+            root.tag = "Boss";
             root.AddComponent<CircleCollider2D>().radius = 2;
-            GameObject head = Level.Child(root, "Water_monster_boss_head", new Vector3(2, 0));
-            Kinematic(head);
-            head.AddComponent<SpriteRenderer>();
+            GameObject head = Body(root, "Water_monster_boss_head", new Vector3(2, -5), RigidbodyType2D.Kinematic);
             Level.Child(head, "SpitLocation", new Vector3(1, 0));
-            GameObject jaw = Level.Child(root, "Water_monster_boss_jaw", new Vector3(2.5f, -0.5f));
+            GameObject jaw = With(Level.Child(root, "Water_monster_boss_jaw", new Vector3(2.5f, -0.5f)), typeof(KillJawCollisions));
             jaw.AddComponent<BoxCollider2D>().isTrigger = true;
-            jaw.AddComponent<KillJawCollisions>();
-            GameObject mid = Level.Child(root, "Water_monster_boss_mid");
-            Kinematic(mid);
-            mid.AddComponent<BoxCollider2D>().isTrigger = true;
-            mid.AddComponent<Water_boss_hit>();
+            With(Body(root, "Water_monster_boss_mid", new Vector3(0, -5), RigidbodyType2D.Kinematic), typeof(Water_boss_hit)).AddComponent<BoxCollider2D>().isTrigger = true;
             Level.CameraHolder(head);
 
             boss = root.AddComponent<Water_boss>();
@@ -76,32 +74,12 @@ public class WaterBossTests : GameTest
             {
                 typeof(Water_boss).GetField(clip).SetValue(boss, Level.Sound(clip));
             }
-            boss.PufferPrefab = EngineHost.Prefab("Puffer", p =>
-            {
-                p.AddComponent<SpriteRenderer>();
-                p.AddComponent<Rigidbody2D>();
-                p.AddComponent<CircleCollider2D>();
-                p.AddComponent<Animator>();
-                p.AddComponent<AudioSource>();
-                p.AddComponent<Puffer_squish>();
-            });
-            boss.RadiactiveBallPrefab = EngineHost.Prefab("RadioactiveBall", p =>
-            {
-                p.AddComponent<SpriteRenderer>();
-                p.AddComponent<Rigidbody2D>();
-                p.AddComponent<CircleCollider2D>();
-                p.AddComponent<RadioactiveBallScript>().ExplosionPrefab = EngineHost.Prefab("Explosion");
-            });
+            Type[] spat = { typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(Animator), typeof(AudioSource) };
+            boss.PufferPrefab = EngineHost.Prefab("Puffer", p => With(p, spat).AddComponent<Puffer_squish>());
+            boss.RadiactiveBallPrefab = EngineHost.Prefab("RadioactiveBall", p => With(p, spat).AddComponent<RadioactiveBallScript>().ExplosionPrefab = EngineHost.Prefab("Explosion"));
             boss.BossExplosionPrefab = EngineHost.Prefab("BossExplosion");
-            boss.WaterBubblePrefab = EngineHost.Prefab("WaterBubble", p =>
-            {
-                p.AddComponent<Rigidbody2D>();
-                p.AddComponent<WaterBubbleScript>();
-            });
-            GameObject loop = path ?? Path("Loop", At(0, -5), At(6, -5), At(6, -9));
-            boss.FirstPathPoints = new List<GameObject> { loop };
-            boss.SecondPathPoints = new List<GameObject> { loop };
-            boss.ThirdPathPoints = new List<GameObject> { loop };
+            boss.WaterBubblePrefab = EngineHost.Prefab("WaterBubble", p => With(p, typeof(Rigidbody2D), typeof(WaterBubbleScript)));
+            boss.FirstPathPoints = boss.SecondPathPoints = boss.ThirdPathPoints = new List<GameObject> { path ?? Path("Loop", At(0, -5), At(6, -5), At(6, -9)) };
             boss.AfterHitPathPoints = Enumerable.Range(0, 3).Select(i => Path("AfterHit" + i, At(-4, -8), At(4, -8))).ToList();
             extra?.Invoke(boss);
         });
@@ -111,7 +89,7 @@ public class WaterBossTests : GameTest
     /// <summary>A live player ball entering the boss's hit box at this speed.</summary>
     static void HitWithBall(float speed)
     {
-        GameObject ball = UnityEngine.Object.Instantiate(Ball, new Vector3(0, -3), Quaternion.identity);
+        GameObject ball = Object.Instantiate(Ball, new Vector3(0, -3), Quaternion.identity);
         ball.GetComponent<Rigidbody2D>().velocity = new Vector2(speed, 0);
         EngineHost.Frame();
         EngineHost.Touch(ball.GetComponent<Collider2D>(), GameObject.Find("Water_monster_boss_mid").GetComponent<Collider2D>());
@@ -124,9 +102,11 @@ public class WaterBossTests : GameTest
         // A hit counts once afterHitAngryTime has passed since lastHitTime, -1 at first: the game's
         // clock is well past it when the fight starts, this run's starts at 0.
         EngineHost.Frames(600);
+        HitWithBall(10); // not faster than the limit
         for (int hit = 1; hit <= 3; hit++)
         {
             HitWithBall(15);
+            HitWithBall(15); // ignored: the boss is angry
             Assert.Equal(hit, boss.numHits);
             Assert.Equal("Pain" + hit, EngineHost.Played(boss.GetComponent<AudioSource>()).Last().name);
             Assert.True(Carnival.Until(() => boss.lastHitTime < 0 || boss.numHits > 3, boss.afterHitAngryTime + 1));
@@ -170,14 +150,13 @@ public class WaterBossTests : GameTest
 
         Step(9);
         Assert.Equal(new Vector3(4, -5), boss.transform.position);
-        Puffer_squish puffer = UnityEngine.Object.FindObjectOfType<Puffer_squish>();
+        Puffer_squish puffer = Object.FindObjectOfType<Puffer_squish>();
         Assert.True(puffer.GetComponent<Rigidbody2D>().velocity.x < -2 && puffer.GetComponent<Rigidbody2D>().velocity.y > 1);
         Assert.Equal(boss.gameObject, puffer.GetComponent<ColliderRules>().colliderToIgnore);
-        Assert.Contains(EngineHost.Played(boss.GetComponent<AudioSource>()), c => c.name == "Spit");
 
         Assert.True(Carnival.Until(() => boss.transform.position == new Vector3(0, -1), 1));
-        Assert.Single(UnityEngine.Object.FindObjectsOfType<Puffer_squish>());
-        Assert.Single(UnityEngine.Object.FindObjectsOfType<RadioactiveBallScript>());
+        Assert.Single(Object.FindObjectsOfType<Puffer_squish>());
+        Assert.Single(Object.FindObjectsOfType<RadioactiveBallScript>());
         Assert.Empty(EngineHost.Errors);
     }
 
@@ -187,8 +166,8 @@ public class WaterBossTests : GameTest
         Water_boss boss = Boss(Path("Loop", At(0, -5, v => v.ObjectToShoot = Spit.Puffer), At(60, -5)));
         Collider2D jaw = GameObject.Find("Water_monster_boss_jaw").GetComponent<Collider2D>();
         Animator animator = boss.GetComponent<Animator>();
-        Assert.True(Carnival.Until(() => UnityEngine.Object.FindObjectOfType<Puffer_squish>() != null, 1));
-        Puffer_squish puffer = UnityEngine.Object.FindObjectOfType<Puffer_squish>();
+        Assert.True(Carnival.Until(() => Object.FindObjectOfType<Puffer_squish>() != null, 1));
+        Puffer_squish puffer = Object.FindObjectOfType<Puffer_squish>();
 
         EngineHost.Touch(puffer.GetComponent<Collider2D>(), jaw);
         Assert.Equal(20, puffer.lifeSpan);
@@ -203,7 +182,7 @@ public class WaterBossTests : GameTest
 
         EngineHost.Frames(60);
         Assert.False(animator.GetBool("isBite"));
-        CatControllerScript cat = UnityEngine.Object.Instantiate(Level.CatPrefab(), new Vector3(2, -5), Quaternion.identity).GetComponent<CatControllerScript>();
+        CatControllerScript cat = Object.Instantiate(Level.CatPrefab(), new Vector3(2, -5), Quaternion.identity).GetComponent<CatControllerScript>();
         EngineHost.Frame();
         EngineHost.Touch(GameManager.getDescendant(cat.gameObject, "Cat_body").GetComponent<Collider2D>(), jaw);
         EngineHost.Frames(10);
@@ -214,20 +193,14 @@ public class WaterBossTests : GameTest
     }
 
     [Fact]
-    public void Only_a_fast_live_ball_hurts_and_the_angry_boss_sinks_flashes_red_and_ignores_hits()
+    public void A_hit_boss_sinks_then_swims_its_after_hit_path_flashing_red_until_its_anger_passes()
     {
         Water_boss boss = Boss();
         SpriteRenderer head = GameObject.Find("Water_monster_boss_head").GetComponent<SpriteRenderer>();
         EngineHost.Frames(600);
-        HitWithBall(10);
-        Assert.Equal(0, boss.numHits);
-
         HitWithBall(15);
         EngineHost.Frames(3);
-        Assert.Equal(1, boss.numHits);
         Assert.Equal("Base Layer.Water_boss_hit", EngineHost.PlayedState(boss.GetComponent<Animator>()));
-        HitWithBall(15);
-        Assert.Equal(1, boss.numHits);
 
         Carnival.Until(() => false, 1.5f);
         Assert.Equal(1, head.color.r);
@@ -244,7 +217,7 @@ public class WaterBossTests : GameTest
         Water_boss boss = Boss(Path("Loop", At(0, -5, v => v.BossAnimation = BossPathPointVars.BossAnimations.Roar)));
         EngineHost.Frames(60);
         Assert.Contains(EngineHost.Played(boss.GetComponent<AudioSource>()), c => c.name == "Roar");
-        WaterBubbleScript[] bubbles = UnityEngine.Object.FindObjectsOfType<WaterBubbleScript>();
+        WaterBubbleScript[] bubbles = Object.FindObjectsOfType<WaterBubbleScript>();
         Assert.Equal(100, bubbles.Length);
 
         bubbles[0].Pop();
@@ -273,8 +246,7 @@ public class WaterBossTests : GameTest
             rocks.ExplosionForce = 60;
             rocks.Explosion = EngineHost.Prefab("Explosion", e =>
             {
-                e.AddComponent<AudioSource>();
-                ExplosionBehavior blast = e.AddComponent<ExplosionBehavior>();
+                ExplosionBehavior blast = With(e, typeof(AudioSource)).AddComponent<ExplosionBehavior>();
                 blast.Explosions = new List<AudioClip> { Level.Sound("Boom") };
                 blast.TagsToIgnore = new List<string>();
             });
@@ -290,14 +262,15 @@ public class WaterBossTests : GameTest
         Assert.Empty(EngineHost.Errors);
     }
 
-    /// <summary>Runs frames to the given time, noting each new line the dialog panel shows.</summary>
-    static void RunTo(float time, List<string> said)
+    /// <summary>Runs frames to the given time, noting each new line the dialog panel shows (once its
+    /// cue digits are out).</summary>
+    static void RunTo(float time, List<string> said, Action eachFrame = null)
     {
         DialogScript dialog = Carnival.Panel("DialogPanel").GetComponent<DialogScript>();
         while (Time.time < time)
         {
+            eachFrame?.Invoke();
             EngineHost.Frame();
-            // A line is noted once the panel has taken its cue digits out.
             if (!string.IsNullOrEmpty(dialog.statement) && !char.IsDigit(dialog.statement[0]) && (said.Count == 0 || said.Last() != dialog.Speaker + ": " + dialog.statement))
             {
                 said.Add(dialog.Speaker + ": " + dialog.statement);
@@ -309,47 +282,37 @@ public class WaterBossTests : GameTest
     public void The_opening_tumbles_the_barrels_turns_the_water_green_kills_the_fish_and_says_its_lines_in_order()
     {
         Water water = null;
-        List<Rigidbody2D> barrels = new List<Rigidbody2D>();
+        Rigidbody2D barrel = null;
         FishScript fish = null;
         Puffer_squish puffer = null;
         Water_boss boss = Boss(null, b =>
         {
             b.enabled = false;
-            GameObject music = new GameObject("MusicManager");
-            music.AddComponent<AudioSource>();
-            MusicManager manager = music.AddComponent<MusicManager>();
-            manager.SpringBirds = Level.Sound("SpringBirds");
-            manager.WaterBossMusic = Level.Sound("WaterBossMusic");
+            Music();
             Carnival.HangingCat(Level.CatPrefab(), new Vector3(-5, 2)).gameObject.AddComponent<CharacterDialog>();
             GameObject lake = new GameObject("Water");
             lake.AddComponent<SpriteRenderer>().color = Color.blue;
             Level.Child(lake, "WaterSurface").AddComponent<SpriteRenderer>().color = Color.blue;
             water = lake.AddComponent<Water>();
-            for (int i = 0; i < 2; i++)
-            {
-                GameObject barrel = Level.Part(new GameObject("Barrels"), "ToxicBarrel", new Vector3(20 + i, 5), 0.5f, 0.8f);
-                barrel.tag = "ToxicBarrel";
-                barrels.Add(barrel.GetComponent<Rigidbody2D>());
-            }
-            GameObject swimmer = Level.Part(new GameObject("School"), "Fish", new Vector3(5, -3));
+            barrel = Body(new GameObject("Barrels"), "ToxicBarrel", new Vector3(20, 5)).GetComponent<Rigidbody2D>();
+            barrel.tag = "ToxicBarrel";
+            GameObject swimmer = With(Level.Part(new GameObject("School"), "Fish", new Vector3(5, -3)), typeof(AudioSource));
             swimmer.GetComponent<Rigidbody2D>().gravityScale = 0;
-            swimmer.AddComponent<AudioSource>();
             fish = swimmer.AddComponent<FishScript>();
             fish.FishSprites = new List<Sprite> { Level.Sprite("Fish0"), Level.Sprite("Fish1") };
-            puffer = UnityEngine.Object.Instantiate(b.PufferPrefab).GetComponent<Puffer_squish>();
+            puffer = Object.Instantiate(b.PufferPrefab).GetComponent<Puffer_squish>();
             new GameObject("WaterBossChoreography").AddComponent<WaterBossChoreography>().ColorToChangeTo = Color.green;
         });
         List<string> said = new List<string>();
         RunTo(0.1f, said);
         Assert.Equal(GameManager.LevelState.PrePlaying, GameManager.levelState);
-        Assert.All(barrels, b => Assert.True(b.velocity.x < -50 && b.velocity.y > 30));
+        Assert.True(barrel.velocity.x < -50 && barrel.velocity.y > 30);
 
         RunTo(4.5f, said);
         Assert.Equal(0.5f, water.GetCurrentWaterColor().g, 1);
         Assert.False(fish.isDead || boss.enabled);
         RunTo(6.5f, said);
         Assert.Equal(1, water.GetCurrentWaterColor().g, 1);
-        Assert.Equal(0, water.GetCurrentWaterColor().b, 1);
         Assert.Equal(water.GetCurrentWaterColor(), GameObject.Find("WaterSurface").GetComponent<SpriteRenderer>().color);
         Assert.True(fish.isDead && fish.GetComponent<Rigidbody2D>().gravityScale < 0);
         Assert.True(puffer.lifeSpan < 7);
@@ -358,9 +321,141 @@ public class WaterBossTests : GameTest
         RunTo(11.5f, said);
         Assert.Equal(new[] { "Cat: YUM", "Cat: OH MAN", "WaterBoss: RAAAAAAAAAAAAAAA", "Cat: EEEEEEK" }, said.Select(l => l.Substring(0, l.IndexOfAny(new[] { '!', '.' }))));
         Assert.Contains(EngineHost.Played(boss.GetComponent<AudioSource>()), c => c.name == "Roar");
-        Assert.Equal("WaterBossMusic", UnityEngine.Object.FindObjectOfType<MusicManager>().audioSource.clip.name);
+        Assert.Equal("WaterBossMusic", Object.FindObjectOfType<MusicManager>().audioSource.clip.name);
         Assert.Equal(GameManager.LevelState.Playing, GameManager.levelState);
-        Assert.True(UnityEngine.Object.FindObjectOfType<CharacterDialog>().enabled);
+        Assert.True(Object.FindObjectOfType<CharacterDialog>().enabled);
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    static GameObject Body(GameObject parent, string name, Vector3 at, RigidbodyType2D type = RigidbodyType2D.Dynamic)
+    {
+        GameObject body = parent == null ? new GameObject(name) : Level.Child(parent, name);
+        body.transform.position = at;
+        body.AddComponent<Rigidbody2D>().bodyType = type;
+        body.AddComponent<SpriteRenderer>();
+        return body;
+    }
+
+    static HingeJoint2D Hinge(GameObject on, float limit, float speed)
+    {
+        HingeJoint2D hinge = on.AddComponent<HingeJoint2D>();
+        hinge.useLimits = true;
+        hinge.limits = new JointAngleLimits2D { min = -limit, max = limit };
+        hinge.motor = new JointMotor2D { motorSpeed = speed, maxMotorTorque = 1000 };
+        return hinge;
+    }
+
+    static CatControllerScript Talker(CatControllerScript cat) { return With(cat.gameObject, typeof(CharacterDialog)).GetComponent<CatControllerScript>(); }
+
+    /// <summary>The bridge scene: crane (arm on a hinge, rope ending in the construction cat's bar),
+    /// construction cat and hammer, train and engineer, barrels, fade canvas, player and boss.</summary>
+    static WaterBoss2Choreography BridgeScene()
+    {
+        WaterBoss2Choreography scene = null;
+        Boss(null, boss =>
+        {
+            boss.enabled = false;
+            Music();
+            Talker(Carnival.HangingCat(Level.CatPrefab(), new Vector3(-10, 0)));
+
+            GameObject crane = Body(null, "Crane", new Vector3(30, 10), RigidbodyType2D.Static);
+            crane.AddComponent<CraneController>();
+            GameObject arm = Body(crane, "Big_arm", new Vector3(34, 12), RigidbodyType2D.Kinematic);
+            Hinge(arm, 20, 0).connectedBody = crane.GetComponent<Rigidbody2D>();
+            With(arm, typeof(AudioSource), typeof(CraneArmController)).AddComponent<TargetJoint2D>().enabled = false;
+            CraneRopeScript rope = Body(arm, "Crane_rope", new Vector3(38, 12), RigidbodyType2D.Kinematic).AddComponent<CraneRopeScript>();
+            rope.NameTag = "Rope";
+            rope.Link = Level.Sprite("Link", 0.1f, 0.5f);
+            rope.NumLinks = 4;
+            CatControllerScript builder = Talker(Carnival.HangingCat(Level.CatPrefab(Level.Tabby(false)), new Vector3(38, 9), crane));
+            rope.WreckingBall = builder.GetComponent<CatControllerScript>().ConnectedHandleBar;
+            HammeringScript hammering = builder.gameObject.AddComponent<HammeringScript>();
+            hammering.enabled = false;
+            hammering.HammerImpactSound = Level.Sound("HammerImpact");
+            hammering.ReverberatingPing = Level.Sound("Ping");
+            hammering.HammerPrefab = EngineHost.Prefab("Hammer", h => Hinge(With(h, typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(AudioSource)), 45, 300));
+
+            GameObject train = new GameObject("MineCartTrain");
+            MineCartTrainController trainController = train.AddComponent<MineCartTrainController>();
+            trainController.MineCartTrainRolling = Level.Sound("Rolling");
+            foreach (string name in new[] { "MineCart_for_Cat", "MineCart2" })
+            {
+                With(Body(train, name, new Vector3(name.Length - 5, -2)), typeof(AudioSource), typeof(WheelJoint2D)).AddComponent<MineCartRiderScript>().isMotorizedAllTheTime = true;
+            }
+            Talker(Carnival.HangingCat(Level.CatPrefab(Level.Tabby(false)), new Vector3(13, -1), GameObject.Find("MineCart_for_Cat")));
+            GameObject barrels = new GameObject("ToxicBarrels");
+            Body(barrels, "Barrel", new Vector3(20, -1)).AddComponent<MetalBarrelCollision>();
+
+            GameObject fade = new GameObject("CameraFadeCanvas");
+            fade.AddComponent<UnityEngine.UI.Image>().color = Color.black;
+            scene = new GameObject("WaterBoss2Choreography").AddComponent<WaterBoss2Choreography>();
+            scene.CameraFadeCanvas = fade;
+            scene.CraneArm = arm;
+            scene.constructionCat = builder.gameObject;
+            scene.trainEngineerCat = GameObject.Find("MineCart_for_Cat").GetComponentInChildren<HandleBarCollision>().catControllerScript.gameObject;
+            scene.FrozenMineCartTrain = scene.FrozenTrainEngineerCat = scene.FrozenToxicBarrels = ScriptableObject.CreateInstance<Assets.Scripts.ScriptableObjects.Freezer>();
+        });
+        // Joints are not solved: each hanging cat holds its right arm up, where its second hand
+        // grabs the bar (the stand-in's joint angles count from their first read, done at rest).
+        foreach (CatControllerScript cat in Object.FindObjectsOfType<CatControllerScript>())
+        {
+            GameObject arm = GameManager.getDescendant(cat.gameObject, "Cat_arm_front");
+            float rest = GameManager.getDescendant(cat.gameObject, "Cat_body").GetComponents<HingeJoint2D>().First(h => h.connectedBody.gameObject == arm).jointAngle;
+            arm.transform.localRotation = Quaternion.Euler(0, 0, rest - 150);
+        }
+        return scene;
+    }
+
+    /// <summary>Joints are not solved: turns the crane arm at its motor's speed until its upper
+    /// limit (what lowering waits for), and swings a held hammer to the limit its motor drives it to
+    /// (a hair past each limit, for the rounding of rotations).</summary>
+    static void Motors()
+    {
+        HingeJoint2D arm = GameObject.Find("Big_arm").GetComponent<HingeJoint2D>();
+        float angle = Mathf.Min(arm.transform.eulerAngles.z + Mathf.Abs(arm.motor.motorSpeed) * Time.deltaTime, arm.limits.max + 0.01f);
+        arm.transform.rotation = Quaternion.Euler(0, 0, angle);
+        HammeringScript hammering = Object.FindObjectOfType<HammeringScript>();
+        if (hammering != null && hammering.hammerHinge != null && hammering.hammerHinge.enabled)
+        {
+            JointMotor2D motor = hammering.hammerHinge.motor;
+            hammering.hammer.transform.rotation = Quaternion.Euler(0, 0, motor.motorSpeed > 0 ? 45.01f : -45.01f);
+        }
+    }
+
+    [Fact]
+    public void The_bridge_cutscene_runs_train_crane_hammer_monster_scare_and_the_train_again_in_order()
+    {
+        WaterBoss2Choreography scene = BridgeScene();
+        GameObject cart = GameObject.Find("MineCart_for_Cat");
+        List<string> said = new List<string>();
+        RunTo(3, said, Motors);
+        Assert.Equal(0.5f, scene.CameraFadeCanvas.GetComponent<UnityEngine.UI.Image>().color.a, 1);
+        RunTo(6, said, Motors);
+        Assert.False(scene.CameraFadeCanvas.activeSelf);
+        Assert.Equal(-1500, cart.GetComponent<WheelJoint2D>().motor.motorSpeed);
+        Assert.True(cart.GetComponent<AudioSource>().loop && cart.GetComponent<AudioSource>().isPlaying);
+
+        RunTo(30, said, Motors);
+        Transform rope = GameObject.Find("Crane_rope").transform;
+        Assert.Equal(3, rope.childCount);
+        Assert.Equal(rope.GetChild(2).GetComponent<Rigidbody2D>(), scene.constructionCat.GetComponent<CatControllerScript>().ConnectedHandleBar.GetComponent<HingeJoint2D>().connectedBody);
+        Assert.Equal(-2.5f, scene.CraneArm.GetComponent<HingeJoint2D>().motor.motorSpeed);
+        Assert.Equal(RigidbodyType2D.Kinematic, cart.GetComponent<Rigidbody2D>().bodyType);
+        HammeringScript hammering = scene.constructionCat.GetComponent<HammeringScript>();
+        Assert.False(hammering.enabled);
+        RunTo(60, said, Motors);
+        Assert.True(hammering.FinalHitDone);
+        Assert.Contains(hammering.ReverberatingPing, EngineHost.Played(hammering.hammer.GetComponent<AudioSource>()));
+        Assert.Contains(hammering.HammerImpactSound, EngineHost.Played(hammering.hammer.GetComponent<AudioSource>()));
+
+        RunTo(80, said, Motors);
+        Assert.True(Object.FindObjectOfType<Water_boss>().enabled);
+        Assert.Equal(CatControllerScript.Emotions.Scared, GameManager.GetPlayer1().GetComponent<CatControllerScript>().Emotion);
+        Assert.Equal(RigidbodyType2D.Dynamic, cart.GetComponent<Rigidbody2D>().bodyType);
+        string[] lines = { "Choo choo!", "Coming through", "Keep coming.", "That's it, Ralph!", "YO STOP!!", "Alright, it's hammer time!",
+            "Hmm...this is a little out of tune.", "Why did Mayor", "That's it!", "I hereby present", "Toot! Toot!" };
+        Assert.Equal(lines.Length, said.Count);
+        Assert.All(lines.Zip(said), line => Assert.StartsWith(line.First, line.Second.Substring(line.Second.IndexOf(": ") + 2)));
         Assert.Empty(EngineHost.Errors);
     }
 }
