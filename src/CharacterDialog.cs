@@ -111,13 +111,15 @@ public class CharacterDialog : MonoBehaviour
 
     public void Speak(string statement, bool autoTalk = true)
     {
-        // Speaking by any route restarts the random speech interval.
+        // Speaking by any route restarts the random speech interval, and the line said answers
+        // the current emotion, so the emotion check in Update does not talk over it.
         timeLastSpoke = Time.time;
 
         List<CatHead> catHeads = new List<CatHead>();
         if (catControllerScript != null)
         {
             dialogScript.SetCatControllerScript(catControllerScript);
+            catEmotion = catControllerScript.Emotion;
         }
         dialogScript.AutoTalk = autoTalk;
         if (catControllerScript != null && catControllerScript.catObject != null

@@ -140,4 +140,40 @@ public static class Scenes
         EngineHost.SetMouse(Vector2.zero, false);
         EngineHost.Frame();
     }
+
+    /// <summary>A level's usual objects: the cat and ball prefabs, the pointer input, a launcher,
+    /// the camera rig and the ScoreCanvas with its speech panel.</summary>
+    public static LauncherController LevelWithLauncher(Vector3 launcherAt, CatObject look = null)
+    {
+        GameObject cat = Level.CatPrefab(look ?? Talker());
+        cat.AddComponent<CharacterDialog>().RandomStatements = new List<string>();
+        Level.Controller(Level.BallPrefab(cat), cat);
+        LauncherController launcher = Level.Launcher(launcherAt);
+        Level.CameraHolder(GameManager.getDescendant(launcher.gameObject, "Handlebar"));
+        DialogPanel(Level.ScoreCanvas().gameObject);
+        return launcher;
+    }
+
+    /// <summary>An image that fades (a panel or the black canvas over the scene).</summary>
+    public static FadeImageScript Fader(string name, bool fadeIn)
+    {
+        GameObject image = new GameObject(name);
+        image.AddComponent<RectTransform>();
+        image.AddComponent<Image>().color = new Color(0, 0, 0, 0);
+        FadeImageScript fade = image.AddComponent<FadeImageScript>();
+        fade.FadeIn = fadeIn;
+        return fade;
+    }
+
+    /// <summary>The intro's world panel: an image fading in with its stage text, hidden until
+    /// shown.</summary>
+    public static GameObject WorldPanel()
+    {
+        FadeImageScript panel = Fader("WorldPanel", true);
+        GameObject text = Level.Child(panel.gameObject, "StagePanelText");
+        text.AddComponent<TextMeshProUGUI>();
+        text.AddComponent<FadeUITextScript>().FadeIn = true;
+        panel.gameObject.SetActive(false);
+        return panel.gameObject;
+    }
 }
