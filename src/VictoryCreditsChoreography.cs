@@ -88,9 +88,13 @@ public class VictoryCreditsChoreography : MonoBehaviour
     void Update()
     {
         // Re-attaches the cat whenever DialogScript has none, such as when the player appears
-        // after Start.
+        // after Start; until one exists there is no one to speak the credits.
         if (dialogScript.GetCatControllerScript() == null)
         {
+            if (GameManager.GetPlayer1() == null)
+            {
+                return;
+            }
             dialogScript.SetCatControllerScript(GameManager.GetPlayer1().GetComponent<CatControllerScript>());
             dialogScript.AutoTalk = true;
         }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using ScoreServer;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -10,6 +12,20 @@ using UnityEngine.UI;
 /// </summary>
 public static class Scenes
 {
+    static InMemoryScoreServer server;
+
+    /// <summary>Scenes that post a score reach the score server stand-in on 127.0.0.1, unless the
+    /// run already points the game at one.</summary>
+    [ModuleInitializer]
+    internal static void PointAtScoreServer()
+    {
+        if (Environment.GetEnvironmentVariable("SCORE_SERVER_URL") == null)
+        {
+            server = InMemoryScoreServer.Start();
+            Environment.SetEnvironmentVariable("SCORE_SERVER_URL", server.Url);
+        }
+    }
+
     /// <summary>A cat with a face for each mouth shape too, named for it ("Vowel", "Th", ...).</summary>
     public static CatObject Talker(bool isPlayer1 = true)
     {
@@ -143,7 +159,7 @@ public static class Scenes
 
     /// <summary>A level's usual objects: the cat and ball prefabs, the pointer input, a launcher,
     /// the camera rig and the ScoreCanvas with its speech panel.</summary>
-    public static LauncherController LevelWithLauncher(Vector3 launcherAt, CatObject look = null)
+    public static LauncherController LevelWithLauncher(Vector3 launcherAt = default(Vector3), CatObject look = null)
     {
         GameObject cat = Level.CatPrefab(look ?? Talker());
         cat.AddComponent<CharacterDialog>().RandomStatements = new List<string>();
@@ -175,5 +191,34 @@ public static class Scenes
         text.AddComponent<FadeUITextScript>().FadeIn = true;
         panel.gameObject.SetActive(false);
         return panel.gameObject;
+    }
+
+    /// <summary>A computer cat hanging from its own bar, thought for by PlayerControllerScript.</summary>
+    public static CatControllerScript ComputerCat(Vector3 position, PlayerControllerScript.AICats kind)
+    {
+        CatControllerScript cat = Cat(position, Talker(false));
+        cat.GetComponent<PlayerControllerScript>().AICat = kind;
+        return cat;
+    }
+
+    /// <summary>Where computer cats speak: the DialogCanvas's Text and the upper-left camera.</summary>
+    public static Text SpeechCanvas()
+    {
+        GameObject canvas = new GameObject("DialogCanvas");
+        canvas.AddComponent<Canvas>();
+        GameObject camera = new GameObject("UpperLeftCamera");
+        camera.tag = "UpperLeftCamera";
+        FollowPlayer follow = camera.AddComponent<FollowPlayer>();
+        follow.theCam = camera.AddComponent<Camera>();
+        follow.objectToFollow = canvas;
+        return Ui<Text>(canvas, "Text");
+    }
+
+    public static void Move(CatControllerScript cat, Vector2 velocity)
+    {
+        foreach (Rigidbody2D body in cat.GetComponentsInChildren<Rigidbody2D>())
+        {
+            body.velocity = velocity;
+        }
     }
 }
