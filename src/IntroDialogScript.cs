@@ -61,15 +61,15 @@ public class IntroDialogScript : MonoBehaviour
    // Update is called once per frame
    void Update()
    {
-      // No line is said while there is no player 1 (the cat is flying as a ball).
-      if (GameManager.GetPlayer1() == null || dialogPanel == null)
-         return;
+      // Only the first following if is governed by this condition; the panel check below always
+      // runs.
+      if (GameManager.GetPlayer1() != null && dialogPanel != null)
 
-      if (dialogScript.GetCatControllerScript() == null)
-      {
-         dialogScript.SetCatControllerScript(GameManager.GetPlayer1().GetComponent<CatControllerScript>());
-         dialogScript.AutoTalk = true;
-      }
+         if (dialogScript.GetCatControllerScript() == null)
+         {
+            dialogScript.SetCatControllerScript(GameManager.GetPlayer1().GetComponent<CatControllerScript>());
+            dialogScript.AutoTalk = true;
+         }
 
       // A new line is shown when the panel closes, or at once the first frame after the explosion,
       // which sets the rest time to zero.
@@ -98,7 +98,12 @@ public class IntroDialogScript : MonoBehaviour
          {
             statementIndex = 0;
          }
-         dialogScript.SetCatControllerScript(GameManager.GetPlayer1().GetComponent<CatControllerScript>());
+         // While the cat flies as a ball there is no player 1; the line is then said by the cat
+         // the panel already has.
+         if (GameManager.GetPlayer1() != null)
+         {
+            dialogScript.SetCatControllerScript(GameManager.GetPlayer1().GetComponent<CatControllerScript>());
+         }
          dialogScript.AutoTalk = true;
          dialogScript.statementStartTime = Time.time;
          dialogScript.DoUpdate();

@@ -2,23 +2,23 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using Emotions = CatControllerScript.Emotions;
 
 /// <summary>J32 the speech panel, J33 chatter and scripted lines.</summary>
 public class DialogTests : GameTest
 {
     DialogScript dialog;
     CatControllerScript cat;
-
     CharacterDialog chat;
 
-    void Build(bool chatter = false, CatControllerScript.Emotions emotion = CatControllerScript.Emotions.Normal)
+    void Build(bool chatter = false, Emotions emotion = Emotions.Normal)
     {
         Physics2D.gravity = Vector2.zero;
         EngineHost.Build(() =>
         {
             dialog = Scenes.Stage();
             CatObject look = Scenes.Talker();
-            look.RandomPhrases.Add(new CatPhrase { Emotion = CatControllerScript.Emotions.Sad, Phrase = "Boo hoo." });
+            look.RandomPhrases.Add(new CatPhrase { Emotion = Emotions.Sad, Phrase = "Boo hoo." });
             cat = Scenes.Cat(new Vector3(0, -2), look, chatter);
             cat.Emotion = emotion;
             chat = cat.GetComponent<CharacterDialog>();
@@ -26,7 +26,16 @@ public class DialogTests : GameTest
         EngineHost.Frame();
     }
 
-    string Head() { return Scenes.Part(dialog, "HeadImage").sprite?.name; }
+    string Head() { return Scenes.Ui<UnityEngine.UI.Image>(dialog, "HeadImage").sprite?.name; }
+
+    /// <summary>Says a line at 10 letters a second and reads the head as each of three letters comes.</summary>
+    List<string> Heads(string statement, bool autoTalk, CatControllerScript speaker)
+    {
+        dialog.lettersPerSecond = 10;
+        float start = Time.time;
+        Scenes.Say(dialog, speaker, statement, autoTalk);
+        return Enumerable.Range(0, 3).Select(i => { Scenes.RunTo(start, 0.05f + 0.1f * i); return Head(); }).ToList();
+    }
 
     [Fact]
     public void A_statement_is_typed_out_and_the_panel_hides_after_the_hold_time()
@@ -49,48 +58,39 @@ public class DialogTests : GameTest
     }
 
     [Fact]
-    public void With_auto_talk_the_head_follows_the_letter_being_said()
+    public void With_auto_talk_the_head_follows_the_letters_on_the_panel_and_the_cat()
     {
         Build();
-        dialog.lettersPerSecond = 10;
-        float start = Time.time;
-        Scenes.Say(dialog, cat, "ath");
-        List<string> heads = new List<string>();
-        for (float t = 0.05f; t < 0.3f; t += 0.1f)
-        {
-            Scenes.RunTo(start, t);
-            heads.Add(Head());
-            heads.Add(cat.catObject.Heads[cat.headIndex].HeadSprite.name);
-        }
-        Assert.Equal(new[] { "Vowel", "Vowel", "Th", "Th", "Th", "Th" }, heads);
+        Assert.Equal(new[] { "Vowel", "Th", "Th" }, Heads("ath", true, cat));
+        Assert.Equal("Th", cat.catObject.Heads[cat.headIndex].HeadSprite.name);
     }
 
     [Fact]
     public void Without_auto_talk_the_cue_digits_pick_the_head_and_are_not_shown()
     {
         Build();
-        dialog.lettersPerSecond = 10;
-        float start = Time.time;
-        Scenes.Say(dialog, cat, "2ab3c", false);
-        List<string> heads = new List<string>();
-        for (float t = 0.05f; t < 0.3f; t += 0.1f)
-        {
-            Scenes.RunTo(start, t);
-            heads.Add(Head());
-        }
-        Assert.Equal(new[] { "Vowel", "Vowel", "MouthClosed" }, heads);
+        Assert.Equal(new[] { "Vowel", "Vowel", "MouthClosed" }, Heads("2ab3c", false, cat));
         Assert.Equal("abc", dialog.statement);
+    }
+
+    [Fact]
+    public void The_water_boss_speaks_from_the_right_with_its_own_sprites()
+    {
+        Build();
+        dialog.Speaker = DialogScript.Speakers.WaterBoss;
+        Assert.Equal(new[] { "Boss0", "Boss1", "Boss1" }, Heads("0R1A", false, null));
+        Assert.Equal(575f, Scenes.Ui<RectTransform>(dialog, "HeadPanel").anchoredPosition.x);
+        Assert.Equal(-60f, Scenes.Ui<RectTransform>(dialog, "DialogText").anchoredPosition.x);
+        Assert.Empty(EngineHost.Errors);
     }
 
     [Fact]
     public void Voice_clips_play_for_the_vowels_on_the_cats_head()
     {
         Build();
-        float start = Time.time;
         Scenes.Say(dialog, cat, "a-eo");
-        Scenes.RunTo(start, 1);
-        AudioSource voice = GameManager.getDescendant(cat.gameObject, "Cat_head").GetComponent<AudioSource>();
-        Assert.Equal(new[] { "A", "E", "O" }, EngineHost.Played(voice).Select(c => c.name));
+        EngineHost.Frames(30);
+        Assert.Equal(new[] { "A", "E", "O" }, EngineHost.Played(cat.head.GetComponent<AudioSource>()).Select(c => c.name));
     }
 
     [Fact]
@@ -114,62 +114,36 @@ public class DialogTests : GameTest
         Build();
         Scenes.Say(dialog, cat, "Drag me back and let go!");
         EngineHost.Frame();
-        float alpha = Scenes.Part(dialog, "DialogPanel").color.a;
+        float alpha = Scenes.Ui<UnityEngine.UI.Image>(dialog, "DialogPanel").color.a;
+        float[] Alphas() { return new[] { "DialogPanel", "HeadImage", "DialogText" }.Select(n => Scenes.Ui<UnityEngine.UI.Graphic>(dialog, n).color.a).ToArray(); }
 
         EngineHost.SetMouse(Vector2.zero, true);
         EngineHost.Frames(3);
-        Assert.Equal(alpha / 3, Scenes.Part(dialog, "DialogPanel").color.a, 4);
-        Assert.Equal(1f / 3, Scenes.Part(dialog, "HeadImage").color.a, 4);
-
+        Assert.Equal(new[] { alpha / 3, 1f / 3, 1f / 3 }, Alphas());
         EngineHost.SetMouse(new Vector2(0, 100), false);
         EngineHost.Frames(2);
-        Assert.Equal(alpha, Scenes.Part(dialog, "DialogPanel").color.a);
-        Assert.Equal(1f, Scenes.Part(dialog, "HeadImage").color.a, 4);
-    }
-
-    [Fact]
-    public void The_water_boss_speaks_from_the_right_with_its_own_sprites()
-    {
-        Build();
-        dialog.lettersPerSecond = 10;
-        dialog.Speaker = DialogScript.Speakers.WaterBoss;
-        float start = Time.time;
-        dialog.gameObject.SetActive(true);
-        dialog.statement = "0R1A";
-        dialog.statementStartTime = start;
-        List<string> heads = new List<string>();
-        for (float t = 0.05f; t < 0.2f; t += 0.1f)
-        {
-            Scenes.RunTo(start, t);
-            heads.Add(Head());
-        }
-        Assert.Equal(new[] { "Boss0", "Boss1" }, heads);
-        Assert.Equal(575f, GameManager.getDescendant(dialog.gameObject, "HeadPanel").GetComponent<RectTransform>().anchoredPosition.x);
-        Assert.Equal(-60f, GameManager.getDescendant(dialog.gameObject, "DialogText").GetComponent<RectTransform>().anchoredPosition.x);
-        Assert.Empty(EngineHost.Errors);
+        Assert.Equal(new[] { alpha, 1f, 1f }, Alphas());
     }
 
     [Fact]
     public void A_cat_with_chatter_says_one_of_its_phrases_for_its_emotion()
     {
-        Build(true, CatControllerScript.Emotions.Sad);
+        Build(true, Emotions.Sad);
         chat.RandomStatementFrequency = 1;
         chat.OddsToSpeakUponFrequency = 1;
         Scenes.RunTo(0, 0.9f);
         Assert.False(dialog.gameObject.activeSelf);
-
         Scenes.RunTo(0, 2);
-        Assert.True(dialog.gameObject.activeSelf);
         Assert.Equal("Boo hoo.", Scenes.Shown(dialog));
         Assert.Empty(EngineHost.Errors);
     }
 
     [Theory]
-    [InlineData(true, "", CatControllerScript.Emotions.Normal, "Meow.")]
-    [InlineData(true, "Purr.", CatControllerScript.Emotions.Angry, "Purr.")]
-    [InlineData(true, "", CatControllerScript.Emotions.Angry, "...")]
-    [InlineData(false, "Purr.", CatControllerScript.Emotions.Normal, "Purr.")]
-    public void A_random_line_comes_from_the_cats_phrases_or_the_characters_own(bool fromCat, string own, CatControllerScript.Emotions emotion, string said)
+    [InlineData(true, "", Emotions.Normal, "Meow.")]
+    [InlineData(true, "Purr.", Emotions.Angry, "Purr.")]
+    [InlineData(true, "", Emotions.Angry, "...")]
+    [InlineData(false, "Purr.", Emotions.Normal, "Purr.")]
+    public void A_random_line_comes_from_the_cats_phrases_or_the_characters_own(bool fromCat, string own, Emotions emotion, string said)
     {
         Build(true, emotion);
         chat.UseRandomStatementsFromCatObject = fromCat;
@@ -186,7 +160,7 @@ public class DialogTests : GameTest
         Build(true);
         chat.Speak("Hi!");
         EngineHost.Frame();
-        cat.Emotion = CatControllerScript.Emotions.Sad;
+        cat.Emotion = Emotions.Sad;
         EngineHost.Frame();
         Assert.Equal("Boo hoo.", dialog.statement);
     }

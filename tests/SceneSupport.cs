@@ -14,8 +14,8 @@ public static class Scenes
 {
     static InMemoryScoreServer server;
 
-    /// <summary>Scenes that post a score reach the score server stand-in on 127.0.0.1, unless the
-    /// run already points the game at one.</summary>
+    /// <summary>Scenes that post a score reach the score server stand-in, unless the run already
+    /// points the game at one.</summary>
     [ModuleInitializer]
     internal static void PointAtScoreServer()
     {
@@ -52,8 +52,8 @@ public static class Scenes
         return bar;
     }
 
-    /// <summary>A cat in the scene (the cat prefab's copy), optionally with chatter; it hangs from
-    /// a bar of its own, as a cat that is not flying does.</summary>
+    /// <summary>A cat in the scene (the cat prefab's copy), optionally with chatter, hanging from
+    /// a bar of its own unless it is flying.</summary>
     public static CatControllerScript Cat(Vector3 position, CatObject look = null, bool chatter = false, bool hang = true)
     {
         GameObject cat = UnityEngine.Object.Instantiate(Level.CatPrefab(look ?? Talker()), position, Quaternion.identity);
@@ -66,6 +66,14 @@ public static class Scenes
             Bar("Perch", position + new Vector3(0, 1)).GetComponent<HandleBarCollision>().ForceConnectCat(cat);
         }
         return cat.GetComponent<CatControllerScript>();
+    }
+
+    /// <summary>A computer cat, thought for by its PlayerControllerScript.</summary>
+    public static CatControllerScript ComputerCat(Vector3 position, PlayerControllerScript.AICats kind)
+    {
+        CatControllerScript cat = Cat(position, Talker(false));
+        cat.GetComponent<PlayerControllerScript>().AICat = kind;
+        return cat;
     }
 
     static T Ui<T>(GameObject parent, string name) where T : Component
@@ -95,25 +103,60 @@ public static class Scenes
         return dialog;
     }
 
-    public static GameObject MainCamera()
+    /// <summary>What a dialog scene holds at least: the pointer input, a camera and the
+    /// ScoreCanvas with its speech panel.</summary>
+    public static DialogScript Stage()
     {
+        new GameObject("FlingyCatsController").AddComponent<FlingyCatsController>();
         GameObject camera = new GameObject("Main Camera");
         camera.tag = "MainCamera";
         camera.transform.position = new Vector3(0, 0, -10);
         camera.AddComponent<Camera>();
-        return camera;
-    }
-
-    /// <summary>What every dialog scene holds: the pointer input, a camera and the ScoreCanvas
-    /// with its speech panel.</summary>
-    public static DialogScript Stage()
-    {
-        new GameObject("FlingyCatsController").AddComponent<FlingyCatsController>();
-        MainCamera();
         GameObject canvas = new GameObject("ScoreCanvas");
-        canvas.AddComponent<RectTransform>();
         canvas.AddComponent<AudioSource>();
         return DialogPanel(canvas);
+    }
+
+    /// <summary>A level's objects: the cat (with chatter) and ball prefabs, the pointer input, a
+    /// launcher, the camera rig and the ScoreCanvas with its speech panel.</summary>
+    public static LauncherController LevelWithLauncher()
+    {
+        GameObject cat = Level.CatPrefab(Talker());
+        cat.AddComponent<CharacterDialog>().RandomStatements = new List<string>();
+        Level.Controller(Level.BallPrefab(cat), cat);
+        LauncherController launcher = Level.Launcher(Vector3.zero);
+        Level.CameraHolder(GameManager.getDescendant(launcher.gameObject, "Handlebar"));
+        DialogPanel(Level.ScoreCanvas().gameObject);
+        return launcher;
+    }
+
+    /// <summary>An image that fades: a black canvas over the scene, or the intro's world panel
+    /// (hidden, fading in, with its stage text).</summary>
+    public static GameObject Fader(string name, bool worldPanel = false)
+    {
+        GameObject image = new GameObject(name);
+        image.AddComponent<Image>().color = new Color(0, 0, 0, 0);
+        image.AddComponent<FadeImageScript>().FadeIn = worldPanel;
+        if (worldPanel)
+        {
+            GameObject text = Level.Child(image, "StagePanelText");
+            text.AddComponent<TextMeshProUGUI>();
+            text.AddComponent<FadeUITextScript>().FadeIn = true;
+            image.SetActive(false);
+        }
+        return image;
+    }
+
+    /// <summary>Where computer cats speak: the DialogCanvas's Text and the upper-left camera.</summary>
+    public static Text SpeechCanvas()
+    {
+        GameObject canvas = new GameObject("DialogCanvas");
+        GameObject camera = new GameObject("UpperLeftCamera");
+        camera.tag = "UpperLeftCamera";
+        FollowPlayer follow = camera.AddComponent<FollowPlayer>();
+        follow.theCam = camera.AddComponent<Camera>();
+        follow.objectToFollow = canvas;
+        return Ui<Text>(canvas, "Text");
     }
 
     /// <summary>Says a line the way the choreographies do.</summary>
@@ -130,15 +173,12 @@ public static class Scenes
         dialog.DoUpdate();
     }
 
-    public static string Shown(DialogScript dialog)
+    public static T Ui<T>(DialogScript dialog, string name) where T : Component
     {
-        return GameManager.getDescendant(dialog.gameObject, "DialogText").GetComponent<TextMeshProUGUI>().text;
+        return GameManager.getDescendant(dialog.gameObject, name).GetComponent<T>();
     }
 
-    public static Image Part(DialogScript dialog, string name)
-    {
-        return GameManager.getDescendant(dialog.gameObject, name).GetComponent<Image>();
-    }
+    public static string Shown(DialogScript dialog) { return Ui<TextMeshProUGUI>(dialog, "DialogText").text; }
 
     /// <summary>Frames until the given seconds have passed since the time given.</summary>
     public static void RunTo(float since, float seconds)
@@ -157,63 +197,6 @@ public static class Scenes
         EngineHost.Frame();
     }
 
-    /// <summary>A level's usual objects: the cat and ball prefabs, the pointer input, a launcher,
-    /// the camera rig and the ScoreCanvas with its speech panel.</summary>
-    public static LauncherController LevelWithLauncher(Vector3 launcherAt = default(Vector3), CatObject look = null)
-    {
-        GameObject cat = Level.CatPrefab(look ?? Talker());
-        cat.AddComponent<CharacterDialog>().RandomStatements = new List<string>();
-        Level.Controller(Level.BallPrefab(cat), cat);
-        LauncherController launcher = Level.Launcher(launcherAt);
-        Level.CameraHolder(GameManager.getDescendant(launcher.gameObject, "Handlebar"));
-        DialogPanel(Level.ScoreCanvas().gameObject);
-        return launcher;
-    }
-
-    /// <summary>An image that fades (a panel or the black canvas over the scene).</summary>
-    public static FadeImageScript Fader(string name, bool fadeIn)
-    {
-        GameObject image = new GameObject(name);
-        image.AddComponent<RectTransform>();
-        image.AddComponent<Image>().color = new Color(0, 0, 0, 0);
-        FadeImageScript fade = image.AddComponent<FadeImageScript>();
-        fade.FadeIn = fadeIn;
-        return fade;
-    }
-
-    /// <summary>The intro's world panel: an image fading in with its stage text, hidden until
-    /// shown.</summary>
-    public static GameObject WorldPanel()
-    {
-        FadeImageScript panel = Fader("WorldPanel", true);
-        GameObject text = Level.Child(panel.gameObject, "StagePanelText");
-        text.AddComponent<TextMeshProUGUI>();
-        text.AddComponent<FadeUITextScript>().FadeIn = true;
-        panel.gameObject.SetActive(false);
-        return panel.gameObject;
-    }
-
-    /// <summary>A computer cat hanging from its own bar, thought for by PlayerControllerScript.</summary>
-    public static CatControllerScript ComputerCat(Vector3 position, PlayerControllerScript.AICats kind)
-    {
-        CatControllerScript cat = Cat(position, Talker(false));
-        cat.GetComponent<PlayerControllerScript>().AICat = kind;
-        return cat;
-    }
-
-    /// <summary>Where computer cats speak: the DialogCanvas's Text and the upper-left camera.</summary>
-    public static Text SpeechCanvas()
-    {
-        GameObject canvas = new GameObject("DialogCanvas");
-        canvas.AddComponent<Canvas>();
-        GameObject camera = new GameObject("UpperLeftCamera");
-        camera.tag = "UpperLeftCamera";
-        FollowPlayer follow = camera.AddComponent<FollowPlayer>();
-        follow.theCam = camera.AddComponent<Camera>();
-        follow.objectToFollow = canvas;
-        return Ui<Text>(canvas, "Text");
-    }
-
     public static void Move(CatControllerScript cat, Vector2 velocity)
     {
         foreach (Rigidbody2D body in cat.GetComponentsInChildren<Rigidbody2D>())
@@ -221,4 +204,6 @@ public static class Scenes
             body.velocity = velocity;
         }
     }
+
+    public static Collider2D Body(CatControllerScript cat) { return GameManager.getDescendant(cat.gameObject, "Cat_body").GetComponent<Collider2D>(); }
 }

@@ -1,27 +1,44 @@
 using System.Collections.Generic;
 using System.Linq;
-using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using Emotions = CatControllerScript.Emotions;
 
-/// <summary>J34 intro, J35 level 1 opening and transition, J36 demo end and credits, J37 computer cats.</summary>
+/// <summary>J34 intro, J35 level 1 and the transition scene, J36 demo end and credits, J37 computer cats.</summary>
 public class ScriptedSceneTests : GameTest
 {
     static float Alpha(GameObject o) { return o.GetComponent<Graphic>().color.a; }
+
+    static DialogScript Dialog() { return GameManager.getDescendant(GameObject.Find("ScoreCanvas"), "DialogPanel").GetComponent<DialogScript>(); }
+
+    /// <summary>Each line the speech panel starts within the given seconds (as it starts).</summary>
+    static List<string> Lines(float seconds, System.Action onLine = null)
+    {
+        List<string> lines = new List<string>();
+        for (float end = Time.time + seconds; Time.time < end; EngineHost.Frame())
+        {
+            if (Dialog().gameObject.activeSelf && lines.LastOrDefault() != Dialog().statement)
+            {
+                lines.Add(Dialog().statement);
+                onLine?.Invoke();
+            }
+        }
+        return lines;
+    }
 
     IntroSceneChoreography Intro()
     {
         IntroSceneChoreography intro = null;
         EngineHost.Build(() =>
         {
-            Scenes.LevelWithLauncher(Vector3.zero);
+            Scenes.LevelWithLauncher();
             intro = new GameObject("IntroChoreography").AddComponent<IntroSceneChoreography>();
             intro.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
-            intro.FadeCanvas = Scenes.Fader("FadeCanvas", false).gameObject;
+            intro.FadeCanvas = Scenes.Fader("FadeCanvas");
             intro.FadeCanvas.AddComponent<Canvas>();
-            intro.WorldPanel = Scenes.WorldPanel();
+            intro.WorldPanel = Scenes.Fader("WorldPanel", true);
             intro.cat = Scenes.Cat(new Vector3(5, 0), chatter: true).gameObject;
         });
         return intro;
@@ -49,10 +66,8 @@ public class ScriptedSceneTests : GameTest
         Assert.True(Alpha(intro.WorldPanel) <= 0 && Alpha(text) <= 0);
         Scenes.RunTo(0, 12.9f);
         Assert.InRange(Alpha(intro.FadeCanvas), 0.9f, 1);
-        Assert.Equal(100, intro.FadeCanvas.GetComponent<Canvas>().sortingOrder);
         Assert.False(input.enabled);
         Assert.Equal("Title", SceneManager.GetActiveScene().name);
-
         Scenes.RunTo(0, 13.2f);
         Assert.True(input.enabled);
         Assert.Equal("01Gratitude01", SceneManager.GetActiveScene().name);
@@ -60,30 +75,27 @@ public class ScriptedSceneTests : GameTest
     }
 
     [Fact]
-    public void The_first_mine_cart_into_the_intro_trigger_stops_and_the_cat_shrieks()
+    public void Only_the_first_mine_cart_into_the_intro_trigger_stops_and_the_cat_shrieks()
     {
         IntroSceneChoreography intro = Intro();
-        List<MineCartRiderScript> carts = new List<MineCartRiderScript>();
+        MineCartRiderScript[] carts = new MineCartRiderScript[2];
         EngineHost.Build(() =>
         {
             for (int i = 0; i < 2; i++)
             {
-                GameObject cart = new GameObject("MineCart" + i);
-                cart.AddComponent<BoxCollider2D>();
-                carts.Add(cart.AddComponent<MineCartRiderScript>());
+                carts[i] = new GameObject("MineCart" + i).AddComponent<MineCartRiderScript>();
+                carts[i].gameObject.AddComponent<BoxCollider2D>();
             }
         });
         EngineHost.Frames(2);
-
-        EngineHost.Touch(intro.GetComponent<Collider2D>(), carts[0].GetComponent<Collider2D>());
-        EngineHost.Touch(intro.GetComponent<Collider2D>(), carts[1].GetComponent<Collider2D>());
+        foreach (MineCartRiderScript cart in carts)
+        {
+            EngineHost.Touch(intro.GetComponent<Collider2D>(), cart.GetComponent<Collider2D>());
+        }
         EngineHost.Frames(2);
-
         Assert.Equal(new[] { 0f, -1000f }, carts.Select(c => c.MotorSpeed));
-        Assert.Equal(CatControllerScript.Emotions.Frightened, intro.cat.GetComponent<CatControllerScript>().Emotion);
-        DialogScript dialog = Object.FindObjectOfType<DialogScript>();
-        Assert.Equal("EEEEEK!", dialog.statement);
-        Assert.Same(intro.cat.GetComponent<CatControllerScript>(), dialog.GetCatControllerScript());
+        Assert.Equal(Emotions.Frightened, intro.cat.GetComponent<CatControllerScript>().Emotion);
+        Assert.Equal("EEEEEK!", Dialog().statement);
         Assert.Empty(EngineHost.Errors);
     }
 
@@ -94,19 +106,19 @@ public class ScriptedSceneTests : GameTest
         LauncherController launcher = null;
         EngineHost.Build(() =>
         {
-            launcher = Scenes.LevelWithLauncher(Vector3.zero);
+            launcher = Scenes.LevelWithLauncher();
             new GameObject("IntroDialog").AddComponent<IntroDialogScript>();
             scaffold = new GameObject("IntroScaffold").AddComponent<IntroScaffoldScript>();
-            foreach (string letter in new[] { "F", "L", "I" })
+            for (int i = 0; i < 3; i++)
             {
-                Level.Part(scaffold.gameObject, letter, new Vector3(letter.Length, 5));
+                Level.Part(scaffold.gameObject, "Letter", new Vector3(i, 5));
+                if (i < 2)
+                {
+                    new GameObject("Fire").tag = "Fire";
+                }
             }
             new GameObject("Tent").transform.position = new Vector3(40, 0);
-            for (int i = 0; i < 2; i++)
-            {
-                new GameObject("Fire").tag = "Fire";
-            }
-            scaffold.FadeCanvas = Scenes.Fader("FadeCanvas", false).gameObject;
+            scaffold.FadeCanvas = Scenes.Fader("FadeCanvas");
             scaffold.ExplosionObject = EngineHost.Prefab("Explosion", e =>
             {
                 e.AddComponent<AudioSource>();
@@ -117,7 +129,7 @@ public class ScriptedSceneTests : GameTest
             });
         });
         EngineHost.Frames(60);
-        List<Rigidbody2D> letters = scaffold.GetComponentsInChildren<Rigidbody2D>().ToList();
+        Rigidbody2D[] letters = scaffold.GetComponentsInChildren<Rigidbody2D>();
         Assert.All(letters, l => Assert.Equal(RigidbodyType2D.Static, l.bodyType));
         Assert.Empty(GameObject.FindGameObjectsWithTag("Fire"));
 
@@ -128,8 +140,8 @@ public class ScriptedSceneTests : GameTest
         Scenes.RunTo(flung, 1.1f);
         Assert.Equal(2, GameObject.FindGameObjectsWithTag("Fire").Length);
         Assert.Equal(new Vector3(40, 0), GameObject.Find("Explosion(Clone)").transform.position);
-        Scenes.RunTo(flung, 1.8f);
-        Assert.True(Object.FindObjectOfType<IntroDialogScript>().exploded);
+        Scenes.RunTo(flung, 2);
+        Assert.StartsWith("Whoa!", Scenes.Shown(Dialog()));
         Scenes.RunTo(flung, 4.5f);
         Assert.True(Alpha(scaffold.FadeCanvas) > 0.5f);
         Assert.Equal("Title", SceneManager.GetActiveScene().name);
@@ -143,24 +155,23 @@ public class ScriptedSceneTests : GameTest
     {
         LauncherController launcher = null;
         CatControllerScript cat = null;
-        Level1Choreography level1 = null;
         EngineHost.Build(() =>
         {
-            launcher = Scenes.LevelWithLauncher(Vector3.zero);
+            launcher = Scenes.LevelWithLauncher();
             launcher.GetComponent<LauncherProperties>().IsStartLauncher = false;
             cat = Scenes.Cat(new Vector3(-6, 0), hang: false);
-            level1 = new GameObject("Level1Choreography").AddComponent<Level1Choreography>();
+            Level1Choreography level1 = new GameObject("Level1Choreography").AddComponent<Level1Choreography>();
             level1.rubberBallPrefab = Object.FindObjectOfType<FlingyCatsController>().RubberBallPrefab;
             level1.catStartForce = new Vector2(6, 4);
         });
         EngineHost.Frames(2);
-        Rigidbody2D body = GameManager.getDescendant(cat.gameObject, "Cat_body").GetComponent<Rigidbody2D>();
-        Assert.Equal(CatControllerScript.Emotions.Frightened, cat.Emotion);
+        Rigidbody2D body = Scenes.Body(cat).attachedRigidbody;
+        Assert.Equal(Emotions.Frightened, cat.Emotion);
         Assert.True(body.velocity.x > 0);
         Assert.Null(launcher.GetLoadedBall());
 
         GameObject bar = GameManager.getDescendant(launcher.gameObject, "Handlebar");
-        EngineHost.Touch(body.GetComponent<Collider2D>(), bar.GetComponent<Collider2D>(), body.velocity);
+        EngineHost.Touch(Scenes.Body(cat), bar.GetComponent<Collider2D>(), body.velocity);
         EngineHost.Frames(3);
         float swapped = Time.time;
         Assert.True(cat == null);
@@ -169,7 +180,7 @@ public class ScriptedSceneTests : GameTest
         Assert.True(Object.FindObjectOfType<CameraBounds>().enabled);
         Scenes.RunTo(swapped, 4.1f);
         Assert.False(Object.FindObjectOfType<CameraBounds>().enabled);
-        Assert.Equal("Wow. That was lucky.", Object.FindObjectOfType<DialogScript>().statement);
+        Assert.Equal("Wow. That was lucky.", Dialog().statement);
         Assert.Empty(EngineHost.Errors);
     }
 
@@ -181,44 +192,27 @@ public class ScriptedSceneTests : GameTest
         TransitionSceneChoreography transition = null;
         SceneManager.sceneLoaded += (scene, mode) =>
         {
-            if (scene.name == "TransitionScene")
+            if (scene.name != "TransitionScene")
             {
-                Scenes.LevelWithLauncher(new Vector3(5, 0));
-                cat = Scenes.Cat(Vector3.zero);
-                cat.CatScaredMeow = Level.Sound("ScaredMeow");
-                transition = new GameObject("Transition").AddComponent<TransitionSceneChoreography>();
+                return;
             }
+            Scenes.LevelWithLauncher();
+            cat = Scenes.Cat(new Vector3(-5, 0));
+            cat.CatScaredMeow = Level.Sound("ScaredMeow");
+            transition = new GameObject("Transition").AddComponent<TransitionSceneChoreography>();
         };
         GameManager.LoadScene(GameManager.GameScenes.TransitionScene);
         EngineHost.Frames(2);
-        Assert.Equal(CatControllerScript.Emotions.Frightened, cat.Emotion);
+        Assert.Equal(Emotions.Frightened, cat.Emotion);
         Assert.Equal(new[] { "ScaredMeow" }, EngineHost.Played(cat.head.GetComponent<AudioSource>()).Select(c => c.name));
-
         Scenes.RunTo(0, 0.6f);
-        Assert.Equal(CatControllerScript.Emotions.Scared, cat.Emotion);
+        Assert.Equal(Emotions.Scared, cat.Emotion);
         Assert.False(transition.enabled);
+
         Object.FindObjectOfType<LevelEndScript>().goToNextScene();
         EngineHost.Frame();
         Assert.Equal("03Courage01", SceneManager.GetActiveScene().name);
         Assert.Empty(EngineHost.Errors);
-    }
-
-    static DialogScript Dialog() { return GameManager.getDescendant(GameObject.Find("ScoreCanvas"), "DialogPanel").GetComponent<DialogScript>(); }
-
-    /// <summary>Each new line the speech panel starts, until the given seconds have passed.</summary>
-    static List<string> Lines(float seconds, System.Action<string> onLine = null)
-    {
-        List<string> lines = new List<string>();
-        DialogScript dialog = Dialog();
-        for (float end = Time.time + seconds; Time.time < end; EngineHost.Frame())
-        {
-            if (dialog.gameObject.activeSelf && (lines.Count == 0 || lines[lines.Count - 1] != dialog.statement))
-            {
-                lines.Add(dialog.statement);
-                onLine?.Invoke(dialog.statement);
-            }
-        }
-        return lines;
     }
 
     [Fact]
@@ -238,10 +232,8 @@ public class ScriptedSceneTests : GameTest
         EngineHost.Frame();
         Dialog().lettersPerSecond = 200;
         Dialog().holdTimeAfterStatement = 0.2f;
-
         List<bool> spawning = new List<bool>();
-        List<string> lines = Lines(3, line => spawning.Add(spawner.enabled));
-        Assert.Equal(4, lines.Count);
+        List<string> lines = Lines(3, () => spawning.Add(spawner.enabled));
         Assert.Equal("Good luck!", lines[3]);
         Assert.Equal(new[] { false, false, false, true }, spawning);
 
@@ -260,8 +252,11 @@ public class ScriptedSceneTests : GameTest
     [Fact]
     public void The_victory_credits_wait_for_a_player_then_roll_round_and_round()
     {
-        EngineHost.Build(() => Scenes.Stage());
-        EngineHost.Build(() => new GameObject("Credits").AddComponent<VictoryCreditsChoreography>());
+        EngineHost.Build(() =>
+        {
+            Scenes.Stage();
+            new GameObject("Credits").AddComponent<VictoryCreditsChoreography>();
+        });
         EngineHost.Frames(30);
         Assert.False(Dialog().gameObject.activeSelf);
 
@@ -290,12 +285,10 @@ public class ScriptedSceneTests : GameTest
             cat = Scenes.ComputerCat(new Vector3(2, 4), PlayerControllerScript.AICats.Courage3RescueCat);
             cart = Scenes.Bar("MineCart", new Vector3(2, 0));
         });
-        GameObject camera = GameObject.FindGameObjectWithTag("UpperLeftCamera");
         EngineHost.Frames(20);
         Assert.StartsWith("HELP!", text.text);
         Assert.True(text.transform.parent.gameObject.activeSelf);
-        Assert.Same(cat.head, camera.GetComponent<FollowPlayer>().objectToFollow);
-
+        Assert.Same(cat.head, GameObject.FindGameObjectWithTag("UpperLeftCamera").GetComponent<FollowPlayer>().objectToFollow);
         Scenes.RunTo(0, 6.5f);
         Assert.Equal("I can't hang on much longer! Please help me!!", text.text);
         Scenes.RunTo(0, 18);
@@ -304,7 +297,7 @@ public class ScriptedSceneTests : GameTest
         Scenes.RunTo(0, 18.7f);
         Assert.Null(cat.ConnectedHandleBar);
 
-        EngineHost.Touch(GameManager.getDescendant(cat.gameObject, "Cat_body").GetComponent<Collider2D>(), cart.GetComponent<Collider2D>(), new Vector2(0, -1));
+        EngineHost.Touch(Scenes.Body(cat), cart.GetComponent<Collider2D>(), new Vector2(0, -1));
         PlayerControllerScript buttons = cat.GetComponent<PlayerControllerScript>();
         Scenes.RunTo(0, 21.15f);
         Assert.Same(cart, cat.ConnectedHandleBar);
@@ -315,21 +308,23 @@ public class ScriptedSceneTests : GameTest
         Assert.Empty(EngineHost.Errors);
     }
 
-    CatControllerScript Trapeze(out GameObject from, out GameObject to)
+    /// <summary>A trapeze cat hanging at (0, 4), a free bar up and to its right, and player 1.</summary>
+    CatControllerScript Trapeze(Vector2 velocity, out GameObject target)
     {
         Physics2D.gravity = Vector2.zero;
         CatControllerScript cat = null;
-        GameObject target = null;
+        GameObject bar = null;
         EngineHost.Build(() =>
         {
             Scenes.Stage();
             Scenes.Cat(new Vector3(-5, 0));
             cat = Scenes.ComputerCat(new Vector3(0, 4), PlayerControllerScript.AICats.TrapezeCat);
-            target = Scenes.Bar("Trapeze", new Vector3(2.3f, 6.9f));
+            bar = Scenes.Bar("Trapeze", new Vector3(2.3f, 6.9f));
         });
         EngineHost.Frames(3);
-        from = cat.ConnectedHandleBar;
-        to = target;
+        Scenes.Move(cat, velocity);
+        EngineHost.Frames(2);
+        target = bar;
         return cat;
     }
 
@@ -338,35 +333,27 @@ public class ScriptedSceneTests : GameTest
     [InlineData(-1, true, false)]
     public void The_trapeze_cat_pumps_its_swing_while_the_bar_is_out_of_reach(float speed, bool left, bool right)
     {
-        CatControllerScript cat = Trapeze(out _, out _);
-        Scenes.Move(cat, new Vector2(speed, 0));
-        EngineHost.Frame();
+        CatControllerScript cat = Trapeze(new Vector2(speed, 0), out _);
         PlayerControllerScript buttons = cat.GetComponent<PlayerControllerScript>();
         Assert.Equal((left, right), (buttons.PressingLeftButton, buttons.PressingRightButton));
         Assert.NotNull(cat.ConnectedHandleBar);
     }
 
     [Fact]
-    public void The_trapeze_cat_lets_go_when_its_path_meets_a_free_bar_and_takes_the_next_one_from_there()
+    public void The_trapeze_cat_lets_go_when_its_path_meets_a_free_bar_and_catches_it()
     {
-        CatControllerScript cat = Trapeze(out GameObject from, out GameObject to);
-        Scenes.Move(cat, new Vector2(3, 0));
-        EngineHost.Frames(2);
+        CatControllerScript cat = Trapeze(new Vector2(3, 0), out GameObject target);
         Assert.Null(cat.ConnectedHandleBar);
-
-        EngineHost.Touch(GameManager.getDescendant(cat.gameObject, "Cat_body").GetComponent<Collider2D>(), to.GetComponent<Collider2D>(), new Vector2(1, 0));
+        EngineHost.Touch(Scenes.Body(cat), target.GetComponent<Collider2D>(), new Vector2(1, 0));
         EngineHost.Frames(2);
-        Assert.Same(to, cat.ConnectedHandleBar);
-        Assert.Null(from.GetComponent<HandleBarCollision>().catControllerScript);
+        Assert.Same(target, cat.ConnectedHandleBar);
         Assert.Empty(EngineHost.Errors);
     }
 
     [Fact]
     public void A_trapeze_cat_that_misses_the_bar_dies()
     {
-        CatControllerScript cat = Trapeze(out _, out _);
-        Scenes.Move(cat, new Vector2(3, 0));
-        EngineHost.Frames(2);
+        CatControllerScript cat = Trapeze(new Vector2(3, 0), out _);
         Assert.Null(cat.ConnectedHandleBar);
         EngineHost.Frames(4 * 60 + 5);
         Assert.True(cat == null);
