@@ -98,7 +98,12 @@ public class IntroDialogScript : MonoBehaviour
          {
             statementIndex = 0;
          }
-         dialogScript.SetCatControllerScript(GameManager.GetPlayer1().GetComponent<CatControllerScript>());
+         // While the cat flies as a ball there is no player 1; the line is then said by the cat
+         // the panel already has.
+         if (GameManager.GetPlayer1() != null)
+         {
+            dialogScript.SetCatControllerScript(GameManager.GetPlayer1().GetComponent<CatControllerScript>());
+         }
          dialogScript.AutoTalk = true;
          dialogScript.statementStartTime = Time.time;
          dialogScript.DoUpdate();
