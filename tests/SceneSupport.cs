@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
-using ScoreServer;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -12,20 +10,6 @@ using UnityEngine.UI;
 /// </summary>
 public static class Scenes
 {
-    static InMemoryScoreServer server;
-
-    /// <summary>Scenes that post a score reach the score server stand-in, unless the run already
-    /// points the game at one.</summary>
-    [ModuleInitializer]
-    internal static void PointAtScoreServer()
-    {
-        if (Environment.GetEnvironmentVariable("SCORE_SERVER_URL") == null)
-        {
-            server = InMemoryScoreServer.Start();
-            Environment.SetEnvironmentVariable("SCORE_SERVER_URL", server.Url);
-        }
-    }
-
     /// <summary>A cat with a face for each mouth shape too, named for it ("Vowel", "Th", ...).</summary>
     public static CatObject Talker(bool isPlayer1 = true)
     {
