@@ -130,7 +130,8 @@ public class PropTests : GameTest
         leaves[0].position = new Vector2(100, 0);
         EngineHost.Frames(60);
         Assert.Equal(firstX + 1, wind.WindBoxes[0].transform.localPosition.x, 2);
-        Assert.True(wind.LeftBoxRect.Contains(leaves[0].position) || wind.RightBoxRect.Contains(leaves[0].position));
+        bool inside(Rect r, Vector2 p) => p.x >= r.xMin && p.x < r.xMax && p.y >= r.yMin && p.y < r.yMax;
+        Assert.True(inside(wind.LeftBoxRect, leaves[0].position) || inside(wind.RightBoxRect, leaves[0].position));
         EngineHost.Frames(120);
         Assert.True(wind.WindBoxes.Max(b => b.transform.localPosition.x) < 12.9f);
     }

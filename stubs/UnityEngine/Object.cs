@@ -118,8 +118,6 @@ namespace UnityEngine
     {
         public static void Log(object message) { Console.WriteLine(message); }
 
-        public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
-
         public static void LogError(object message)
         {
             EngineHost.Errors.Add(Convert.ToString(message));
