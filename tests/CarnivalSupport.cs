@@ -10,34 +10,13 @@ using UnityEngine.UI;
 /// </summary>
 public static class Carnival
 {
-    static T Ui<T>(GameObject parent, string name) where T : Component
-    {
-        GameObject child = Level.Child(parent, name);
-        child.AddComponent<RectTransform>();
-        return child.AddComponent<T>();
-    }
-
-    /// <summary>The speech panel DialogScript.Start looks up: text, head and hat, hidden at first.</summary>
-    public static DialogScript DialogPanel(GameObject canvas)
-    {
-        Image panel = Ui<Image>(canvas, "DialogPanel");
-        Ui<TextMeshProUGUI>(panel.gameObject, "DialogText");
-        GameObject head = Ui<Image>(panel.gameObject, "HeadPanel").gameObject;
-        Ui<Image>(head, "HeadImage");
-        Ui<Image>(head, "HatImage");
-        DialogScript dialog = panel.gameObject.AddComponent<DialogScript>();
-        dialog.WaterBossSprites = Enumerable.Range(0, 10).Select(i => Level.Sprite("Boss" + i)).ToList();
-        panel.gameObject.SetActive(false);
-        return dialog;
-    }
-
     /// <summary>The decision panel: its question and the one "Button" it clones per choice.</summary>
     public static DecisionScript DecisionPanel(GameObject canvas)
     {
-        Image panel = Ui<Image>(canvas, "DecisionPanel");
-        Ui<TextMeshProUGUI>(panel.gameObject, "DecisionText");
-        Button button = Ui<Button>(panel.gameObject, "Button");
-        Ui<TextMeshProUGUI>(button.gameObject, "ButtonText");
+        Image panel = Scenes.Ui<Image>(canvas, "DecisionPanel");
+        Scenes.Ui<TextMeshProUGUI>(panel.gameObject, "DecisionText");
+        Button button = Scenes.Ui<Button>(panel.gameObject, "Button");
+        Scenes.Ui<TextMeshProUGUI>(button.gameObject, "ButtonText");
         DecisionScript decision = panel.gameObject.AddComponent<DecisionScript>();
         panel.gameObject.SetActive(false);
         return decision;
@@ -80,7 +59,7 @@ public static class Carnival
             LauncherController launcher = Level.Launcher(Vector3.zero);
             Level.CameraHolder(GameManager.getDescendant(launcher.gameObject, "Handlebar"));
             GameObject canvas = Level.ScoreCanvas().gameObject;
-            DialogPanel(canvas);
+            Scenes.DialogPanel(canvas);
             DecisionPanel(canvas);
             CatControllerScript carney = HangingCat(Level.CatPrefab(Level.Tabby(false)), new Vector3(8, 1));
             carney.canDieWhenHit = false;

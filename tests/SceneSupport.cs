@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -60,7 +61,7 @@ public static class Scenes
         return cat;
     }
 
-    static T Ui<T>(GameObject parent, string name) where T : Component
+    public static T Ui<T>(GameObject parent, string name) where T : Component
     {
         GameObject child = Level.Child(parent, name);
         child.AddComponent<RectTransform>();
@@ -82,7 +83,7 @@ public static class Scenes
         dialog.catDialogA = EngineHost.SilentClip("A", 0.01f);
         dialog.catDialogE = EngineHost.SilentClip("E", 0.01f);
         dialog.catDialogO = EngineHost.SilentClip("O", 0.01f);
-        dialog.WaterBossSprites = new List<Sprite> { Level.Sprite("Boss0"), Level.Sprite("Boss1") };
+        dialog.WaterBossSprites = Enumerable.Range(0, 10).Select(i => Level.Sprite("Boss" + i)).ToList();
         panel.gameObject.SetActive(false);
         return dialog;
     }

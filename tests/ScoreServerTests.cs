@@ -85,7 +85,7 @@ public class ScoreServerTests : GameTest
             Level.CameraHolder(launcher.gameObject);
             Object.Instantiate(cat, new Vector3(-3, 0), Quaternion.identity);
             GameObject canvas = new GameObject("ScoreCanvas");
-            ScorePanels.DialogPanel(canvas);
+            Scenes.DialogPanel(canvas);
             registerPanel = Level.Child(canvas, "RegisterPanel");
             registerPanel.SetActive(false);
         });

@@ -81,18 +81,6 @@ public static class ScorePanels
         return panel;
     }
 
-    /// <summary>The speech panel under the score canvas: text, head and hat.</summary>
-    public static DialogScript DialogPanel(GameObject canvas)
-    {
-        GameObject panel = Panel(canvas, "DialogPanel");
-        Text(panel, "DialogText");
-        GameObject head = Panel(panel, "HeadPanel");
-        Panel(head, "HeadImage");
-        Panel(head, "HatImage");
-        panel.SetActive(false);
-        return panel.AddComponent<DialogScript>();
-    }
-
     /// <summary>The spinner panel, hidden until something loads.</summary>
     public static GameObject Spinner(GameObject canvas)
     {

@@ -57,7 +57,7 @@ public class WaterBossTests : GameTest
             Ball = Level.BallPrefab(cat);
             Level.Controller(Ball, cat);
             new GameObject("Launcher").AddComponent<LauncherProperties>();
-            Carnival.DialogPanel(With(new GameObject("ScoreCanvas"), typeof(AudioSource)));
+            Scenes.DialogPanel(With(new GameObject("ScoreCanvas"), typeof(AudioSource)));
 
             GameObject root = With(Body(null, "Water_boss", new Vector3(0, -5), RigidbodyType2D.Kinematic), typeof(Animator), typeof(AudioSource));
             root.tag = "Boss";
