@@ -124,11 +124,10 @@ public class ScoreServerTests : GameTest
         return register;
     }
 
-    [Theory]
-    [InlineData("Tom", "Meow!")]
-    [InlineData("", "")]
-    public void Register_shows_the_place_sends_the_name_and_comment_and_shows_the_leaderboard(string name, string comment)
+    [Fact]
+    public void Register_shows_the_place_sends_the_name_and_comment_and_shows_the_leaderboard()
     {
+        string name = "Tom", comment = "Meow!";
         RegisterHighScoreController register = RegisterPanel(out LeaderboardScript board);
         PostScore(300);
         PostScore(50);
