@@ -14,8 +14,7 @@ public class CatAction
         Ragdoll,
         DeathMangle,
         Celebrate,
-        Throw,
-        None
+        Throw
     }
 
     public CatAction(CatActions action,List<CatMovement> catMovements)

@@ -558,6 +558,7 @@ public class CatControllerScript : MonoBehaviour
                         FlingBall ballControllerScript = ball.GetComponent<FlingBall>();
                         ballControllerScript.init();
                         ballControllerScript.Fling(dynamicBody.velocity, dynamicBody.angularVelocity, false);
+                        flingyCatsController.DidTap = false;
 
                         Destroy(gameObject);
                         return;
@@ -610,11 +611,11 @@ public class CatControllerScript : MonoBehaviour
                         PrevConnectedHandleBar = null;
                     }
 
-                    // New free-air poses start only when no action is running. The let-go button
-                    // gives a stretched-out pose and jump gives a ball, each lasting 3 s.
+                    // New free-air poses start only when no action, or only a flail, is running. The
+                    // let-go button gives a stretched-out pose and jump gives a ball, each lasting 3 s.
                     if ((catAction == null ||
                          catAction.HasEnded) ||
-                        catAction.Action == CatAction.CatActions.None)
+                        catAction.Action == CatAction.CatActions.Flail)
                     {
                         if (playerControllerScript.PressingLetGoButton)
                         {
@@ -712,9 +713,9 @@ public class CatControllerScript : MonoBehaviour
                             disconnectRightArm(3f);
                             catAction = CatActionFactory.GetScratchEar(neck, leftShoulder, leftElbow, rightShoulder, rightElbow, leftHip, leftKnee, rightHip, rightKnee, tailJointsBodyToTip, 3f);
                         }
-                    }
 
-                    lastMovementTime = Time.fixedTime;
+                        lastMovementTime = Time.fixedTime;
+                    }
                 }
             }
 

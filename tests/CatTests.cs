@@ -62,7 +62,7 @@ public class CatTests : CatTest
         EngineHost.Frame();
         Assert.True(player.DoBigJump && !player.DoLittleJump);
 
-        Until(() => cat.catAction.HasEnded, 4);
+        cat.catAction = Pose(Act.Flail, cat); // a flail gives way to a pose at once
         player.LetGoButtonPointerDown();
         EngineHost.Frames(2);
         Assert.Equal(Act.StretchOut, cat.catAction.Action);
@@ -72,6 +72,7 @@ public class CatTests : CatTest
     public void A_computer_cat_thinks_each_frame_and_ignores_the_keys()
     {
         Scene();
+        EngineHost.Build(() => Scenes.SpeechCanvas());
         SpawnCat(new Vector3(5, 0));
         PlayerControllerScript brain = SpawnCat(Vector3.zero, Level.Tabby(false), PlayerControllerScript.AICats.Courage3RescueCat).GetComponent<PlayerControllerScript>();
         EngineHost.SetKey(KeyCode.A, true);
@@ -80,6 +81,7 @@ public class CatTests : CatTest
         Assert.IsType<Courage3RescueCat>(brain.CatAI);
         Assert.StartsWith("HELP!", brain.SpeakingWords);
         Assert.False(brain.PressingLeftButton);
+        Assert.Empty(EngineHost.Errors);
     }
 
     // J18
@@ -160,6 +162,12 @@ public class CatTests : CatTest
         Assert.Equal(RigidbodyType2D.Dynamic, ball.ballBody.bodyType);
         Assert.True(ball.ballBody.velocity.x > 0);
         Assert.True(bar.ignoreCollisionUntil > Time.time);
+
+        HandleBarCollision next = Bar();
+        EngineHost.Frame();
+        EngineHost.Touch(ball.GetComponent<Collider2D>(), ColliderOf(next.gameObject), ball.ballBody.velocity);
+        EngineHost.Frames(3);
+        Assert.True(next.catControllerScript != null && next.catControllerScript.hasConnectedToHandleBar);
     }
 
     [Fact]
@@ -259,7 +267,7 @@ public class CatTests : CatTest
     [Theory]
     [InlineData(Act.Flail, Act.Flail)]
     [InlineData(Act.Celebrate, Act.Celebrate)]
-    [InlineData(Act.None, Act.Ragdoll)]
+    [InlineData(Act.Ball, Act.Ragdoll)]
     public void A_requested_action_replaces_a_ragdoll_on_the_next_step(Act requested, Act running)
     {
         CatControllerScript cat = Cat();
@@ -277,6 +285,18 @@ public class CatTests : CatTest
         Until(() => flip.HasEnded, 1);
         EngineHost.Frames(2);
         Assert.Equal(Act.Ball, cat.catAction.Action);
+    }
+
+    [Fact]
+    public void A_cat_hanging_idle_for_10_s_rolls_for_a_pullup_or_an_ear_scratch()
+    {
+        Random.InitState(1);
+        CatControllerScript cat = Cat();
+        Grab(cat, Bar());
+        RaiseFrontArm(cat);
+        Until(() => cat.catAction.Action == Act.Pullup || cat.catAction.Action == Act.ArmScratch, 60);
+        Assert.True(cat.catAction.Action == Act.Pullup || cat.catAction.Action == Act.ArmScratch);
+        Assert.True(Time.time > 10);
     }
 
     // J20
