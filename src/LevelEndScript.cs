@@ -97,13 +97,6 @@ public class LevelEndScript : MonoBehaviour {
 		newBall.AddComponent<SpriteRenderer>().sprite = flingyCatsController.RubberBallPrefab.GetComponent<SpriteRenderer> ().sprite;
 		newBall.SetActive(false);
 		newBalls.Add (newBall);
-		RectTransform panelRect = topPanel.GetComponent<RectTransform>();
-		// Target is the top panel's right edge at the top of the screen, so awarded balls fly
-		// toward the lives counter.
-		newBallTargetPoint = Camera.main.ScreenToWorldPoint(new Vector3(panelRect.offsetMax.x + panelRect.anchoredPosition.x, Screen.height));
-		newBallTargetPoint.z = 0f;
-		newBallStartPoint = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width * 0.5f, Screen.height * 0.5f));
-		newBallStartPoint.z = 0f;
 
 		// Listeners are attached before the ad is requested so an early load result still sets
 		// canShowAd.
@@ -140,6 +133,13 @@ public class LevelEndScript : MonoBehaviour {
 				successTime = Time.time + 1;
 				audioSource.PlayOneShot (winSound, 1);
 				newBall.transform.position = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width * 0.5f, Screen.height * 0.5f));
+				RectTransform panelRect = topPanel.GetComponent<RectTransform>();
+				// Target is the top panel's right edge at the top of the screen, so awarded balls fly
+				// toward the lives counter.
+				newBallTargetPoint = Camera.main.ScreenToWorldPoint(new Vector3(panelRect.offsetMax.x + panelRect.anchoredPosition.x, Screen.height));
+				newBallTargetPoint.z = 0f;
+				newBallStartPoint = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width * 0.5f, Screen.height * 0.5f));
+				newBallStartPoint.z = 0f;
 				// Starts at 1 because the ball created in Start already covers the first award.
 				for (int i = 1; i < numBallsToAdd; ++i) {
 					GameObject aNewBall = Instantiate (newBall);

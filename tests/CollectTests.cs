@@ -66,7 +66,7 @@ public class CollectTests : GameTest
     {
         StillLevel();
         CoinScript coin = Object.FindObjectOfType<CoinScript>();
-        float away = Vector3.Distance(coin.transform.position, ScreenTop(0));
+        Vector3 start = coin.transform.position;
         GameManager.numCoins = 99;
         int lives = GameManager.numBalls;
 
@@ -75,7 +75,8 @@ public class CollectTests : GameTest
         GameObject first = GameObject.Find("ExtraBall");
         Assert.Equal(0, GameManager.numCoins);
         Assert.Equal(coin.ballSprite, first.GetComponent<SpriteRenderer>().sprite);
-        Assert.True(Vector3.Distance(first.transform.position, ScreenTop(0)) < away);
+        Vector2 toLives = ((Vector2)(ScreenTop(300) - start)).normalized; // the top panel's right edge
+        Assert.True(Vector2.Distance(toLives, ((Vector2)(first.transform.position - start)).normalized) < 0.01f);
         Assert.Equal(lives, GameManager.numBalls);
 
         EngineHost.Frames(60);

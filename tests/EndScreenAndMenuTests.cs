@@ -66,6 +66,9 @@ public class EndScreenAndMenuTests : GameTest
         LevelEndScript end = EndScreen();
         end.numBallsToAdd = 3;
         int lives = GameManager.numBalls;
+        GameObject holder = GameObject.Find("CameraHolder");
+        holder.GetComponent<FollowPlayer>().enabled = false;
+        holder.transform.position += new Vector3(40, 20); // the camera has followed the cat away
 
         GameManager.levelState = GameManager.LevelState.Success;
         EngineHost.Frame();
@@ -77,6 +80,8 @@ public class EndScreenAndMenuTests : GameTest
         GameObject flying = GameObject.Find("NewBall");
         Vector3 centre = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width * 0.5f, Screen.height * 0.5f));
         Assert.True(flying.transform.position.y > centre.y);
+        Vector3 inView = Camera.main.WorldToViewportPoint(flying.transform.position);
+        Assert.True(inView.x > 0 && inView.x < 1 && inView.y > 0 && inView.y < 1);
         Assert.Equal(lives, GameManager.numBalls);
         EngineHost.Frames(8);
         Assert.Equal(lives + 1, GameManager.numBalls);
