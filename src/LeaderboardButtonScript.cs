@@ -8,16 +8,17 @@ public class LeaderboardButtonScript : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Polls each frame until the leaderboard request fills data or stops loading.
+        // Polls each frame until the leaderboard request stops loading.
         if (waitingForLeaderboardData)
         {
             // A load that finishes with no entries only hides the spinner and never opens the
             // panel.
-            if (GameManager.leaderboard.Count > 0)
+            if (GameManager.leaderboard.Count > 0 && !GameManager.loading)
             {
                 waitingForLeaderboardData = false;
                 loadingSpinnerPanel.SetActive(false);                
                 leaderboardPanel.SetActive(true);
+                FindObjectOfType<LeaderboardScript>().UpdateLeaderboard();
 
                 //if from the pause panel, then disable the pause panel                
                 if (GameManager.isPaused)

@@ -212,12 +212,22 @@ public class ScoreServerTests : GameTest
 
         button.LeaderboardButtonClick();
         Wait(() => panel.activeSelf);
+        EngineHost.Frame();
         Assert.False(GameManager.getDescendant(GameObject.Find("ScoreCanvas"), "PausePanel").activeSelf);
 
         GameManager.getDescendant(panel, "CloseLeaderboardButton").GetComponent<CloseLeaderboardButtonScript>().CloseLeaderboardButtonClick();
         Assert.False(panel.activeSelf);
         Assert.False(GameManager.isPaused);
         Assert.Equal(1.0f, Time.timeScale);
+
+        FlingyCatHighScores newer = PostScore(30);
+        button.transform.parent.gameObject.SetActive(true);
+        GameManager.Pause();
+        button.LeaderboardButtonClick();
+        Wait(() => panel.activeSelf);
+        EngineHost.Frame();
+        Assert.False(GameManager.loading);
+        Assert.Equal("#1  " + newer.TotalScore, ScorePanels.Rows(board)[0]);
     }
 
     [Fact]
@@ -234,6 +244,7 @@ public class ScoreServerTests : GameTest
             button.LeaderboardButtonClick();
             Wait(() => !GameManager.loading);
         });
+        EngineHost.Frame();
 
         Assert.Single(EngineHost.Errors);
         Assert.Contains("Cannot connect", EngineHost.Errors[0]);
