@@ -300,10 +300,12 @@ public class RailRollGameChoreography : MonoBehaviour
                 }
 
             }
-            // As in the milk bottle game, the flung ball is found by name; once it goes out of
-            // play outside the trough the round is lost.
+            // As in the milk bottle game, the launcher is relocked once the ball is flung and the
+            // flung ball is found by name; once it goes out of play outside the trough the round
+            // is lost.
             else if (RailRollGameState == RailRollGameStates.TakingShot && GameManager.numBalls < numBallsBeforeShot)
             {
+                launcherController.launcherDisabled = true;
                 if (!aliveTestFound)
                 {
                     flungBall = GameObject.Find("RubberBall" + numBallsBeforeShot.ToString());

@@ -254,6 +254,7 @@ public class CarnivalTests : GameTest
     {
         RailRollGameChoreography game = Carnival.Booth<RailRollGameChoreography>(g => Trough(g));
         GameObject ball = PayAndFling();
+        Assert.True(Launcher().launcherDisabled);
 
         Hit(ball, GameObject.Find("Saw"));
         Assert.Contains(Carnival.Said(), Lines(game, "buzzSawStatements"));
