@@ -100,10 +100,10 @@ public class MineCartRiderScript : MonoBehaviour {
 	void FixedUpdate() {
 		if (tailJoint != null) {
 			// Two seconds after connecting the tail hinge is released and the arm colliders are
-			// restored.
+			// restored, if the cat is still there (a cat thrown as a ball is gone).
 			if (Time.fixedTime - connectedTime > 2) {
-				GameObject topLevelParent = GameManager.getTopLevelParent(tailJoint.connectedBody.gameObject);
-				GameObject catArm = GameManager.getDescendant(topLevelParent, "Cat_arm");
+				GameObject topLevelParent = tailJoint.connectedBody != null ? GameManager.getTopLevelParent(tailJoint.connectedBody.gameObject) : null;
+				GameObject catArm = topLevelParent != null ? GameManager.getDescendant(topLevelParent, "Cat_arm") : null;
 				if (catArm != null) {
 					catArm.GetComponent<BoxCollider2D>().enabled = true;
 					GameObject catForeArmLeft = GameManager.getDescendant(catArm, "Cat_forearm_left");

@@ -284,17 +284,25 @@ public class RideTests : GameTest
         Assert.Null(cart.GetComponent<HingeJoint2D>());
     }
 
-    [Fact]
-    public void The_tail_pin_lets_go_two_seconds_after_boarding()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void The_tail_pin_lets_go_two_seconds_after_boarding_even_if_a_tap_threw_the_cat(bool thrown)
     {
         MineCartRiderScript cart = Ride();
         Assert.False(GameManager.getDescendant(cat.gameObject, "Cat_arm").GetComponent<BoxCollider2D>().enabled);
+        Object.FindObjectOfType<FlingyCatsController>().DidTap = thrown;
 
         EngineHost.Frames(130);
 
         Assert.Null(cart.GetComponent<HingeJoint2D>());
-        Assert.True(GameManager.getDescendant(cat.gameObject, "Cat_arm").GetComponent<BoxCollider2D>().enabled);
-        Assert.NotNull(cat.ConnectedHandleBar);
+        Assert.Empty(EngineHost.Errors);
+        Assert.Equal(thrown, cat == null);
+        if (!thrown)
+        {
+            Assert.True(GameManager.getDescendant(cat.gameObject, "Cat_arm").GetComponent<BoxCollider2D>().enabled);
+            Assert.NotNull(cat.ConnectedHandleBar);
+        }
     }
 
     [Fact]

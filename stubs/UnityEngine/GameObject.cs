@@ -161,8 +161,9 @@ namespace UnityEngine
     {
         internal GameObject go;
 
-        public GameObject gameObject { get { return go; } }
-        public Transform transform { get { return go.transform; } }
+        /// <summary>As in the engine, a destroyed component's object and transform can't be read.</summary>
+        public GameObject gameObject { get { return destroyed ? throw new InvalidOperationException("The " + GetType().Name + " has been destroyed but you are still trying to access it.") : go; } }
+        public Transform transform { get { return gameObject.transform; } }
         public string tag { get { return go.tag; } set { go.tag = value; } }
         public override string name { get { return go.name; } set { go.name = value; } }
 
