@@ -183,6 +183,8 @@ public class Water_boss : MonoBehaviour
                 currentLauncher = attackLauncher;
             }
         }
+        // The fight starts here, so the time on the first launcher counts from now.
+        timeStartedOnCurrentLauncher = Time.time;
 
         var scoreCanvasCopy = GameObject.Find("ScoreCanvas");
 

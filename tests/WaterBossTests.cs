@@ -98,10 +98,17 @@ public class WaterBossTests : GameTest
     [Fact]
     public void Three_hits_from_fast_live_balls_each_anger_the_boss_and_the_third_kills_it_and_wins()
     {
-        Water_boss boss = Boss();
-        // A hit counts once afterHitAngryTime has passed since lastHitTime, -1 at first: the game's
-        // clock is well past it when the fight starts, this run's starts at 0.
-        EngineHost.Frames(600);
+        Water_boss boss = Boss(extra: b => b.enabled = false);
+        DialogScript dialog = GameManager.getDescendant(GameObject.Find("ScoreCanvas"), "DialogPanel").GetComponent<DialogScript>();
+        EngineHost.Build(() => Scenes.Cat(new Vector3(-20, 10)));
+        // The game's clock is past 90 s when the fight starts (the opening enables the boss); a
+        // hit counts once afterHitAngryTime has passed since lastHitTime, -1 at first.
+        Scenes.RunTo(0, 100);
+        boss.enabled = true;
+        Scenes.RunTo(100, 89);
+        Assert.Equal("", dialog.statement); // no complaint about the launcher yet
+        Scenes.RunTo(100, 91);
+        Assert.EndsWith("here!!", dialog.statement);
         HitWithBall(10); // not faster than the limit
         for (int hit = 1; hit <= 3; hit++)
         {
