@@ -237,10 +237,11 @@ public class WarpScript : MonoBehaviour
                     {
                         float blackHoleEnd = -Mathf.Abs(WarpSpeed) * Time.deltaTime * 24;
                         blackHole.transform.localScale += new Vector3(blackHoleEnd, blackHoleEnd);
-                        starParent.transform.localScale += new Vector3(blackHoleEnd * 24, blackHoleEnd * 24);
+                        // Without a white pixel sprite there is no star parent to shrink.
+                        if (starParent != null) { starParent.transform.localScale += new Vector3(blackHoleEnd * 24, blackHoleEnd * 24); }
                         // The star parent shrinks 24 times faster than the hole, so its scale is
                         // clamped at zero instead of turning negative.
-                        if (starParent.transform.localScale.x < 0)
+                        if (starParent != null && starParent.transform.localScale.x < 0)
                         {
                             starParent.transform.localScale = Vector3.zero;
                         }

@@ -454,11 +454,17 @@ public class CollectTests : GameTest
         Assert.False(bar.enabled);
     }
 
-    [Fact]
-    public void After_a_win_on_a_mine_cart_the_warp_draws_cart_and_cat_into_the_black_hole_and_loads_the_transition_scene()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void After_a_win_on_a_mine_cart_the_warp_draws_cart_and_cat_into_the_black_hole_and_loads_the_transition_scene(bool stars)
     {
         (WinTriggerScript win, GameObject cat) = GoalAndCat(onCart: true);
         Transform cart = win.transform.parent.parent;
+        if (!stars)
+        {
+            win.warpControllerPrefab.GetComponent<WarpScript>().WhitePixelSprite = null;
+        }
 
         WinWith(win, cat);
         EngineHost.Frames(60 * 4 + 20);
@@ -470,5 +476,6 @@ public class CollectTests : GameTest
         EngineHost.Frames(60);
         Assert.Equal("TransitionScene", SceneManager.GetActiveScene().name);
         Assert.Equal(GameManager.LevelState.Playing, GameManager.levelState);
+        Assert.Empty(EngineHost.Errors);
     }
 }
