@@ -393,11 +393,16 @@ public class LauncherController : MonoBehaviour
     public void flingBall(bool startDead = false)
     {
         enableHandleBarAndAnchorColliders(false);
-        // Uses the raw, unclamped drag without the min/max adjustments applied to the preview, so
-        // the flight can differ from the ghost projection.
+        // Takes the same minimum and maximum as the preview, so the flight follows the ghost
+        // projection.
         Vector2 dragVector = flingyCatsController.DragStartPosition - flingyCatsController.DragPosition;
 
         Vector2 launchForce = dragVector * launcherProperties.flingForce;
+        launchForce += launchForce.normalized * launcherProperties.minFlingForce;
+        if (launchForce.magnitude > launcherProperties.maxFlingForce)
+        {
+            launchForce = launchForce.normalized * launcherProperties.maxFlingForce;
+        }
         loadedFlingBall.Fling(launchForce, launcherProperties.flingTorque, startDead);
 
         if (!unlimitedBalls)

@@ -157,6 +157,19 @@ public class LaunchTests : GameTest
     }
 
     [Theory]
+    [InlineData(1.5f, 15)]
+    [InlineData(8, 40)]
+    public void A_ball_knocked_off_its_path_at_once_keeps_the_previewed_speed(float pullLength, float speed)
+    {
+        StillLevel();
+        GameObject ball = Fling(new Vector3(-0.6f, -0.8f) * pullLength);
+        ball.GetComponent<FlingBall>().justFlung = false;
+        EngineHost.Frames(3);
+
+        Assert.Equal(speed, ball.GetComponent<Rigidbody2D>().velocity.magnitude, 0);
+    }
+
+    [Theory]
     [InlineData(0, true)]
     [InlineData(0.001f, false)]
     public void A_drag_shorter_than_minimumStretchDistance_cancels_and_costs_no_life(float beyondDrag, bool flings)
