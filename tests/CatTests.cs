@@ -559,6 +559,9 @@ public class CatTests : CatTest
 
         Freezer freezer = ScriptableObject.CreateInstance<Freezer>();
         freezer.Freeze(cat.gameObject);
+        Vector3 frozenAt = Body(cat).transform.position;
+        EngineHost.Frames(10);
+        Assert.Equal(frozenAt, Body(cat).transform.position);
         cat.disconnectCat();
         Part(cat, "Cat_head").transform.position = new Vector3(9, 9);
         Body(cat).velocity = Vector2.zero;

@@ -57,9 +57,11 @@ namespace Assets.Scripts.ScriptableObjects
                     frozenVelocities.Add(rigidBody.velocity);
                     frozenAngularVelocities.Add(rigidBody.angularVelocity);
                     frozenInertias.Add(rigidBody.inertia);
-                    // Kinematic bodies ignore gravity and forces, so the body stays put until
-                    // Unfreeze.
+                    // Kinematic bodies ignore gravity and forces but keep their velocity, so it is
+                    // zeroed and the body stays put until Unfreeze.
                     rigidBody.bodyType = RigidbodyType2D.Kinematic;
+                    rigidBody.velocity = Vector2.zero;
+                    rigidBody.angularVelocity = 0.0f;
                 }
                 else
                 {
