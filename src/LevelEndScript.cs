@@ -155,7 +155,7 @@ public class LevelEndScript : MonoBehaviour {
 			}
 			// A tap on the success screen is only acted on after a press has been seen, so a held
 			// touch from gameplay alone can't skip it.
-			if (Input.GetMouseButtonDown (0) || (Input.touchCount == 1)) {
+			if (Input.GetMouseButtonDown (0) || (Input.touchCount == 1 && Input.GetTouch (0).phase == TouchPhase.Began)) {
 				tapDown = true;
 				if (Input.touchCount > 0) {
 					usingMouse = false;
@@ -163,7 +163,7 @@ public class LevelEndScript : MonoBehaviour {
 			}
 			// Skipping ahead credits every ball still animating at once, then sets the count to 0
 			// so the bling step adds nothing more.
-			if (!showingAd && tapDown && ((usingMouse && Input.GetMouseButtonUp (0)) || (!usingMouse && (Input.touchCount == 1)))) {
+			if (!showingAd && tapDown && ((usingMouse && Input.GetMouseButtonUp (0)) || (!usingMouse && (Input.touchCount == 1 && Input.GetTouch (0).phase == TouchPhase.Ended)))) {
 				GameManager.numBalls += numBallsToAdd;
 				numBallsToAdd = 0;
 				// Falls back to loading the next scene whenever the ad is disabled, has no
@@ -205,13 +205,13 @@ public class LevelEndScript : MonoBehaviour {
 				centerText.GetComponent<TextMeshProUGUI>().text = "GAME OVER\x0B\x0B(TAP TO CONTINUE)";
 				audioSource.PlayOneShot (loseSound, 1);
 			}
-			if (Input.GetMouseButtonDown (0) || (Input.touchCount == 1)) {
+			if (Input.GetMouseButtonDown (0) || (Input.touchCount == 1 && Input.GetTouch (0).phase == TouchPhase.Began)) {
 				tapDown = true;
 				if (Input.touchCount > 0) {
 					usingMouse = false;
 				}
 			}
-			if (tapDown && ((usingMouse && Input.GetMouseButtonUp (0)) || (!usingMouse && (Input.touchCount == 1)))) {
+			if (tapDown && ((usingMouse && Input.GetMouseButtonUp (0)) || (!usingMouse && (Input.touchCount == 1 && Input.GetTouch (0).phase == TouchPhase.Ended)))) {
 				GameManager.RestartGame();
 			}
 		}

@@ -34,11 +34,13 @@ public class EndScreenAndMenuTests : GameTest
         return end;
     }
 
-    static void Tap()
+    static void Tap(bool touch = false)
     {
-        EngineHost.SetMouse(Vector2.zero, true);
+        EngineHost.SetMouse(Vector2.zero, !touch);
+        EngineHost.SetTouch(touch ? Vector2.zero : (Vector2?)null);
         EngineHost.Frame();
         EngineHost.SetMouse(Vector2.zero, false);
+        EngineHost.SetTouch(null);
         EngineHost.Frame();
     }
 
@@ -60,8 +62,10 @@ public class EndScreenAndMenuTests : GameTest
         Assert.Empty(EngineHost.Errors);
     }
 
-    [Fact]
-    public void On_success_the_extra_balls_fly_to_the_lives_one_by_one_and_a_tap_goes_to_the_next_scene()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void On_success_the_extra_balls_fly_to_the_lives_one_by_one_and_a_tap_goes_to_the_next_scene(bool touch)
     {
         LevelEndScript end = EndScreen();
         end.numBallsToAdd = 3;
@@ -69,6 +73,8 @@ public class EndScreenAndMenuTests : GameTest
         GameObject holder = GameObject.Find("CameraHolder");
         holder.GetComponent<FollowPlayer>().enabled = false;
         holder.transform.position += new Vector3(40, 20); // the camera has followed the cat away
+        EngineHost.SetTouch(touch ? Vector2.zero : (Vector2?)null); // a finger still down from the play
+        EngineHost.Frame();
 
         GameManager.levelState = GameManager.LevelState.Success;
         EngineHost.Frame();
@@ -76,6 +82,7 @@ public class EndScreenAndMenuTests : GameTest
         Assert.False(GameManager.getDescendant(end.gameObject, "TopRightPanel").activeSelf);
         Assert.Equal("Win", EngineHost.Played(end.GetComponent<AudioSource>()).Last().name);
 
+        EngineHost.SetTouch(null);
         EngineHost.Frames(66);
         GameObject flying = GameObject.Find("NewBall");
         Vector3 centre = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width * 0.5f, Screen.height * 0.5f));
@@ -89,7 +96,7 @@ public class EndScreenAndMenuTests : GameTest
         Assert.Equal(lives + 3, GameManager.numBalls);
         Assert.Null(GameObject.Find("NewBall"));
 
-        Tap();
+        Tap(touch);
         Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().buildIndex == 1, 30));
         Assert.Equal(lives + 3, GameManager.numBalls);
         Assert.Equal(2, GameManager.CurrentGameplayScene);
@@ -138,19 +145,26 @@ public class EndScreenAndMenuTests : GameTest
         Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
     }
 
-    [Fact]
-    public void On_failure_game_over_shows_and_a_tap_restarts_the_game()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void On_failure_game_over_shows_and_a_tap_restarts_the_game(bool touch)
     {
         LevelEndScript end = EndScreen();
         GameManager.numBalls = 0;
         GameManager.numCoins = 30;
+        EngineHost.SetTouch(touch ? Vector2.zero : (Vector2?)null); // a finger still down from the play
+        EngineHost.Frame();
 
         GameManager.levelState = GameManager.LevelState.Failure;
         EngineHost.Frame();
         Assert.Equal("GAME OVER\x0B\x0B(TAP TO CONTINUE)", Text(end.gameObject, "CenterText"));
         Assert.Equal("Lose", EngineHost.Played(end.GetComponent<AudioSource>()).Last().name);
+        EngineHost.SetTouch(null);
+        EngineHost.Frames(2);
+        Assert.NotNull(GameObject.Find("ScoreCanvas"));
 
-        Tap();
+        Tap(touch);
         EngineHost.Frame();
         Assert.Null(GameObject.Find("ScoreCanvas"));
         Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
