@@ -341,8 +341,7 @@ public class GameManager : ScriptableObject
     /// Starts from the parent's bodies and its children's bodies, then makes one pass over all
     /// joints, adding the far end of any joint that touches the set. Because this is a single pass,
     /// a body two joints away is only caught if the joint order happens to allow it. The parent's
-    /// own body is added twice, once directly and once by GetComponentsInChildren, so callers that
-    /// sum masses count it twice.
+    /// own body is added once, directly, and skipped among its children's bodies.
     /// </summary>
     public static List<Rigidbody2D> getBodiesConnectedByJoints(GameObject parent) {
         List<Rigidbody2D> connectedBodies = new List<Rigidbody2D>();
@@ -351,7 +350,7 @@ public class GameManager : ScriptableObject
         if (periphery != null) {
             connectedBodies.Add(periphery);
         }
-        connectedBodies.AddRange(parent.GetComponentsInChildren<Rigidbody2D>());
+        connectedBodies.AddRange(Array.FindAll(parent.GetComponentsInChildren<Rigidbody2D>(), body => body != periphery));
 
         for (int i = 0; i < allJoints.Length; i++) {
             if (allJoints[i].connectedBody != null) {

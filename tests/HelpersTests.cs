@@ -96,6 +96,7 @@ public class HelpersTests : GameTest
         Body(Level.Child(root, "Tail"), "TailEnd", 0.25f, new Vector2(-4, 0));
 
         Assert.Equal(1.75f, GameManager.getTotalMass(root));
+        Assert.Equal(1.75f, GameManager.getTotalMassViaJoints(root));
         Assert.Equal(new Vector2(1, 2), GameManager.getTotalMomentum(root));
         Assert.Equal(0, GameManager.getTotalMass(null));
     }
