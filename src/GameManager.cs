@@ -186,16 +186,15 @@ public class GameManager : ScriptableObject
 
     /// <summary>
     /// Disables collisions between every pair of colliders in the subtree, including colliders on
-    /// the same object. The outer loop stops one short of the end because the pair with the last
-    /// object is already covered when j reaches it. The work grows with the square of the collider
-    /// count.
+    /// the same object. The outer loop runs to the last object too, so its own colliders are
+    /// covered. The work grows with the square of the collider count.
     /// </summary>
     public static void IgnoreAllChildCollisions(GameObject topParent) {
         // Take care of collisions shared between the children of this topParent
         List<GameObject> gameObjectsToIgnore = GetSelfAndAllChildren(topParent);
         // j starts at i, not at i + 1, so each object's own colliders are also set to ignore each
         // other.
-        for (int i = 0; i < gameObjectsToIgnore.Count - 1; i++) {
+        for (int i = 0; i < gameObjectsToIgnore.Count; i++) {
             Collider2D[] collidersAhead = gameObjectsToIgnore[i].GetComponents<Collider2D>();
             if (collidersAhead != null) {
                 for (int d = 0; d < collidersAhead.Length; d++) {
