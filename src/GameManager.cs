@@ -1048,7 +1048,12 @@ public class GameManager : ScriptableObject
                 words += tensMap[number / 10];
                 if ((number % 10) > 0)
                     words += "-" + (place ? placeMap[number % 10] : unitsMap[number % 10]);
+                else if (place)
+                    words = words.Substring(0, words.Length - 1) + "ieth";
             }
+        } else {
+            // A whole hundred, thousand or million: "one hundred" or, as a place, "one hundredth".
+            words = words.TrimEnd() + (place ? "th" : "");
         }
         return words;
     }
