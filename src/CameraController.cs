@@ -46,7 +46,8 @@ public class CameraController : MonoBehaviour
             bool forceChange = false,
             bool obeyNotVisibleToCameraRule = true)
     {
-        ignoreNotVisibleToCamera = !obeyNotVisibleToCameraRule;
+        // A call that is ignored leaves the running follow's visibility rule alone.
+        if (forceChange || !doingSlowAndFollow) ignoreNotVisibleToCamera = !obeyNotVisibleToCameraRule;
 
         // When a follow is already running, forceChange only updates the time scale, end time,
         // target and size limits. The state saved at the first call is kept for restoring.
