@@ -178,9 +178,10 @@ public class FlingBall : MonoBehaviour
 
         ballBody.AddForce(force);
         ballBody.AddTorque(torque*Time.fixedDeltaTime/8.0f, ForceMode2D.Impulse);
-        // FixedUpdate counts path samples from this time.
+        // FixedUpdate counts path samples from this time, and skips its first step again.
         flingStartTime = Time.fixedTime;
         justFlung = true;
+        prevPos = Vector2.zero;
         var aliveTest = GetComponent<AliveTest>();
         aliveTest.enabled = true;
         aliveTest.isTesting = true; aliveTest.lifeStartTime = Time.time;
