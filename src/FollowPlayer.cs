@@ -22,6 +22,7 @@ public class FollowPlayer : MonoBehaviour
     private Vector3 BufferCirclePosition;
     private Vector3 BufferCircleOffset;
     private Vector3 prevFollowPosition = Vector3.zero;
+    private GameObject prevFollowObject;
 
     private CatControllerScript catControllerScript;
     public Sprite BufferFrameSide;
@@ -67,9 +68,12 @@ public class FollowPlayer : MonoBehaviour
         
         if (followingProbably != null)
         {
-            if (followingProbably.bodyType == RigidbodyType2D.Dynamic) { followSpeed = followingProbably.velocity.magnitude; }
-            else { followSpeed = Vector3.Distance(followPosition, prevFollowPosition) / Time.deltaTime;
+            if (followingProbably.bodyType == RigidbodyType2D.Dynamic) { followSpeed = followingProbably.velocity.magnitude; prevFollowObject = null; }
+            else {
+                // A speed needs the same target's position from the step before.
+                if (prevFollowObject == objectToFollow) { followSpeed = Vector3.Distance(followPosition, prevFollowPosition) / Time.deltaTime; }
                 prevFollowPosition = followPosition;
+                prevFollowObject = objectToFollow;
             }
         }
         
