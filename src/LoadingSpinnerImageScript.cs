@@ -13,12 +13,12 @@ public class LoadingSpinnerImageScript : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Uses the fixed step rather than frame time, so the spin speed depends on frame rate.
-        currentSpinRate += Time.fixedDeltaTime * acceleration;
+        // Uses the real frame time, so the spin keeps its speed at any frame rate and while paused.
+        currentSpinRate += Time.unscaledDeltaTime * acceleration;
         if (currentSpinRate > maxSpinRate || currentSpinRate < minSpinRate)
         {
             acceleration = -1 * acceleration;
         }
-        transform.Rotate(new Vector3(0, 0, currentSpinRate * Time.fixedDeltaTime));
+        transform.Rotate(new Vector3(0, 0, currentSpinRate * Time.unscaledDeltaTime));
     }
 }

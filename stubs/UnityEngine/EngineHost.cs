@@ -57,7 +57,7 @@ namespace UnityEngine
             frame = 0;
             Errors.Clear();
             Application.quitRequested = false;
-            Time.frameTime = Time.fixedStepTime = Time.frameDelta = Time.realTime = 0;
+            Time.frameTime = Time.fixedStepTime = Time.frameDelta = Time.realTime = Time.realDelta = 0;
             Time.inFixedStep = false;
             Time.timeScale = 1.0f;
             Time.fixedDeltaTime = 0.02f;
@@ -154,6 +154,7 @@ namespace UnityEngine
             frame++;
             Input.NextFrame();
             Time.realTime += seconds;
+            Time.realDelta = seconds;
             Time.frameDelta = seconds * Time.timeScale;
             Time.frameTime += Time.frameDelta;
 

@@ -142,12 +142,13 @@ namespace UnityEngine
 
     public static class Time
     {
-        internal static float frameTime, fixedStepTime, frameDelta, realTime;
+        internal static float frameTime, fixedStepTime, frameDelta, realTime, realDelta;
         internal static bool inFixedStep;
 
         /// <summary>Scaled time; inside FixedUpdate it is the fixed time, as in the engine.</summary>
         public static float time { get { return inFixedStep ? fixedStepTime : frameTime; } }
         public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : frameDelta; } }
+        public static float unscaledDeltaTime { get { return realDelta; } }
         public static float fixedTime { get { return fixedStepTime; } }
         public static float fixedDeltaTime = 0.02f;
         public static float timeScale = 1.0f;
