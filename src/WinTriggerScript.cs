@@ -53,6 +53,7 @@ public class WinTriggerScript : MonoBehaviour
                     handleBar.GetComponent<HandleBarCollision>().enabled = false;
                     GameManager.levelState = prevLevelState;
                     triggeredTime = 0;
+                    isMoving = false;
                 }
             }
             else if (timeSoFar >= 4 || isReadyToWarp)
