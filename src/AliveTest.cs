@@ -344,9 +344,8 @@ public class AliveTest : MonoBehaviour
             }
             else
             {
-                // Color channels are clamped to 0..1, so an alpha of 150 gives a fully opaque
-                // black.
-                this.GetComponent<SpriteRenderer>().color = new Color(0, 0, 0, 150);
+                // Color channels run 0..1, so 150 of 255 gives a partly transparent black.
+                this.GetComponent<SpriteRenderer>().color = new Color(0, 0, 0, 150 / 255f);
             }
         }
     }
