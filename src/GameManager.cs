@@ -186,16 +186,15 @@ public class GameManager : ScriptableObject
 
     /// <summary>
     /// Disables collisions between every pair of colliders in the subtree, including colliders on
-    /// the same object. The outer loop stops one short of the end because the pair with the last
-    /// object is already covered when j reaches it. The work grows with the square of the collider
-    /// count.
+    /// the same object. The outer loop runs to the last object too, so its own colliders are
+    /// covered. The work grows with the square of the collider count.
     /// </summary>
     public static void IgnoreAllChildCollisions(GameObject topParent) {
         // Take care of collisions shared between the children of this topParent
         List<GameObject> gameObjectsToIgnore = GetSelfAndAllChildren(topParent);
         // j starts at i, not at i + 1, so each object's own colliders are also set to ignore each
         // other.
-        for (int i = 0; i < gameObjectsToIgnore.Count - 1; i++) {
+        for (int i = 0; i < gameObjectsToIgnore.Count; i++) {
             Collider2D[] collidersAhead = gameObjectsToIgnore[i].GetComponents<Collider2D>();
             if (collidersAhead != null) {
                 for (int d = 0; d < collidersAhead.Length; d++) {
@@ -341,8 +340,7 @@ public class GameManager : ScriptableObject
     /// Starts from the parent's bodies and its children's bodies, then makes one pass over all
     /// joints, adding the far end of any joint that touches the set. Because this is a single pass,
     /// a body two joints away is only caught if the joint order happens to allow it. The parent's
-    /// own body is added twice, once directly and once by GetComponentsInChildren, so callers that
-    /// sum masses count it twice.
+    /// own body is added once, directly, and skipped among its children's bodies.
     /// </summary>
     public static List<Rigidbody2D> getBodiesConnectedByJoints(GameObject parent) {
         List<Rigidbody2D> connectedBodies = new List<Rigidbody2D>();
@@ -351,7 +349,7 @@ public class GameManager : ScriptableObject
         if (periphery != null) {
             connectedBodies.Add(periphery);
         }
-        connectedBodies.AddRange(parent.GetComponentsInChildren<Rigidbody2D>());
+        connectedBodies.AddRange(Array.FindAll(parent.GetComponentsInChildren<Rigidbody2D>(), body => body != periphery));
 
         for (int i = 0; i < allJoints.Length; i++) {
             if (allJoints[i].connectedBody != null) {
@@ -1050,7 +1048,12 @@ public class GameManager : ScriptableObject
                 words += tensMap[number / 10];
                 if ((number % 10) > 0)
                     words += "-" + (place ? placeMap[number % 10] : unitsMap[number % 10]);
+                else if (place)
+                    words = words.Substring(0, words.Length - 1) + "ieth";
             }
+        } else {
+            // A whole hundred, thousand or million: "one hundred" or, as a place, "one hundredth".
+            words = words.TrimEnd() + (place ? "th" : "");
         }
         return words;
     }
