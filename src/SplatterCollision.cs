@@ -8,6 +8,11 @@ public class SplatterCollision : MonoBehaviour
     /// </summary>
     void OnCollisionEnter2D(Collision2D collision)
     {
+        // Collision messages still reach the disabled script, so later contacts stop here.
+        if (!enabled)
+        {
+            return;
+        }
         Rigidbody2D otherBody = collision.gameObject.GetComponent<Rigidbody2D>();
         if (otherBody != null)
         {

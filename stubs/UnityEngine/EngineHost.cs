@@ -723,8 +723,9 @@ namespace UnityEngine
 
         /// <summary>Delivers a contact between two colliders, as the physics engine would: trigger
         /// messages when either is a trigger, collision messages otherwise, to both objects and
-        /// to the objects of their bodies. Ignored pairs, disabled colliders and inactive objects
-        /// get nothing. relativeVelocity is b's velocity relative to a.</summary>
+        /// to the objects of their bodies, disabled scripts included, as in the engine. Ignored
+        /// pairs, disabled colliders and inactive objects get nothing. relativeVelocity is b's
+        /// velocity relative to a.</summary>
         public static void Touch(Collider2D a, Collider2D b, Vector2 relativeVelocity = default(Vector2), Contact phase = Contact.Enter, Vector2? normal = null)
         {
             if (a == null || b == null || !a.enabled || !b.enabled || !a.gameObject.activeInHierarchy || !b.gameObject.activeInHierarchy || Physics2D.IsIgnored(a, b))
@@ -761,7 +762,7 @@ namespace UnityEngine
             {
                 foreach (MonoBehaviour script in target.Live<MonoBehaviour>())
                 {
-                    if (script.isActiveAndEnabled)
+                    if (script.gameObject.activeInHierarchy)
                     {
                         Send(script, message, argument);
                     }
