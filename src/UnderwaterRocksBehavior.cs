@@ -10,9 +10,10 @@ public class UnderwaterRocksBehavior : MonoBehaviour
 
     private void OnTriggerEnter2D(Collider2D collision)
     {
-        // When the Boss-tagged object enters, every rigidbody in the listed scaffolds and their
-        // descendants starts taking 5 damage per second, and an explosion is spawned at the boss.
-        if(collision.gameObject.tag == "Boss")
+        // When the Boss-tagged object first enters, every rigidbody in the listed scaffolds and
+        // their descendants starts taking 5 damage per second, and an explosion is spawned at the
+        // boss; trigger messages still reach the script once it is disabled, so later ones stop.
+        if(collision.gameObject.tag == "Boss" && enabled)
         {
             foreach(GameObject scaffold in UnderwaterScaffolds)
             {

@@ -235,7 +235,7 @@ public class WaterBossTests : GameTest
     }
 
     [Fact]
-    public void The_boss_passing_the_rocks_sets_off_a_blast_and_the_scaffolds_decay_away()
+    public void The_boss_passing_the_rocks_sets_off_one_blast_and_the_scaffolds_decay_away()
     {
         List<GameObject> boards = new List<GameObject>();
         UnderwaterRocksBehavior rocks = null;
@@ -260,11 +260,12 @@ public class WaterBossTests : GameTest
         });
         EngineHost.Frames(2);
         EngineHost.Touch(boss.GetComponent<Collider2D>(), rocks.GetComponent<Collider2D>());
+        EngineHost.Touch(boss.GetComponent<Collider2D>(), rocks.GetComponent<Collider2D>());
         EngineHost.Frame();
 
         Assert.False(rocks.enabled);
-        Assert.All(boards, b => Assert.Equal(5, b.GetComponent<BrokenBoardScript>().AutoDamagePerSecond));
-        Assert.Equal(60, GameObject.Find("Explosion(Clone)").GetComponent<ExplosionBehavior>().MaxExplosionForce);
+        Assert.All(boards, b => Assert.Equal(5, b.GetComponents<BrokenBoardScript>().Single().AutoDamagePerSecond));
+        Assert.Equal(60, Object.FindObjectsOfType<ExplosionBehavior>().Single().MaxExplosionForce);
         Assert.True(Carnival.Until(() => boards.All(b => b == null), 20));
         Assert.Empty(EngineHost.Errors);
     }
