@@ -165,7 +165,8 @@ public class CraneRopeScript : MonoBehaviour {
 			newHingeJoint.connectedBody = connectedBody;
 			newHingeJoint.anchor = new Vector2 (0, linkDistance);
 			newHingeJoint.connectedAnchor = Vector2.zero;
-			newHingeJoint.useLimits = true;
+			// Like link 0's when generated, the joint to the anchor is unlimited.
+			newHingeJoint.useLimits = false;
 			newHingeJoint.limits = jointLimits;
 
 			links.Insert(0, BridgeCopy);
@@ -174,18 +175,23 @@ public class CraneRopeScript : MonoBehaviour {
 		} else if (NumLinks < prevNumLinks) {
 			HingeJoint2D link0HingeJoint = links[0].GetComponent<HingeJoint2D>();
 			HingeJoint2D link1HingeJoint = links[1].GetComponent<HingeJoint2D>();
-			// Shrinks by one per frame: link 1 takes link 0's pose and its anchor connection
-			// before link 0 is removed; needs at least two links.
+			if (link1HingeJoint == null) { // a welded link 1 trades its weld for a hinge
+				Destroy(links[1].GetComponent<FixedJoint2D>());
+				link1HingeJoint = links[1].AddComponent<HingeJoint2D>();
+			}
+			// Shrinks by one per frame: link 1 takes link 0's pose and its unlimited anchor
+			// connection before link 0 is removed; needs at least two links.
 			links[1].transform.SetPositionAndRotation(links[0].transform.position, links[0].transform.rotation);
 			link1HingeJoint.connectedBody = link0HingeJoint.connectedBody;
+			link1HingeJoint.useLimits = false;
 			Destroy (links [0]);
 			links.RemoveAt(0);
 			prevNumLinks -= 1;
 		}
 
 		// Turns off auto connected anchors once they have been computed, so later link changes do
-		// not reset them.
-		if (links.Count > 1 && links [1].GetComponent<HingeJoint2D> ().autoConfigureConnectedAnchor) {
+		// not reset them; link 0 is the one link always on a hinge, the others may be welded.
+		if (links.Count > 1 && links [0].GetComponent<HingeJoint2D> ().autoConfigureConnectedAnchor) {
 			foreach (GameObject link in links) {
 				HingeJoint2D hingeJoint = link.GetComponent<HingeJoint2D> ();
 				if (hingeJoint != null) {

@@ -430,6 +430,29 @@ public class WaterBossTests : GameTest
         }
     }
 
+    [Theory]
+    [InlineData(0.13f)]
+    [InlineData(0f)]
+    public void The_crane_rope_shrinks_and_grows_at_its_anchor_and_swings_freely_there(float limits)
+    {
+        CraneRopeScript rope = null;
+        EngineHost.Build(() =>
+        {
+            rope = Body(null, "Crane_rope", Vector3.zero, RigidbodyType2D.Kinematic).AddComponent<CraneRopeScript>();
+            rope.Link = Level.Sprite("Link", 0.1f, 0.5f);
+            rope.NumLinks = 4;
+            rope.JointAngleLimits = limits;
+        });
+        foreach (int numLinks in new[] { 4, 3, 4 })
+        {
+            rope.NumLinks = numLinks;
+            EngineHost.Frame();
+            Assert.Equal(numLinks - 1, rope.transform.childCount);
+            Assert.False(rope.GetComponentsInChildren<HingeJoint2D>().Single(h => h.connectedBody == rope.GetComponent<Rigidbody2D>()).useLimits);
+        }
+        Assert.Empty(EngineHost.Errors);
+    }
+
     [Fact]
     public void The_bridge_cutscene_runs_train_crane_hammer_monster_scare_and_the_train_again_in_order()
     {
