@@ -144,8 +144,8 @@ public class ObjectPool : ScriptableObject
     }
 
     /// <summary>
-    /// Only fish are capped, and null is returned once MaxFish is reached, so callers must handle
-    /// null.
+    /// Only fish are capped, and null is returned once MaxFish fish exist and none is back in the
+    /// pool, so callers must handle null.
     /// </summary>
     public static GameObject GetNewFish(GameObject prefabFish, Vector3 position, Quaternion rotation)
     {
@@ -153,14 +153,11 @@ public class ObjectPool : ScriptableObject
         if (Fish.Count > 0)
         {
             obj = Fish.Dequeue();
-            // The count goes up on reuse as well as on creation and nothing here lowers it; after
-            // 50 gets in total, an empty queue returns null even if fewer fish are alive.
-            TotalFishCount++;
         }
         if (obj == null)
         {
-            // The cap applies only when a new instance would be needed, so dequeuing still
-            // succeeds past MaxFish.
+            // The count is of instances made, so the cap applies only when a new one would be
+            // needed; reusing a pooled fish does not count.
             if (TotalFishCount >= MaxFish)
             {
                 return null;

@@ -326,6 +326,25 @@ public class RideTests : GameTest
         Assert.False(load.enabled);
     }
 
+    [Fact]
+    public void Fish_gone_back_to_the_pool_come_out_again_without_using_up_the_fish_cap()
+    {
+        Physics2D.gravity = Vector2.zero;
+        MineCartFish load = null;
+        EngineHost.Build(() => load = Rides.FishLoad(Rides.Cart(Vector3.zero).gameObject));
+        load.ejectFishProbability = 1;
+        load.animationSpeed = 0;
+        for (int i = 0; i < ObjectPool.MaxFish; i++)
+        {
+            EngineHost.Frame();
+            Object.FindObjectsOfType<FishScript>().Single().DeactivateFish();
+        }
+
+        load.transform.Rotate(new Vector3(0, 0, 180));
+        EngineHost.Frame();
+        Assert.InRange(Object.FindObjectsOfType<FishScript>().Length, 10, 20);
+    }
+
     [Theory]
     [InlineData(false, true)]
     [InlineData(true, false)]
