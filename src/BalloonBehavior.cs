@@ -152,7 +152,7 @@ public class BalloonBehavior : MonoBehaviour
     private void OnCollisionEnter2D(Collision2D collision) {
         if (CatCanPopBalloon && collision.gameObject.tag == "Player") {
             Pop();
-        } else if (collision.collider.gameObject.layer == 12 || collision.collider.gameObject.layer == 13) {
+        } else if (collision.collider.gameObject.layer == 12 || collision.collider.gameObject.layer == breakWheelLayer) {
             Pop();
 		} else if (collision.relativeVelocity.magnitude > 10) {
             audioSource.PlayOneShot(BounceSound, 0.1f);

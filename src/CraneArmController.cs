@@ -30,19 +30,19 @@ public class CraneArmController : MonoBehaviour
 
     public void LowerArm()
     {
-        isIdling = false; // Stop idling to play the lowering sound
+        StopIdling(); // Stop idling to play the lowering sound
         audioSource.PlayOneShot(ArmLoweringSound);
     }
 
     public void RaiseArm()
     {
-        isIdling = false; // Stop idling to play the raising sound
+        StopIdling(); // Stop idling to play the raising sound
         audioSource.PlayOneShot(ArmRaisingSound);
     }
 
     public void StopArm()
     {
-        isIdling = false; // Stop idling to play the stopping sound
+        StopIdling(); // Stop idling to play the stopping sound
         audioSource.PlayOneShot(ArmStoppingSound);
     }
 

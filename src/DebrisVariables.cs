@@ -8,8 +8,11 @@ public class DebrisVariables : MonoBehaviour
 
     private void OnCollisionEnter2D(Collision2D collision)
     {
-        // Any contact turns off further collision between the pair, whatever
-        // IgnoreCollisionAfterImpact is set to.
-        Physics2D.IgnoreCollision(collision.collider, collision.otherCollider);
+        // With IgnoreCollisionAfterImpact on, any contact turns off further collision between
+        // the pair.
+        if (IgnoreCollisionAfterImpact)
+        {
+            Physics2D.IgnoreCollision(collision.collider, collision.otherCollider);
+        }
     }
 }

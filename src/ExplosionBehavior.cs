@@ -32,6 +32,7 @@ public class ExplosionBehavior : MonoBehaviour
         audioSource.Play();
 
         var bodies = FindObjectsOfType<Rigidbody2D>();
+        bool shaken = false;
         foreach (var body in bodies)
         {
             if (body.bodyType == RigidbodyType2D.Dynamic && !TagsToIgnore.Contains(body.gameObject.tag))
@@ -62,9 +63,12 @@ public class ExplosionBehavior : MonoBehaviour
                         }
                     }
                     body.AddForceAtPosition((body.transform.position - transform.position).normalized * forceToAdd, transform.position, ForceMode2D.Impulse);
-                    // The shake is started once per body in range, so more bodies give more
-                    // overlapping shakes.
-                    CameraShaker.Instance.ShakeOnce(ShakeMagnituede, ShakeRoughness, ShakeFadeInTime, ShakeFadeOutTime);
+                    // One shake per explosion, started by the first body in range.
+                    if (!shaken)
+                    {
+                        CameraShaker.Instance.ShakeOnce(ShakeMagnituede, ShakeRoughness, ShakeFadeInTime, ShakeFadeOutTime);
+                        shaken = true;
+                    }
                 }
             }
         }

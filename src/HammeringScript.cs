@@ -92,7 +92,7 @@ public class HammeringScript : MonoBehaviour
             Rigidbody2D hammerBody = hammer.GetComponent<Rigidbody2D>();
             // Subtracting current momentum cancels the swing so the hammer leaves at exactly
             // throwVelocity toward the target.
-            hammerBody.AddForce((forceVector.normalized * throwVelocity) - (hammerBody.velocity * hammerBody.mass), ForceMode2D.Impulse);
+            hammerBody.AddForce(((forceVector.normalized * throwVelocity) - hammerBody.velocity) * hammerBody.mass, ForceMode2D.Impulse);
             hammerBody.AddTorque(throwVelocity / 15f, ForceMode2D.Impulse);
             catControllerScript.rightHand.GetComponent<Rigidbody2D>().AddForce(forceVector.normalized * throwVelocity, ForceMode2D.Impulse);
             isThrowing = false;

@@ -19,10 +19,11 @@ public class SpillWaste : MonoBehaviour
     }
     void Update()
     {
-        // Disabling only stops later frames; the release check below still runs this frame.
+        // Disabling only stops later frames, so this frame ends here.
         if(WasteCount <= 0)
         {
             GetComponent<SpillWaste>().enabled = false;
+            return;
         }
         // Waste only drops while gravity is inverted, i.e. the container is flipped.
         if (rb.gravityScale < 0)

@@ -585,8 +585,11 @@ public class WaterBoss2Choreography : MonoBehaviour
                     if (player1 == null)
                     {
                         player1 = GameManager.GetPlayer1();
-                        player1CatcontrollerScript = player1.GetComponent<CatControllerScript>();
-                        player1Dialog = player1.GetComponent<CharacterDialog>();
+                        if (player1 != null)
+                        {
+                            player1CatcontrollerScript = player1.GetComponent<CatControllerScript>();
+                            player1Dialog = player1.GetComponent<CharacterDialog>();
+                        }
                     }
 
                     if (player1 != null)

@@ -778,7 +778,7 @@ public class Water_boss : MonoBehaviour
     {
         // Hits during the anger time are ignored; with lastHitTime at -1 the first hit always
         // counts.
-        if(Time.time - lastHitTime > afterHitAngryTime)
+        if(lastHitTime < 0 || Time.time - lastHitTime > afterHitAngryTime)
         {
             numHits++;
             numTimesOnCurrentHit = 0;
