@@ -235,7 +235,7 @@ public class WaterBossTests : GameTest
     }
 
     [Fact]
-    public void The_boss_passing_the_rocks_sets_off_a_blast_and_the_scaffolds_decay_away()
+    public void The_boss_passing_the_rocks_sets_off_one_blast_and_the_scaffolds_decay_away()
     {
         List<GameObject> boards = new List<GameObject>();
         UnderwaterRocksBehavior rocks = null;
@@ -260,11 +260,12 @@ public class WaterBossTests : GameTest
         });
         EngineHost.Frames(2);
         EngineHost.Touch(boss.GetComponent<Collider2D>(), rocks.GetComponent<Collider2D>());
+        EngineHost.Touch(boss.GetComponent<Collider2D>(), rocks.GetComponent<Collider2D>());
         EngineHost.Frame();
 
         Assert.False(rocks.enabled);
-        Assert.All(boards, b => Assert.Equal(5, b.GetComponent<BrokenBoardScript>().AutoDamagePerSecond));
-        Assert.Equal(60, GameObject.Find("Explosion(Clone)").GetComponent<ExplosionBehavior>().MaxExplosionForce);
+        Assert.All(boards, b => Assert.Equal(5, b.GetComponents<BrokenBoardScript>().Single().AutoDamagePerSecond));
+        Assert.Equal(60, Object.FindObjectsOfType<ExplosionBehavior>().Single().MaxExplosionForce);
         Assert.True(Carnival.Until(() => boards.All(b => b == null), 20));
         Assert.Empty(EngineHost.Errors);
     }
@@ -427,6 +428,29 @@ public class WaterBossTests : GameTest
             JointMotor2D motor = hammering.hammerHinge.motor;
             hammering.hammer.transform.rotation = Quaternion.Euler(0, 0, motor.motorSpeed > 0 ? 45.01f : -45.01f);
         }
+    }
+
+    [Theory]
+    [InlineData(0.13f)]
+    [InlineData(0f)]
+    public void The_crane_rope_shrinks_and_grows_at_its_anchor_and_swings_freely_there(float limits)
+    {
+        CraneRopeScript rope = null;
+        EngineHost.Build(() =>
+        {
+            rope = Body(null, "Crane_rope", Vector3.zero, RigidbodyType2D.Kinematic).AddComponent<CraneRopeScript>();
+            rope.Link = Level.Sprite("Link", 0.1f, 0.5f);
+            rope.NumLinks = 4;
+            rope.JointAngleLimits = limits;
+        });
+        foreach (int numLinks in new[] { 4, 3, 4 })
+        {
+            rope.NumLinks = numLinks;
+            EngineHost.Frame();
+            Assert.Equal(numLinks - 1, rope.transform.childCount);
+            Assert.False(rope.GetComponentsInChildren<HingeJoint2D>().Single(h => h.connectedBody == rope.GetComponent<Rigidbody2D>()).useLimits);
+        }
+        Assert.Empty(EngineHost.Errors);
     }
 
     [Fact]
