@@ -77,11 +77,11 @@ public class BendRails : MonoBehaviour
             // skipped on the step that sets didExplode.
             didBend = true;
             // Bend code
-            for (int x = 0; x < spline.GetPointCount(); x++)
+            for (int x = 0; x < spline.GetPointCount() && closestIndex < spline.GetPointCount(); x++)
             {
                 // Always removes at the same index, so later points shift down into it. Every
                 // point from closestIndex onward is removed until the loop bound, which shrinks as
-                // points go, meets x.
+                // points go, meets x, or no point is left at closestIndex.
                 spline.RemovePointAt(closestIndex);
             }
         }

@@ -373,8 +373,10 @@ public class RideTests : GameTest
         Assert.False(scaffold.enabled);
     }
 
-    [Fact]
-    public void The_rails_blow_up_at_the_bend_time_and_lose_their_points_from_the_bend_on()
+    [Theory]
+    [InlineData(2.2f, new[] { 0f, 1, 2, 8, 9 })]
+    [InlineData(7.2f, new[] { 0f, 1, 2, 3, 4, 5, 6, 7 })]
+    public void The_rails_blow_up_at_the_bend_time_and_lose_their_points_from_the_bend_on(float bendX, float[] kept)
     {
         BendRails rails = null;
         EngineHost.Build(() =>
@@ -387,7 +389,7 @@ public class RideTests : GameTest
             }
             rails = rail.AddComponent<BendRails>();
             rails.translation = Vector3.zero;
-            rails.bendLocation = new Vector3(2.2f, 0);
+            rails.bendLocation = new Vector3(bendX, 0);
             rails.ExplosionPrefab = EngineHost.Prefab("Explosion", e =>
             {
                 e.AddComponent<AudioSource>();
@@ -401,9 +403,9 @@ public class RideTests : GameTest
 
         EngineHost.Frames(20);
 
-        Assert.Equal(new Vector3(2.2f, -2), Object.FindObjectOfType<ExplosionBehavior>().transform.position);
+        Assert.Equal(new Vector3(bendX, -2), Object.FindObjectOfType<ExplosionBehavior>().transform.position);
         Assert.NotNull(GameObject.Find("Fire(Clone)"));
-        Assert.Equal(new[] { 0f, 1, 2, 8, 9 }, Enumerable.Range(0, spline.GetPointCount()).Select(i => spline.GetPosition(i).x));
+        Assert.Equal(kept, Enumerable.Range(0, spline.GetPointCount()).Select(i => spline.GetPosition(i).x));
         Assert.Empty(EngineHost.Errors);
     }
 }
