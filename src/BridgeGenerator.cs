@@ -289,12 +289,12 @@ public class BridgeGenerator : MonoBehaviour
         // The anchors, their children and their parents are kept, so they survive regeneration
         // when they sit under this object.
         List<GameObject> exclusions = GameManager.GetSelfAndAllChildren(LeftAnchor, true);
-        if (LeftAnchor.transform.parent != gameObject)
+        if (LeftAnchor.transform.parent != null && LeftAnchor.transform.parent != gameObject.transform)
         {
             exclusions.Add(LeftAnchor.transform.parent.gameObject);
         }
         List<GameObject> exclusions2 = GameManager.GetSelfAndAllChildren(RightAnchor, true);
-        if (RightAnchor.transform.parent != gameObject)
+        if (RightAnchor.transform.parent != null && RightAnchor.transform.parent != gameObject.transform)
         {
             exclusions2.Add(RightAnchor.transform.parent.gameObject);
         }
@@ -339,6 +339,11 @@ public class BridgeGenerator : MonoBehaviour
         float yRand = LeftAnchor.transform.position.y;
         GameObject link = getClosestLink(new Vector3(xRand, yRand));
         HingeJoint2D jointDown = link.GetComponent<HingeJoint2D>();
+        // A rigid rope (HingeAngleLimit under 0.01) hangs on fixed joints and has no hinge to snap.
+        if (jointDown == null)
+        {
+            return;
+        }
         SpriteRenderer spriteRenderer = link.GetComponent<SpriteRenderer>();
         // The final snap cuts the rope. The chosen link shows the left frayed end and the body it
         // hung from shows the right one.

@@ -101,7 +101,7 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
             go.transform.eulerAngles = newAngle + new Vector3(0, 0, LineRotation);
 
             // Below .01 the chain is rigid, with FixedJoint2D instead of hinges, and snap then
-            // finds no HingeJoint2D on the links.
+            // finds no HingeJoint2D on the links and leaves them.
             if (this.HingeAngleLimit < .01f) {
                 FixedJoint2D joint = go.AddComponent<FixedJoint2D>();
                 joint.connectedBody = previousLink;
@@ -438,6 +438,10 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
         // "line" also matches vertical and bottom lines, so any rope can be picked.
         GameObject closestSectionToX = this.getClosestLink(new Vector3(snapX, snapY, 0), "line");
         HingeJoint2D closestSectionToXHinge = closestSectionToX.GetComponent<HingeJoint2D>();
+        // A rigid rope (HingeAngleLimit under .01) hangs on fixed joints and has no hinge to snap.
+        if (closestSectionToXHinge == null) {
+            return;
+        }
         SpriteRenderer closestSectionToXSpriteRenderer = closestSectionToX.GetComponent<SpriteRenderer>();
 
         if (numSnapsOccured >= this.NumSnapsToBreakRope) {

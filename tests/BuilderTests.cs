@@ -62,6 +62,15 @@ public class BuilderTests : GameTest
     }
 
     [Fact]
+    public void A_bridge_builds_between_anchors_at_the_scene_root()
+    {
+        BuildBridge(b => b.LeftAnchor.transform.parent = b.RightAnchor.transform.parent = null);
+
+        Assert.Equal(13, Named(bridge.gameObject, "line").Length);
+        Assert.Equal(7, Named(bridge.gameObject, "board").Length);
+    }
+
+    [Fact]
     public void Fragile_boards_hang_by_two_breakable_hinges_and_a_rebuild_replaces_the_bridge()
     {
         BuildBridge(b => b.FragileBoardPercent = 1);
@@ -103,6 +112,26 @@ public class BuilderTests : GameTest
         Assert.Empty(EngineHost.Errors);
     }
 
+    [Fact]
+    public void Load_on_a_rigid_bridge_snaps_nothing()
+    {
+        BuildBridge(b =>
+        {
+            b.HingeAngleLimit = 0;
+            b.NumSnapsToBreakRope = 2;
+            b.SnapsPerSecondOfImpact = 10;
+        });
+        Collider2D board = GameObject.Find("board3").GetComponent<Collider2D>(), ball = Level.Part(new GameObject("Ball"), "Body", Vector3.zero).GetComponent<Collider2D>();
+        for (int i = 0; i < 6; i++)
+        {
+            EngineHost.Touch(board, ball, Vector2.zero, EngineHost.Contact.Stay);
+        }
+        EngineHost.Frame();
+
+        Assert.Empty(EngineHost.Errors);
+        Assert.Empty(Named(bridge.gameObject, "frayedLine"));
+    }
+
     [Theory]
     [InlineData(0.5f, -1, EngineHost.Contact.Enter)]
     [InlineData(-1, 0.5f, EngineHost.Contact.Exit)]
@@ -136,7 +165,7 @@ public class BuilderTests : GameTest
 
     BridgeGeneratorMountainBridge mountainBridge;
 
-    void BuildMountainBridge(int snaps = -1)
+    void BuildMountainBridge(int snaps = -1, float hingeAngleLimit = 8)
     {
         Physics2D.gravity = Vector2.zero;
         EngineHost.Build(() =>
@@ -153,6 +182,7 @@ public class BuilderTests : GameTest
             mountainBridge.BoardSprite = mountainBridge.FragileBoardSprite = Level.Sprite("Board", 1, 0.2f);
             mountainBridge.NumSnapsToBreakRope = snaps;
             mountainBridge.SnapsPerSecondOfImpact = 10;
+            mountainBridge.HingeAngleLimit = hingeAngleLimit;
         });
         EngineHost.Frame();
         mountainBridge.GenerateBridge(true);
@@ -190,6 +220,20 @@ public class BuilderTests : GameTest
 
         GameObject frayed = GameManager.GetSelfAndAllChildren(mountainBridge.gameObject, false).Skip(1).Single(c => c.GetComponent<SpriteRenderer>().sprite == mountainBridge.FrayedLineSprite);
         Assert.Contains(Object.FindObjectsOfType<HingeJoint2D>(), j => j.connectedBody == frayed.GetComponent<Rigidbody2D>() && j.connectedAnchor == new Vector2(0.35f, 0));
+    }
+
+    [Fact]
+    public void Load_on_a_rigid_mountain_bridge_snaps_nothing()
+    {
+        BuildMountainBridge(2, 0);
+        GameObject board = Named(mountainBridge.gameObject, "BottomBoard")[0], cart = Level.Part(new GameObject("Cart"), "Body", Vector3.zero);
+        for (int i = 0; i < 6; i++)
+        {
+            EngineHost.Touch(board.GetComponent<Collider2D>(), cart.GetComponent<Collider2D>(), Vector2.zero, EngineHost.Contact.Stay);
+        }
+        EngineHost.Frame();
+
+        Assert.Empty(EngineHost.Errors);
     }
 
     [Fact]
