@@ -509,9 +509,12 @@ public class StandardRopeScript : MonoBehaviour
             CustomWake();
         }
 
-        // This runs every frame and, if the rope was asleep, wakes it unconditionally, so the
-        // check above it changes nothing about the result.
-        CustomWake();
+        // Once awake, this re-applies the cat-connected state every frame; an asleep rope waits
+        // for a cat to connect.
+        if (isAwake)
+        {
+            CustomWake();
+        }
     }
 
 }

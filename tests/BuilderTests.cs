@@ -280,7 +280,7 @@ public class BuilderTests : GameTest
     }
 
     [Fact]
-    public void A_rope_builds_its_knot_links_and_handlebar_down_from_its_anchor_and_sleeps_and_wakes()
+    public void A_rope_builds_its_knot_links_and_handlebar_down_from_its_anchor_and_sleeps_until_a_cat_holds_it()
     {
         StandardRopeScript rope = Rope(2);
         GameObject knot = GameObject.Find("topKnot"), bar = GameObject.Find("handleBar");
@@ -293,14 +293,14 @@ public class BuilderTests : GameTest
         Assert.Equal(1.07f, bar.transform.position.y, 3);
         Assert.Equal(links[2].GetComponent<Rigidbody2D>(), bar.GetComponent<HingeJoint2D>().connectedBody);
         Assert.Equal(rope.gameObject, bar.GetComponent<HandleBarCollision>().Anchor);
-        Assert.True(rope.isAwake);
-        Assert.Equal(RigidbodyType2D.Dynamic, links[0].GetComponent<Rigidbody2D>().bodyType);
-
-        rope.CustomSleep();
+        Assert.False(rope.isAwake);
         Assert.All(new[] { knot, links[1], bar }, o => Assert.Equal(RigidbodyType2D.Static, o.GetComponent<Rigidbody2D>().bodyType));
         Assert.Equal(RigidbodyType2D.Static, rope.TopAnchor.bodyType);
+
+        rope.SetIsCatConnected(true);
         EngineHost.Frame();
-        Assert.Equal(RigidbodyType2D.Dynamic, bar.GetComponent<Rigidbody2D>().bodyType);
+        Assert.True(rope.isAwake);
+        Assert.All(new[] { knot, links[1], bar }, o => Assert.Equal(RigidbodyType2D.Dynamic, o.GetComponent<Rigidbody2D>().bodyType));
         Assert.Equal(RigidbodyType2D.Kinematic, rope.TopAnchor.bodyType);
 
         rope.SetAngleLimits(20);
