@@ -16,7 +16,7 @@ public class MineCartRiderScript : MonoBehaviour {
 	public bool DestroyOnDeathGroundCollision;
 	HingeJoint2D tailJoint;
 	PlayerControllerScript playerControllerScript;
-	float connectedTime;
+	float connectedTime = float.MaxValue;	// no cat has connected yet
 
 	void Start () {
 		if (isMotorizedAllTheTime) {
@@ -85,6 +85,16 @@ public class MineCartRiderScript : MonoBehaviour {
 		playerControllerScript = null;
 		connectedTime = Time.fixedTime;
 		if (tailJoint != null) {
+			// Letting go within the two seconds: FixedUpdate no longer finds the tail hinge, so the
+			// arm colliders are restored here.
+			GameObject catArm = GameManager.getDescendant(cat, "Cat_arm");
+			if (catArm != null) {
+				catArm.GetComponent<BoxCollider2D>().enabled = true;
+				GameObject catForeArmLeft = GameManager.getDescendant(catArm, "Cat_forearm_left");
+				if (catForeArmLeft != null) {
+					catForeArmLeft.GetComponent<BoxCollider2D>().enabled = true;
+				}
+			}
 			Destroy(tailJoint);
 			tailJoint = null;
 		}
@@ -132,8 +142,8 @@ public class MineCartRiderScript : MonoBehaviour {
 			}
 		}
 		if (startStaticUntilConnected) {
-			// connectedTime is 0 until a cat connects, so with the default 1 s delay a static cart
-			// turns dynamic about one second into the scene.
+			// connectedTime stays at its maximum until a cat connects, so a static cart turns
+			// dynamic only delayToDynamicAfterConnected after a cat connects or lets go.
 			if (Time.time > connectedTime + delayToDynamicAfterConnected) {
 				Rigidbody2D body = GetComponent<Rigidbody2D>();
 				if (body.bodyType == RigidbodyType2D.Static) {

@@ -260,6 +260,25 @@ public class RideTests : GameTest
     }
 
     [Fact]
+    public void A_cart_set_to_start_static_waits_for_its_rider()
+    {
+        Physics2D.gravity = Vector2.zero;
+        MineCartRiderScript cart = null;
+        EngineHost.Build(() =>
+        {
+            cart = Rides.Cart(Vector3.zero);
+            cart.startStaticUntilConnected = true;
+            cat = Rides.Cat(new Vector3(0, 1));
+        });
+        EngineHost.Frames(90);
+        Assert.Equal(RigidbodyType2D.Static, cart.GetComponent<Rigidbody2D>().bodyType);
+
+        Rides.Grab(cat, cart.gameObject, "Handlebar");
+        EngineHost.Frames(70);
+        Assert.Equal(RigidbodyType2D.Dynamic, cart.GetComponent<Rigidbody2D>().bodyType);
+    }
+
+    [Fact]
     public void A_controllable_cart_follows_its_riders_keys_and_stops_when_the_rider_lets_go()
     {
         MineCartRiderScript cart = Ride(c => c.MotorIsControllable = true);
@@ -282,6 +301,7 @@ public class RideTests : GameTest
         Assert.Null(cat.ConnectedHandleBar);
         Assert.False(wheel.useMotor);
         Assert.Null(cart.GetComponent<HingeJoint2D>());
+        Assert.True(GameManager.getDescendant(cat.gameObject, "Cat_arm").GetComponent<BoxCollider2D>().enabled);
     }
 
     [Theory]
