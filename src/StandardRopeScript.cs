@@ -359,10 +359,21 @@ public class StandardRopeScript : MonoBehaviour
             if (handleBarHingeJoint != null)
             {
                 // Destroy is deferred, so the old hinge stays on the bar until the end of this
-                // frame.
-                Destroy(handleBarHingeJoint);
+                // frame; the editor refuses it, so there it goes at once.
+                if (immediate)
+                {
+                    DestroyImmediate(handleBarHingeJoint);
+                } else
+                {
+                    Destroy(handleBarHingeJoint);
+                }
             }
-            FixedJoint2D newFixedJoint = handleBar.AddComponent<FixedJoint2D>();
+            // A kept handle bar keeps its fixed joint, hooked onto the new last link.
+            FixedJoint2D newFixedJoint = handleBar.GetComponent<FixedJoint2D>();
+            if (newFixedJoint == null)
+            {
+                newFixedJoint = handleBar.AddComponent<FixedJoint2D>();
+            }
             newFixedJoint.connectedBody = prev_body;
         }
         else

@@ -263,7 +263,7 @@ public class BuilderTests : GameTest
         Assert.True(controller.MineCartTrainHasEnteredTrigger);
     }
 
-    StandardRopeScript Rope(float anchorY, bool anchored = false)
+    StandardRopeScript Rope(float anchorY, bool anchored = false, bool fixedBar = false)
     {
         Physics2D.gravity = Vector2.zero;
         StandardRopeScript rope = null;
@@ -274,6 +274,7 @@ public class BuilderTests : GameTest
             anchor.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
             rope = Level.Rope(new GameObject("Scaffold"), "Rope", Vector3.zero, anchor.GetComponent<Rigidbody2D>(), Level.Handlebar("handleBar"));
             rope.HandleBarIsAnchored = anchored;
+            rope.HandleBarIsFixed = fixedBar;
         });
         EngineHost.Frame();
         return rope;
@@ -321,6 +322,17 @@ public class BuilderTests : GameTest
 
         Assert.Equal(RigidbodyType2D.Dynamic, bar.GetComponent<Rigidbody2D>().bodyType);
         Assert.Equal((int)GameManager.GameObjectLayers.RopeLayer, GameObject.Find("topKnot").layer);
+    }
+
+    [Fact]
+    public void A_rebuilt_rope_hooks_its_kept_fixed_handlebar_onto_the_new_last_link()
+    {
+        StandardRopeScript rope = Rope(2, fixedBar: true);
+        rope.Reload = true;
+        rope.GenerateLinks(true);
+
+        FixedJoint2D pin = Assert.Single(GameObject.Find("handleBar").GetComponents<FixedJoint2D>());
+        Assert.Equal(GameObject.Find("link2").GetComponent<Rigidbody2D>(), pin.connectedBody);
     }
 
     [Theory]
