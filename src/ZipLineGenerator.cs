@@ -64,6 +64,8 @@ public class ZipLineGenerator : MonoBehaviour
         }
 
         DestroyChildren(immediate);
+        // Start does not run in the editor, so the layer is worked out here too.
+        setLayers();
 
         // Rotation that turns each segment's local right axis so it points from the left anchor
         // toward the right anchor.
@@ -165,7 +167,19 @@ public class ZipLineGenerator : MonoBehaviour
             }
         }
 
-        // Closes the chain by hinging the last link to the right anchor.
+        // Closes the chain by hinging the last link to the right anchor, once the hinges an earlier
+        // build left there are removed.
+        foreach (HingeJoint2D oldHinge in RightAnchor.GetComponents<HingeJoint2D>())
+        {
+            if (immediate)
+            {
+                DestroyImmediate(oldHinge);
+            }
+            else
+            {
+                Destroy(oldHinge);
+            }
+        }
         HingeJoint2D hingeJoint2DAfter = RightAnchor.AddComponent<HingeJoint2D>();
         hingeJoint2DAfter.connectedBody = prevRb2d.GetComponent<Rigidbody2D>();
         hingeJoint2DAfter.useLimits = true;

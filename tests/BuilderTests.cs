@@ -366,12 +366,13 @@ public class BuilderTests : GameTest
         EngineHost.Build(() =>
         {
             GameObject anchors = new GameObject("Anchors");
-            zipLine = new GameObject("ZipLine").AddComponent<ZipLineGenerator>();
+            zipLine = new GameObject("ZipLine") { layer = (int)GameManager.GameObjectLayers.Background1 }.AddComponent<ZipLineGenerator>();
             zipLine.LeftAnchor = Anchor(anchors, "Left", Vector3.zero);
             zipLine.RightAnchor = Anchor(anchors, "Right", new Vector3(10, 0));
             zipLine.LineSprite = Level.Sprite("Line", 1, 0.2f);
             zipLine.Flags = new System.Collections.Generic.List<GameObject> { EngineHost.Prefab("Flag", f => f.AddComponent<Rigidbody2D>()) };
         });
+        zipLine.GenerateZipLine(true);
         zipLine.GenerateZipLine(true);
         GameObject[] links = Named(zipLine.gameObject, "line");
 
@@ -380,7 +381,8 @@ public class BuilderTests : GameTest
         Assert.Equal(11 * 10 / 12f, links[11].transform.position.x, 3);
         Assert.Equal(10 / 12f - 0.05f, links[4].GetComponent<HingeJoint2D>().connectedAnchor.x, 3);
         Assert.Equal("Left", links[0].GetComponent<HingeJoint2D>().connectedBody.name);
-        Assert.Equal(links[11].GetComponent<Rigidbody2D>(), zipLine.RightAnchor.GetComponent<HingeJoint2D>().connectedBody);
+        Assert.Equal(links[11].GetComponent<Rigidbody2D>(), Assert.Single(zipLine.RightAnchor.GetComponents<HingeJoint2D>()).connectedBody);
+        Assert.All(links, l => Assert.Equal((int)GameManager.GameObjectLayers.Bg1WheelLineLayer, l.layer));
         Assert.Equal(new[] { "line5", "line10" }, Named(zipLine.gameObject, "Flag").Select(f => f.GetComponent<HingeJoint2D>().connectedBody.name));
     }
 
