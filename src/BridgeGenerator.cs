@@ -69,6 +69,8 @@ public class BridgeGenerator : MonoBehaviour
             return;
         }
         DestroyChildren(immediate);
+        // Start does not run in the editor, so the layers are worked out here too.
+        setLayers();
 
         // Converts the anchor-to-anchor direction into radians along the bridge, undoing the 90
         // degree offset that VectorToAngle's result carries.

@@ -37,7 +37,7 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
     public float BoardYAdjust;
     public float TotalImpactTime;
     /// <summary>
-    /// These are defaults only; Start replaces both through setLayers.
+    /// These are defaults only; Start and GenerateBridge replace both through setLayers.
     /// </summary>
     private int wheelLayer = (int)UnityLayer.RaceTrackMinus1, zipLineLayer = (int)UnityLayer.RaceTrackPlus3;
     private int numSnapsOccured, sortingOrderStart = 1;
@@ -337,6 +337,8 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
         // Destroy only takes effect after the current frame; DestroyImmediate is for rebuilding in
         // the editor.
         this.DestroyChildren(immediate);
+        // Start does not run in the editor, so the layers are worked out here too.
+        this.setLayers();
         HingeJoint2D[] hinges = RightAnchorTop.GetComponents<HingeJoint2D>();
         foreach (HingeJoint2D hinge in hinges) {
             if (immediate) {

@@ -157,7 +157,6 @@ public class BuilderTests : GameTest
     public void A_bridge_on_the_background_layers_builds_on_their_wheel_and_line_layers()
     {
         BuildBridge(b => b.gameObject.layer = (int)GameManager.GameObjectLayers.Background1);
-        bridge.GenerateBridge(true);
 
         Assert.Equal((int)GameManager.GameObjectLayers.Bg1WheelLineLayer, GameObject.Find("line0").layer);
         Assert.Equal((int)GameManager.GameObjectLayers.Bg1WheelLayer, GameObject.Find("board0").layer);
