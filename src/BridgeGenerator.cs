@@ -301,8 +301,8 @@ public class BridgeGenerator : MonoBehaviour
             exclusions2.Add(RightAnchor.transform.parent.gameObject);
         }
 
-        // Iterates backwards because DestroyImmediate removes the child from the list at once,
-        // which would shift the indices still to be visited.
+        // Iterates backwards because DestroyImmediate (or detaching) removes the child from the
+        // list at once, which would shift the indices still to be visited.
         for (int i = gameObject.transform.childCount - 1; i >= 0; i--)
         {
             GameObject child = gameObject.transform.GetChild(i).gameObject;
@@ -311,7 +311,12 @@ public class BridgeGenerator : MonoBehaviour
                 if(immediate)
                     DestroyImmediate(child);
                 else
+                {
+                    // Destroy waits for the end of the frame, so the child is detached first and
+                    // the new boards cannot find the old links.
+                    child.transform.parent = null;
                     Destroy(child);
+                }
             }
         }
     }

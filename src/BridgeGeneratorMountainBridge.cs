@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -109,11 +110,12 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
                 HingeJoint2D joint2D = go.AddComponent<HingeJoint2D>();
                 joint2D.autoConfigureConnectedAnchor = false;
                 joint2D.connectedBody = previousLink;
-                if (totalcount > 0) {
+                if (totalcount > 1) {
                     // The hinge sits 0.5*length + 0.5*joinWidth past the previous link's centre
                     // and 0.5*length - 0.5*joinWidth behind this one's. With length 1 and
                     // joinWidth 0.2 that is 0.6 + 0.4 = 1, the same spacing the links were placed
-                    // at.
+                    // at. The first link, half a length from the left anchor, keeps the default
+                    // and hangs from the anchor's origin.
                     joint2D.connectedAnchor = new Vector2((length * .5f) + (joinWidth * .5f), 0);
                 }
                 joint2D.anchor = new Vector2(-((length * .5f) - (joinWidth * .5f)), 0);
@@ -339,7 +341,8 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
         this.DestroyChildren(immediate);
         // Start does not run in the editor, so the layers are worked out here too.
         this.setLayers();
-        HingeJoint2D[] hinges = RightAnchorTop.GetComponents<HingeJoint2D>();
+        // The end joints of the top and bottom ropes live on the right anchors themselves.
+        HingeJoint2D[] hinges = RightAnchorTop.GetComponents<HingeJoint2D>().Concat(RightAnchorBottom.GetComponents<HingeJoint2D>()).ToArray();
         foreach (HingeJoint2D hinge in hinges) {
             if (immediate) {
                 DestroyImmediate(hinge);
@@ -413,6 +416,9 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
                 if (immediate) {
                     DestroyImmediate(gameObject);
                 } else {
+                    // Destroy waits for the end of the frame, so the child is detached first and
+                    // the new ropes cannot find the old links.
+                    gameObject.transform.parent = null;
                     Destroy(gameObject);
                 }
             }

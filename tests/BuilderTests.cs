@@ -86,6 +86,19 @@ public class BuilderTests : GameTest
     }
 
     [Fact]
+    public void A_bridge_rebuilt_in_play_after_its_anchors_moved_hangs_its_boards_on_the_new_links()
+    {
+        BuildBridge();
+        bridge.LeftAnchor.transform.position += new Vector3(0.3f, 0);
+        bridge.RightAnchor.transform.position += new Vector3(0.3f, 0);
+        bridge.GenerateBridge(false);
+        EngineHost.Frame();
+
+        Assert.Equal(13, Named(bridge.gameObject, "line").Length);
+        Assert.All(Named(bridge.gameObject, "board"), b => Assert.True(b.GetComponent<FixedJoint2D>().connectedBody != null));
+    }
+
+    [Fact]
     public void Sustained_load_on_the_boards_frays_the_rope_then_cuts_it()
     {
         BuildBridge(b =>
@@ -195,6 +208,7 @@ public class BuilderTests : GameTest
 
         Assert.Equal(13, Named(root, "topline").Length);
         Assert.Equal("topline13", mountainBridge.RightAnchorTop.GetComponent<HingeJoint2D>().connectedBody.name);
+        Assert.Equal(new[] { false, true }, new[] { "topline1", "topline2" }.Select(n => GameObject.Find(n).GetComponent<HingeJoint2D>().connectedAnchor == new Vector2(0.3f, 0)));
         Assert.Equal(5, Named(root, "Bottomline").Length);
         GameObject[] boards = Named(root, "BottomBoard");
         Assert.Equal(4, boards.Length);
@@ -204,6 +218,20 @@ public class BuilderTests : GameTest
         Assert.Equal(new[] { "Bottomline3", "Bottomline5", "Bottomline7" }, verticals.Select(v => v.GetComponent<HingeJoint2D>().connectedBody.name).OrderBy(n => n));
         Assert.Equal(3, Named(root, "topline").Count(t => t.GetComponents<HingeJoint2D>().Any(j => j.connectedBody.name.StartsWith("vertline"))));
         Assert.All(Named(root, "vertline"), v => Assert.NotNull(v.GetComponent<Joint2D>()));
+    }
+
+    [Fact]
+    public void A_mountain_bridge_rebuilt_in_play_after_its_top_moved_hangs_its_ropes_on_the_new_links()
+    {
+        BuildMountainBridge();
+        mountainBridge.LeftAnchorTop.transform.position += new Vector3(0.2f, 0);
+        mountainBridge.RightAnchorTop.transform.position += new Vector3(0.2f, 0);
+        mountainBridge.GenerateBridge(false);
+        EngineHost.Frame();
+
+        GameObject root = mountainBridge.gameObject;
+        Assert.Equal(3, Named(root, "topline").Count(t => t.GetComponents<HingeJoint2D>().Any(j => j.connectedBody.name.StartsWith("vertline"))));
+        Assert.Equal("Bottomline9", Assert.Single(mountainBridge.RightAnchorBottom.GetComponents<HingeJoint2D>()).connectedBody.name);
     }
 
     [Fact]
