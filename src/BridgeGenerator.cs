@@ -69,6 +69,8 @@ public class BridgeGenerator : MonoBehaviour
             return;
         }
         DestroyChildren(immediate);
+        // Start does not run in the editor, so the layers are worked out here too.
+        setLayers();
 
         // Converts the anchor-to-anchor direction into radians along the bridge, undoing the 90
         // degree offset that VectorToAngle's result carries.
@@ -289,18 +291,18 @@ public class BridgeGenerator : MonoBehaviour
         // The anchors, their children and their parents are kept, so they survive regeneration
         // when they sit under this object.
         List<GameObject> exclusions = GameManager.GetSelfAndAllChildren(LeftAnchor, true);
-        if (LeftAnchor.transform.parent != gameObject)
+        if (LeftAnchor.transform.parent != null && LeftAnchor.transform.parent != gameObject.transform)
         {
             exclusions.Add(LeftAnchor.transform.parent.gameObject);
         }
         List<GameObject> exclusions2 = GameManager.GetSelfAndAllChildren(RightAnchor, true);
-        if (RightAnchor.transform.parent != gameObject)
+        if (RightAnchor.transform.parent != null && RightAnchor.transform.parent != gameObject.transform)
         {
             exclusions2.Add(RightAnchor.transform.parent.gameObject);
         }
 
-        // Iterates backwards because DestroyImmediate removes the child from the list at once,
-        // which would shift the indices still to be visited.
+        // Iterates backwards because DestroyImmediate (or detaching) removes the child from the
+        // list at once, which would shift the indices still to be visited.
         for (int i = gameObject.transform.childCount - 1; i >= 0; i--)
         {
             GameObject child = gameObject.transform.GetChild(i).gameObject;
@@ -309,7 +311,12 @@ public class BridgeGenerator : MonoBehaviour
                 if(immediate)
                     DestroyImmediate(child);
                 else
+                {
+                    // Destroy waits for the end of the frame, so the child is detached first and
+                    // the new boards cannot find the old links.
+                    child.transform.parent = null;
                     Destroy(child);
+                }
             }
         }
     }
@@ -339,6 +346,11 @@ public class BridgeGenerator : MonoBehaviour
         float yRand = LeftAnchor.transform.position.y;
         GameObject link = getClosestLink(new Vector3(xRand, yRand));
         HingeJoint2D jointDown = link.GetComponent<HingeJoint2D>();
+        // A rigid rope (HingeAngleLimit under 0.01) hangs on fixed joints and has no hinge to snap.
+        if (jointDown == null)
+        {
+            return;
+        }
         SpriteRenderer spriteRenderer = link.GetComponent<SpriteRenderer>();
         // The final snap cuts the rope. The chosen link shows the left frayed end and the body it
         // hung from shows the right one.

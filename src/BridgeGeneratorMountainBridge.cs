@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -37,7 +38,7 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
     public float BoardYAdjust;
     public float TotalImpactTime;
     /// <summary>
-    /// These are defaults only; Start replaces both through setLayers.
+    /// These are defaults only; Start and GenerateBridge replace both through setLayers.
     /// </summary>
     private int wheelLayer = (int)UnityLayer.RaceTrackMinus1, zipLineLayer = (int)UnityLayer.RaceTrackPlus3;
     private int numSnapsOccured, sortingOrderStart = 1;
@@ -101,7 +102,7 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
             go.transform.eulerAngles = newAngle + new Vector3(0, 0, LineRotation);
 
             // Below .01 the chain is rigid, with FixedJoint2D instead of hinges, and snap then
-            // finds no HingeJoint2D on the links.
+            // finds no HingeJoint2D on the links and leaves them.
             if (this.HingeAngleLimit < .01f) {
                 FixedJoint2D joint = go.AddComponent<FixedJoint2D>();
                 joint.connectedBody = previousLink;
@@ -109,11 +110,12 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
                 HingeJoint2D joint2D = go.AddComponent<HingeJoint2D>();
                 joint2D.autoConfigureConnectedAnchor = false;
                 joint2D.connectedBody = previousLink;
-                if (totalcount > 0) {
+                if (totalcount > 1) {
                     // The hinge sits 0.5*length + 0.5*joinWidth past the previous link's centre
                     // and 0.5*length - 0.5*joinWidth behind this one's. With length 1 and
                     // joinWidth 0.2 that is 0.6 + 0.4 = 1, the same spacing the links were placed
-                    // at.
+                    // at. The first link, half a length from the left anchor, keeps the default
+                    // and hangs from the anchor's origin.
                     joint2D.connectedAnchor = new Vector2((length * .5f) + (joinWidth * .5f), 0);
                 }
                 joint2D.anchor = new Vector2(-((length * .5f) - (joinWidth * .5f)), 0);
@@ -337,7 +339,10 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
         // Destroy only takes effect after the current frame; DestroyImmediate is for rebuilding in
         // the editor.
         this.DestroyChildren(immediate);
-        HingeJoint2D[] hinges = RightAnchorTop.GetComponents<HingeJoint2D>();
+        // Start does not run in the editor, so the layers are worked out here too.
+        this.setLayers();
+        // The end joints of the top and bottom ropes live on the right anchors themselves.
+        HingeJoint2D[] hinges = RightAnchorTop.GetComponents<HingeJoint2D>().Concat(RightAnchorBottom.GetComponents<HingeJoint2D>()).ToArray();
         foreach (HingeJoint2D hinge in hinges) {
             if (immediate) {
                 DestroyImmediate(hinge);
@@ -411,6 +416,9 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
                 if (immediate) {
                     DestroyImmediate(gameObject);
                 } else {
+                    // Destroy waits for the end of the frame, so the child is detached first and
+                    // the new ropes cannot find the old links.
+                    gameObject.transform.parent = null;
                     Destroy(gameObject);
                 }
             }
@@ -438,6 +446,10 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
         // "line" also matches vertical and bottom lines, so any rope can be picked.
         GameObject closestSectionToX = this.getClosestLink(new Vector3(snapX, snapY, 0), "line");
         HingeJoint2D closestSectionToXHinge = closestSectionToX.GetComponent<HingeJoint2D>();
+        // A rigid rope (HingeAngleLimit under .01) hangs on fixed joints and has no hinge to snap.
+        if (closestSectionToXHinge == null) {
+            return;
+        }
         SpriteRenderer closestSectionToXSpriteRenderer = closestSectionToX.GetComponent<SpriteRenderer>();
 
         if (numSnapsOccured >= this.NumSnapsToBreakRope) {

@@ -359,10 +359,21 @@ public class StandardRopeScript : MonoBehaviour
             if (handleBarHingeJoint != null)
             {
                 // Destroy is deferred, so the old hinge stays on the bar until the end of this
-                // frame.
-                Destroy(handleBarHingeJoint);
+                // frame; the editor refuses it, so there it goes at once.
+                if (immediate)
+                {
+                    DestroyImmediate(handleBarHingeJoint);
+                } else
+                {
+                    Destroy(handleBarHingeJoint);
+                }
             }
-            FixedJoint2D newFixedJoint = handleBar.AddComponent<FixedJoint2D>();
+            // A kept handle bar keeps its fixed joint, hooked onto the new last link.
+            FixedJoint2D newFixedJoint = handleBar.GetComponent<FixedJoint2D>();
+            if (newFixedJoint == null)
+            {
+                newFixedJoint = handleBar.AddComponent<FixedJoint2D>();
+            }
             newFixedJoint.connectedBody = prev_body;
         }
         else
@@ -509,9 +520,12 @@ public class StandardRopeScript : MonoBehaviour
             CustomWake();
         }
 
-        // This runs every frame and, if the rope was asleep, wakes it unconditionally, so the
-        // check above it changes nothing about the result.
-        CustomWake();
+        // Once awake, this re-applies the cat-connected state every frame; an asleep rope waits
+        // for a cat to connect.
+        if (isAwake)
+        {
+            CustomWake();
+        }
     }
 
 }

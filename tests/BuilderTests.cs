@@ -62,6 +62,15 @@ public class BuilderTests : GameTest
     }
 
     [Fact]
+    public void A_bridge_builds_between_anchors_at_the_scene_root()
+    {
+        BuildBridge(b => b.LeftAnchor.transform.parent = b.RightAnchor.transform.parent = null);
+
+        Assert.Equal(13, Named(bridge.gameObject, "line").Length);
+        Assert.Equal(7, Named(bridge.gameObject, "board").Length);
+    }
+
+    [Fact]
     public void Fragile_boards_hang_by_two_breakable_hinges_and_a_rebuild_replaces_the_bridge()
     {
         BuildBridge(b => b.FragileBoardPercent = 1);
@@ -74,6 +83,19 @@ public class BuilderTests : GameTest
         Assert.All(boards, b => Assert.Equal("FragileBoard", b.GetComponent<SpriteRenderer>().sprite.name));
         Assert.All(boards, b => Assert.Equal(2, b.GetComponents<HingeJoint2D>().Count(j => j.connectedBody.name.StartsWith("line"))));
         Assert.All(boards, b => Assert.Contains(b.GetComponents<HingeJoint2D>(), j => j.breakForce == bridge.FragileBoardBreakForce));
+    }
+
+    [Fact]
+    public void A_bridge_rebuilt_in_play_after_its_anchors_moved_hangs_its_boards_on_the_new_links()
+    {
+        BuildBridge();
+        bridge.LeftAnchor.transform.position += new Vector3(0.3f, 0);
+        bridge.RightAnchor.transform.position += new Vector3(0.3f, 0);
+        bridge.GenerateBridge(false);
+        EngineHost.Frame();
+
+        Assert.Equal(13, Named(bridge.gameObject, "line").Length);
+        Assert.All(Named(bridge.gameObject, "board"), b => Assert.True(b.GetComponent<FixedJoint2D>().connectedBody != null));
     }
 
     [Fact]
@@ -103,6 +125,26 @@ public class BuilderTests : GameTest
         Assert.Empty(EngineHost.Errors);
     }
 
+    [Fact]
+    public void Load_on_a_rigid_bridge_snaps_nothing()
+    {
+        BuildBridge(b =>
+        {
+            b.HingeAngleLimit = 0;
+            b.NumSnapsToBreakRope = 2;
+            b.SnapsPerSecondOfImpact = 10;
+        });
+        Collider2D board = GameObject.Find("board3").GetComponent<Collider2D>(), ball = Level.Part(new GameObject("Ball"), "Body", Vector3.zero).GetComponent<Collider2D>();
+        for (int i = 0; i < 6; i++)
+        {
+            EngineHost.Touch(board, ball, Vector2.zero, EngineHost.Contact.Stay);
+        }
+        EngineHost.Frame();
+
+        Assert.Empty(EngineHost.Errors);
+        Assert.Empty(Named(bridge.gameObject, "frayedLine"));
+    }
+
     [Theory]
     [InlineData(0.5f, -1, EngineHost.Contact.Enter)]
     [InlineData(-1, 0.5f, EngineHost.Contact.Exit)]
@@ -128,7 +170,6 @@ public class BuilderTests : GameTest
     public void A_bridge_on_the_background_layers_builds_on_their_wheel_and_line_layers()
     {
         BuildBridge(b => b.gameObject.layer = (int)GameManager.GameObjectLayers.Background1);
-        bridge.GenerateBridge(true);
 
         Assert.Equal((int)GameManager.GameObjectLayers.Bg1WheelLineLayer, GameObject.Find("line0").layer);
         Assert.Equal((int)GameManager.GameObjectLayers.Bg1WheelLayer, GameObject.Find("board0").layer);
@@ -136,7 +177,7 @@ public class BuilderTests : GameTest
 
     BridgeGeneratorMountainBridge mountainBridge;
 
-    void BuildMountainBridge(int snaps = -1)
+    void BuildMountainBridge(int snaps = -1, float hingeAngleLimit = 8)
     {
         Physics2D.gravity = Vector2.zero;
         EngineHost.Build(() =>
@@ -153,6 +194,7 @@ public class BuilderTests : GameTest
             mountainBridge.BoardSprite = mountainBridge.FragileBoardSprite = Level.Sprite("Board", 1, 0.2f);
             mountainBridge.NumSnapsToBreakRope = snaps;
             mountainBridge.SnapsPerSecondOfImpact = 10;
+            mountainBridge.HingeAngleLimit = hingeAngleLimit;
         });
         EngineHost.Frame();
         mountainBridge.GenerateBridge(true);
@@ -166,6 +208,7 @@ public class BuilderTests : GameTest
 
         Assert.Equal(13, Named(root, "topline").Length);
         Assert.Equal("topline13", mountainBridge.RightAnchorTop.GetComponent<HingeJoint2D>().connectedBody.name);
+        Assert.Equal(new[] { false, true }, new[] { "topline1", "topline2" }.Select(n => GameObject.Find(n).GetComponent<HingeJoint2D>().connectedAnchor == new Vector2(0.3f, 0)));
         Assert.Equal(5, Named(root, "Bottomline").Length);
         GameObject[] boards = Named(root, "BottomBoard");
         Assert.Equal(4, boards.Length);
@@ -175,6 +218,20 @@ public class BuilderTests : GameTest
         Assert.Equal(new[] { "Bottomline3", "Bottomline5", "Bottomline7" }, verticals.Select(v => v.GetComponent<HingeJoint2D>().connectedBody.name).OrderBy(n => n));
         Assert.Equal(3, Named(root, "topline").Count(t => t.GetComponents<HingeJoint2D>().Any(j => j.connectedBody.name.StartsWith("vertline"))));
         Assert.All(Named(root, "vertline"), v => Assert.NotNull(v.GetComponent<Joint2D>()));
+    }
+
+    [Fact]
+    public void A_mountain_bridge_rebuilt_in_play_after_its_top_moved_hangs_its_ropes_on_the_new_links()
+    {
+        BuildMountainBridge();
+        mountainBridge.LeftAnchorTop.transform.position += new Vector3(0.2f, 0);
+        mountainBridge.RightAnchorTop.transform.position += new Vector3(0.2f, 0);
+        mountainBridge.GenerateBridge(false);
+        EngineHost.Frame();
+
+        GameObject root = mountainBridge.gameObject;
+        Assert.Equal(3, Named(root, "topline").Count(t => t.GetComponents<HingeJoint2D>().Any(j => j.connectedBody.name.StartsWith("vertline"))));
+        Assert.Equal("Bottomline9", Assert.Single(mountainBridge.RightAnchorBottom.GetComponents<HingeJoint2D>()).connectedBody.name);
     }
 
     [Fact]
@@ -190,6 +247,20 @@ public class BuilderTests : GameTest
 
         GameObject frayed = GameManager.GetSelfAndAllChildren(mountainBridge.gameObject, false).Skip(1).Single(c => c.GetComponent<SpriteRenderer>().sprite == mountainBridge.FrayedLineSprite);
         Assert.Contains(Object.FindObjectsOfType<HingeJoint2D>(), j => j.connectedBody == frayed.GetComponent<Rigidbody2D>() && j.connectedAnchor == new Vector2(0.35f, 0));
+    }
+
+    [Fact]
+    public void Load_on_a_rigid_mountain_bridge_snaps_nothing()
+    {
+        BuildMountainBridge(2, 0);
+        GameObject board = Named(mountainBridge.gameObject, "BottomBoard")[0], cart = Level.Part(new GameObject("Cart"), "Body", Vector3.zero);
+        for (int i = 0; i < 6; i++)
+        {
+            EngineHost.Touch(board.GetComponent<Collider2D>(), cart.GetComponent<Collider2D>(), Vector2.zero, EngineHost.Contact.Stay);
+        }
+        EngineHost.Frame();
+
+        Assert.Empty(EngineHost.Errors);
     }
 
     [Fact]
@@ -219,7 +290,7 @@ public class BuilderTests : GameTest
         Assert.True(controller.MineCartTrainHasEnteredTrigger);
     }
 
-    StandardRopeScript Rope(float anchorY, bool anchored = false)
+    StandardRopeScript Rope(float anchorY, bool anchored = false, bool fixedBar = false)
     {
         Physics2D.gravity = Vector2.zero;
         StandardRopeScript rope = null;
@@ -230,13 +301,14 @@ public class BuilderTests : GameTest
             anchor.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
             rope = Level.Rope(new GameObject("Scaffold"), "Rope", Vector3.zero, anchor.GetComponent<Rigidbody2D>(), Level.Handlebar("handleBar"));
             rope.HandleBarIsAnchored = anchored;
+            rope.HandleBarIsFixed = fixedBar;
         });
         EngineHost.Frame();
         return rope;
     }
 
     [Fact]
-    public void A_rope_builds_its_knot_links_and_handlebar_down_from_its_anchor_and_sleeps_and_wakes()
+    public void A_rope_builds_its_knot_links_and_handlebar_down_from_its_anchor_and_sleeps_until_a_cat_holds_it()
     {
         StandardRopeScript rope = Rope(2);
         GameObject knot = GameObject.Find("topKnot"), bar = GameObject.Find("handleBar");
@@ -249,14 +321,14 @@ public class BuilderTests : GameTest
         Assert.Equal(1.07f, bar.transform.position.y, 3);
         Assert.Equal(links[2].GetComponent<Rigidbody2D>(), bar.GetComponent<HingeJoint2D>().connectedBody);
         Assert.Equal(rope.gameObject, bar.GetComponent<HandleBarCollision>().Anchor);
-        Assert.True(rope.isAwake);
-        Assert.Equal(RigidbodyType2D.Dynamic, links[0].GetComponent<Rigidbody2D>().bodyType);
-
-        rope.CustomSleep();
+        Assert.False(rope.isAwake);
         Assert.All(new[] { knot, links[1], bar }, o => Assert.Equal(RigidbodyType2D.Static, o.GetComponent<Rigidbody2D>().bodyType));
         Assert.Equal(RigidbodyType2D.Static, rope.TopAnchor.bodyType);
+
+        rope.SetIsCatConnected(true);
         EngineHost.Frame();
-        Assert.Equal(RigidbodyType2D.Dynamic, bar.GetComponent<Rigidbody2D>().bodyType);
+        Assert.True(rope.isAwake);
+        Assert.All(new[] { knot, links[1], bar }, o => Assert.Equal(RigidbodyType2D.Dynamic, o.GetComponent<Rigidbody2D>().bodyType));
         Assert.Equal(RigidbodyType2D.Kinematic, rope.TopAnchor.bodyType);
 
         rope.SetAngleLimits(20);
@@ -277,6 +349,17 @@ public class BuilderTests : GameTest
 
         Assert.Equal(RigidbodyType2D.Dynamic, bar.GetComponent<Rigidbody2D>().bodyType);
         Assert.Equal((int)GameManager.GameObjectLayers.RopeLayer, GameObject.Find("topKnot").layer);
+    }
+
+    [Fact]
+    public void A_rebuilt_rope_hooks_its_kept_fixed_handlebar_onto_the_new_last_link()
+    {
+        StandardRopeScript rope = Rope(2, fixedBar: true);
+        rope.Reload = true;
+        rope.GenerateLinks(true);
+
+        FixedJoint2D pin = Assert.Single(GameObject.Find("handleBar").GetComponents<FixedJoint2D>());
+        Assert.Equal(GameObject.Find("link2").GetComponent<Rigidbody2D>(), pin.connectedBody);
     }
 
     [Theory]
@@ -310,12 +393,13 @@ public class BuilderTests : GameTest
         EngineHost.Build(() =>
         {
             GameObject anchors = new GameObject("Anchors");
-            zipLine = new GameObject("ZipLine").AddComponent<ZipLineGenerator>();
+            zipLine = new GameObject("ZipLine") { layer = (int)GameManager.GameObjectLayers.Background1 }.AddComponent<ZipLineGenerator>();
             zipLine.LeftAnchor = Anchor(anchors, "Left", Vector3.zero);
             zipLine.RightAnchor = Anchor(anchors, "Right", new Vector3(10, 0));
             zipLine.LineSprite = Level.Sprite("Line", 1, 0.2f);
             zipLine.Flags = new System.Collections.Generic.List<GameObject> { EngineHost.Prefab("Flag", f => f.AddComponent<Rigidbody2D>()) };
         });
+        zipLine.GenerateZipLine(true);
         zipLine.GenerateZipLine(true);
         GameObject[] links = Named(zipLine.gameObject, "line");
 
@@ -324,7 +408,8 @@ public class BuilderTests : GameTest
         Assert.Equal(11 * 10 / 12f, links[11].transform.position.x, 3);
         Assert.Equal(10 / 12f - 0.05f, links[4].GetComponent<HingeJoint2D>().connectedAnchor.x, 3);
         Assert.Equal("Left", links[0].GetComponent<HingeJoint2D>().connectedBody.name);
-        Assert.Equal(links[11].GetComponent<Rigidbody2D>(), zipLine.RightAnchor.GetComponent<HingeJoint2D>().connectedBody);
+        Assert.Equal(links[11].GetComponent<Rigidbody2D>(), Assert.Single(zipLine.RightAnchor.GetComponents<HingeJoint2D>()).connectedBody);
+        Assert.All(links, l => Assert.Equal((int)GameManager.GameObjectLayers.Bg1WheelLineLayer, l.layer));
         Assert.Equal(new[] { "line5", "line10" }, Named(zipLine.gameObject, "Flag").Select(f => f.GetComponent<HingeJoint2D>().connectedBody.name));
     }
 

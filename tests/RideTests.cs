@@ -260,6 +260,25 @@ public class RideTests : GameTest
     }
 
     [Fact]
+    public void A_cart_set_to_start_static_waits_for_its_rider()
+    {
+        Physics2D.gravity = Vector2.zero;
+        MineCartRiderScript cart = null;
+        EngineHost.Build(() =>
+        {
+            cart = Rides.Cart(Vector3.zero);
+            cart.startStaticUntilConnected = true;
+            cat = Rides.Cat(new Vector3(0, 1));
+        });
+        EngineHost.Frames(90);
+        Assert.Equal(RigidbodyType2D.Static, cart.GetComponent<Rigidbody2D>().bodyType);
+
+        Rides.Grab(cat, cart.gameObject, "Handlebar");
+        EngineHost.Frames(70);
+        Assert.Equal(RigidbodyType2D.Dynamic, cart.GetComponent<Rigidbody2D>().bodyType);
+    }
+
+    [Fact]
     public void A_controllable_cart_follows_its_riders_keys_and_stops_when_the_rider_lets_go()
     {
         MineCartRiderScript cart = Ride(c => c.MotorIsControllable = true);
@@ -282,6 +301,7 @@ public class RideTests : GameTest
         Assert.Null(cat.ConnectedHandleBar);
         Assert.False(wheel.useMotor);
         Assert.Null(cart.GetComponent<HingeJoint2D>());
+        Assert.True(GameManager.getDescendant(cat.gameObject, "Cat_arm").GetComponent<BoxCollider2D>().enabled);
     }
 
     [Theory]
@@ -392,8 +412,10 @@ public class RideTests : GameTest
         Assert.False(scaffold.enabled);
     }
 
-    [Fact]
-    public void The_rails_blow_up_at_the_bend_time_and_lose_their_points_from_the_bend_on()
+    [Theory]
+    [InlineData(2.2f, new[] { 0f, 1, 2, 8, 9 })]
+    [InlineData(7.2f, new[] { 0f, 1, 2, 3, 4, 5, 6, 7 })]
+    public void The_rails_blow_up_at_the_bend_time_and_lose_their_points_from_the_bend_on(float bendX, float[] kept)
     {
         BendRails rails = null;
         EngineHost.Build(() =>
@@ -406,7 +428,7 @@ public class RideTests : GameTest
             }
             rails = rail.AddComponent<BendRails>();
             rails.translation = Vector3.zero;
-            rails.bendLocation = new Vector3(2.2f, 0);
+            rails.bendLocation = new Vector3(bendX, 0);
             rails.ExplosionPrefab = EngineHost.Prefab("Explosion", e =>
             {
                 e.AddComponent<AudioSource>();
@@ -420,9 +442,9 @@ public class RideTests : GameTest
 
         EngineHost.Frames(20);
 
-        Assert.Equal(new Vector3(2.2f, -2), Object.FindObjectOfType<ExplosionBehavior>().transform.position);
+        Assert.Equal(new Vector3(bendX, -2), Object.FindObjectOfType<ExplosionBehavior>().transform.position);
         Assert.NotNull(GameObject.Find("Fire(Clone)"));
-        Assert.Equal(new[] { 0f, 1, 2, 8, 9 }, Enumerable.Range(0, spline.GetPointCount()).Select(i => spline.GetPosition(i).x));
+        Assert.Equal(kept, Enumerable.Range(0, spline.GetPointCount()).Select(i => spline.GetPosition(i).x));
         Assert.Empty(EngineHost.Errors);
     }
 }
