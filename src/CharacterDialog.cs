@@ -44,11 +44,9 @@ public class CharacterDialog : MonoBehaviour
         
 
         catControllerScript = GetComponent<CatControllerScript>();
-        // The Emotion read comes before the null check, so a missing CatControllerScript would
-        // throw here.
-        catEmotion = catControllerScript.Emotion;
         if (catControllerScript != null)
         {
+            catEmotion = catControllerScript.Emotion;
             if (catControllerScript.isLeftFacing)
             {
                 Speaker = DialogScript.Speakers.CatFacingLeft;
@@ -72,8 +70,8 @@ public class CharacterDialog : MonoBehaviour
                 }
                 else
                 {
-                    // Reaching the interval does not reset timeLastSpoke unless the character
-                    // speaks. After a failed roll, it rolls again every frame until it speaks.
+                    // Each roll restarts the interval, so a failed roll waits for the next one.
+                    timeLastSpoke = Time.time;
                     SpeakRandomly(false);
                 }
             }
@@ -82,7 +80,7 @@ public class CharacterDialog : MonoBehaviour
                 // A change of emotion makes the character speak at once, but only when it is the
                 // cat the dialog is showing and auto talk is on. The new emotion is stored either
                 // way.
-                if (dialogScript.GetCatControllerScript() == catControllerScript 
+                if (catControllerScript != null && dialogScript.GetCatControllerScript() == catControllerScript 
                     && catControllerScript.Emotion != catEmotion)
                 {
                     if (dialogScript.AutoTalk)

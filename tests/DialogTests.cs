@@ -138,6 +138,29 @@ public class DialogTests : GameTest
         Assert.Empty(EngineHost.Errors);
     }
 
+    [Fact]
+    public void A_failed_chatter_roll_waits_for_the_next_interval()
+    {
+        Build(true, Emotions.Sad);
+        chat.RandomStatementFrequency = 1;
+        chat.OddsToSpeakUponFrequency = 0;
+        Scenes.RunTo(0, 1.1f);
+        chat.OddsToSpeakUponFrequency = 1;
+        Scenes.RunTo(0, 1.9f);
+        Assert.False(dialog.gameObject.activeSelf);
+        Scenes.RunTo(0, 2.2f);
+        Assert.Equal("Boo hoo.", dialog.statement);
+    }
+
+    [Fact]
+    public void Chatter_on_an_object_without_a_cat_starts_and_waits_quietly()
+    {
+        Build();
+        EngineHost.Build(() => new GameObject("Sign").AddComponent<CharacterDialog>().RandomStatements = new List<string>());
+        EngineHost.Frames(3);
+        Assert.Empty(EngineHost.Errors);
+    }
+
     [Theory]
     [InlineData(true, "", Emotions.Normal, "Meow.")]
     [InlineData(true, "Purr.", Emotions.Angry, "Purr.")]
