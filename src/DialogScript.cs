@@ -151,12 +151,16 @@ public class DialogScript : MonoBehaviour
             }
         }
 
-        // A tap made before a new statement starts must not skip it. This line needs
-        // flingyCatsController, unlike the checks around it.
+        // A tap made before a new statement starts must not skip it, and the cues of the last
+        // statement do not carry over to it.
         if (statement != prevStatement)
         {
-            flingyCatsController.DidTap = false;
+            if (flingyCatsController != null)
+            {
+                flingyCatsController.DidTap = false;
+            }
             prevStatement = statement;
+            indexSprites = null;
         }
         
         if (TapToSkip && flingyCatsController != null && flingyCatsController.DidTap)
@@ -222,6 +226,8 @@ public class DialogScript : MonoBehaviour
                 }
             }
             statement = statement.Replace("_", " ");
+            // The statement without its cues is the same statement, not a new one.
+            prevStatement = statement;
         }
 
 

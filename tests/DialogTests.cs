@@ -85,6 +85,17 @@ public class DialogTests : GameTest
     }
 
     [Fact]
+    public void A_scene_without_pointer_input_still_says_its_statements()
+    {
+        EngineHost.Build(() => dialog = Scenes.DialogPanel(new GameObject("ScoreCanvas")));
+        dialog.Speaker = DialogScript.Speakers.WaterBoss;
+        Scenes.Say(dialog, null, "0R1A", false);
+        EngineHost.Frames(2);
+        Assert.Equal("RA", dialog.statement);
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    [Fact]
     public void Voice_clips_play_for_the_vowels_on_the_cats_head()
     {
         Build();
