@@ -163,5 +163,13 @@ public class Courage3RescueCat : CatAI
                 canvasText.GetComponent<Text>().text = textDisplayed;
             }
         }
+        else if (textDisplayed != "")
+        {
+            // Words cut off while on show close the display, as the end of the hold does.
+            textDisplayed = "";
+            canvasText.GetComponent<Text>().text = textDisplayed;
+            upperLeftCamera.SetActive(upperLeftCamPrevActivated);
+            dialogCanvas.SetActive(dialogCanvasPrevActivated);
+        }
     }
 }

@@ -299,9 +299,11 @@ public class ScriptedSceneTests : GameTest
 
         EngineHost.Touch(Scenes.Body(cat), cart.GetComponent<Collider2D>(), new Vector2(0, -1));
         PlayerControllerScript buttons = cat.GetComponent<PlayerControllerScript>();
-        Scenes.RunTo(0, 21.15f);
+        Scenes.RunTo(0, 20);
         Assert.Same(cart, cat.ConnectedHandleBar);
-        Assert.StartsWith("Oh my gosh!", text.text);
+        Assert.Equal(("", false), (text.text, text.transform.parent.gameObject.activeSelf)); // the scream is cut off
+        Scenes.RunTo(0, 21.15f);
+        Assert.Equal("Oh ", text.text);
         Assert.Equal((true, false), (buttons.PressingLeftButton, buttons.PressingRightButton));
         Scenes.RunTo(0, 21.45f);
         Assert.Equal((false, true), (buttons.PressingLeftButton, buttons.PressingRightButton));
