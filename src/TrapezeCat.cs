@@ -72,6 +72,11 @@ public class TrapezeCat : CatAI
             HandleBarCollision collisionScript = handleBar.GetComponent<HandleBarCollision>();
             if (collisionScript.catControllerScript != null)
             {
+                // A target another cat has taken is given up.
+                if (targetHandleBar == handleBar)
+                {
+                    targetHandleBar = null;
+                }
                 continue; // Another cat is already holding on to this handlebar, different from the one this object represents
             }
             else if (targetHandleBar == null)
@@ -271,9 +276,9 @@ public class TrapezeCat : CatAI
                     letGoOffsetPerSecond = leftHand.GetComponent<Rigidbody2D>().mass * 1000f * Time.fixedDeltaTime;
                 }
             }
-            // Momentum is used as velocity here and gravity is not halved, so this y differs from
-            // GetProjectionLinePoints.
-            float projectedY = obj1Rigidbody.position.y + (obj1Momentum.y * time + Physics2D.gravity.y * time * time * obj1Rigidbody.gravityScale) + letGoOffsetPerSecond;
+            // The formula above, with the velocity the time is taken from: the momentum over the
+            // cat's mass.
+            float projectedY = obj1Rigidbody.position.y + (obj1Momentum.y / catMass * time + 0.5f * Physics2D.gravity.y * time * time * obj1Rigidbody.gravityScale) + letGoOffsetPerSecond;
             Vector2 projectedPosition = new Vector2(obj2Rigidbody.position.x, projectedY);
             // Requires a scene object named "WhiteCircle" when the cat is named "TrapezeCat".
             if (gameObject.name == "TrapezeCat")

@@ -310,8 +310,9 @@ public class ScriptedSceneTests : GameTest
         Assert.Empty(EngineHost.Errors);
     }
 
-    /// <summary>A trapeze cat hanging at (0, 4), a free bar up and to its right, and player 1.</summary>
-    CatControllerScript Trapeze(Vector2 velocity, out GameObject target)
+    /// <summary>A trapeze cat hanging at (0, 4), a free bar up and to its right (and a spare one
+    /// if given), and player 1.</summary>
+    CatControllerScript Trapeze(Vector2 velocity, out GameObject target, Vector3? spare = null)
     {
         Physics2D.gravity = Vector2.zero;
         CatControllerScript cat = null;
@@ -322,6 +323,10 @@ public class ScriptedSceneTests : GameTest
             Scenes.Cat(new Vector3(-5, 0));
             cat = Scenes.ComputerCat(new Vector3(0, 4), PlayerControllerScript.AICats.TrapezeCat);
             bar = Scenes.Bar("Trapeze", new Vector3(2.3f, 6.9f));
+            if (spare != null)
+            {
+                Scenes.Bar("Spare", spare.Value);
+            }
         });
         EngineHost.Frames(3);
         Scenes.Move(cat, velocity);
@@ -350,6 +355,28 @@ public class ScriptedSceneTests : GameTest
         EngineHost.Frames(2);
         Assert.Same(target, cat.ConnectedHandleBar);
         Assert.Empty(EngineHost.Errors);
+    }
+
+    [Theory]
+    [InlineData(0, 2, true)]
+    [InlineData(-9.81f, 7.5f, false)]
+    public void A_trapeze_cat_in_the_air_jumps_only_when_its_path_passes_under_the_bar(float gravity, float rise, bool jumps)
+    {
+        CatControllerScript cat = Trapeze(new Vector2(3, 0), out _);
+        Physics2D.gravity = new Vector2(0, gravity);
+        Scenes.Move(cat, new Vector2(3, rise));
+        EngineHost.Frames(2);
+        Assert.Equal(jumps, cat.GetComponent<PlayerControllerScript>().PressingJumpButton);
+    }
+
+    [Fact]
+    public void A_trapeze_cat_gives_up_a_bar_another_cat_takes_for_a_farther_free_one()
+    {
+        CatControllerScript cat = Trapeze(Vector2.zero, out GameObject taken, new Vector3(-2.8f, 7.45f));
+        EngineHost.Build(() => taken.GetComponent<HandleBarCollision>().ForceConnectCat(Scenes.Cat(new Vector3(2.3f, 6), hang: false).gameObject));
+        Scenes.Move(cat, new Vector2(-3, 0));
+        EngineHost.Frames(3);
+        Assert.Null(cat.ConnectedHandleBar);
     }
 
     [Fact]
