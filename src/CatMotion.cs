@@ -54,6 +54,7 @@ public class CatMotion
         {
             HasEnded = true;
             TheJoint.useMotor = false;
+            undoSpriteRotation();
             return;
         }
 
@@ -69,6 +70,7 @@ public class CatMotion
         {
             HasEnded = true;
             TheJoint.useMotor = false;
+            undoSpriteRotation();
             return;
         }
 
@@ -136,6 +138,8 @@ public class CatMotion
     }
 
     float spriteOffset = 0f;
+    // All that performSpriteRotation has turned the sprite by, for the undo to take back.
+    float spriteTurn = 0f;
 
     Vector2 clockWise = new Vector2(1f, -1f);
     Vector2 counterClockWise = new Vector2(-1f, 1f);
@@ -150,8 +154,7 @@ public class CatMotion
         {
             // Undoes the accumulated turn once the target is reached, returning the sprite to its
             // physics-driven orientation.
-            TheJoint.connectedBody.gameObject.transform.Rotate(new Vector3(0, 0, -spriteOffset));
-            spriteOffset = 0f;
+            undoSpriteRotation();
         }
         else
         {
@@ -162,9 +165,24 @@ public class CatMotion
             // accelerates.
             spriteOffset = desiredSpeed > 0? spriteOffset + Speed * Time.fixedDeltaTime: spriteOffset - Speed * Time.fixedDeltaTime;
             attachedGameObject.transform.Rotate(new Vector3(0, 0, spriteOffset));
+            spriteTurn += spriteOffset;
         }
 
         TheJoint.useMotor = MotorOn;
+    }
+
+    /// <summary>
+    /// Turns the sprite back by the whole of its accumulated turn, and clears it, so a motion that
+    /// ends or runs again leaves no turn behind.
+    /// </summary>
+    private void undoSpriteRotation()
+    {
+        if (spriteTurn != 0f)
+        {
+            TheJoint.connectedBody.gameObject.transform.Rotate(new Vector3(0, 0, -spriteTurn));
+        }
+        spriteOffset = 0f;
+        spriteTurn = 0f;
     }
 
     private Vector2 getNearEndOfConnectedBody() // returns vector for near end of connected body, in proper unity coordinates

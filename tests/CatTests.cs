@@ -250,6 +250,23 @@ public class CatTests : CatTest
         Assert.All(pose.CatMovements.SelectMany(m => m.CatMotions), m => Assert.False(m.TheJoint.useMotor));
     }
 
+    [Theory]
+    [InlineData(1, 2)]
+    [InlineData(0.1f, 0.1f)]
+    public void A_sprite_turning_motion_turns_the_limb_back_when_it_reaches_its_target_or_its_time_is_up(float minTime, float maxTime)
+    {
+        CatControllerScript cat = Cat();
+        HingeJoint2D elbow = Hinge(cat, "Cat_arm", "Cat_forearm_left");
+        elbow.connectedBody.GetComponent<SpriteRenderer>().sprite = Level.Sprite("Forearm");
+        float before = elbow.connectedBody.transform.eulerAngles.z;
+        CatMotion turn = new CatMotion(elbow, 40, true, 90, 500, minTime, maxTime, true);
+        cat.catAction = new CatAction(Act.Flail, new List<CatMovement> { new CatMovement(new List<CatMotion> { turn }, 1) });
+        Until(() => turn.HasEnded, 3);
+        Assert.True(turn.HasEnded);
+        Assert.Empty(EngineHost.Errors);
+        Assert.Equal(0, Mathf.DeltaAngle(before, elbow.connectedBody.transform.eulerAngles.z), 2);
+    }
+
     [Fact]
     public void A_movement_runs_its_motions_in_turn_so_the_throw_winds_up_then_throws()
     {
