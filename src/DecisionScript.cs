@@ -51,9 +51,9 @@ public class DecisionScript : MonoBehaviour
 
         TextMeshProUGUI buttonText = GameManager.getDescendant(origButton, "ButtonText").GetComponent<TextMeshProUGUI>();
         buttonText.text = decisions[0];
-        // Listeners are added and never removed, so each new prompt stacks another handler on the
-        // original button and a click reports every earlier first choice too, ending with the
-        // oldest.
+        // The original button is reused, so the last prompt's handler is taken off before this
+        // one's is added; a click answers only this prompt.
+        origButton.GetComponent<Button>().onClick.RemoveAllListeners();
         origButton.GetComponent<Button>().onClick.AddListener(delegate { ButtonClicked(decisions[0]); });
 
         for (int i=1; i < decisions.Count; i++)

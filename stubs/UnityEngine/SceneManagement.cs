@@ -56,6 +56,9 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
 
+        /// <summary>Removes the listeners added at run time, as the engine's does.</summary>
+        public void RemoveAllListeners() { listeners.Clear(); }
+
         public void Invoke()
         {
             foreach (UnityAction call in listeners.ToArray())
