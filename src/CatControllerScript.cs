@@ -220,7 +220,7 @@ public class CatControllerScript : MonoBehaviour
                         {
                             index = 0;
                         }
-                        else if (!flingyCatsController.AllCatObjects[index].ExcludeFromRandomSpawn)
+                        if (!flingyCatsController.AllCatObjects[index].ExcludeFromRandomSpawn)
                         {
                             catObject = flingyCatsController.AllCatObjects[index];
                         }
@@ -1024,9 +1024,9 @@ public class CatControllerScript : MonoBehaviour
         }
 
         /// <summary>
-        /// Frees the hand that connectCat2 uses for the second grip. Setting timeCatConnected ahead
-        /// means FixedUpdate regrips only after timeToStayDisconnected plus 0.8 s. The optional
-        /// body lock ends at the same time.
+        /// Frees the right hand: the second grip's hand, or a left-facing cat's first. Setting
+        /// timeCatConnected ahead means FixedUpdate regrips (connectCat2) only after
+        /// timeToStayDisconnected plus 0.8 s. The optional body lock ends at the same time.
         /// </summary>
         public void disconnectRightArm(float timeToStayDisconnected, bool lockBodyRotation = false)
         {
@@ -1063,6 +1063,14 @@ public class CatControllerScript : MonoBehaviour
                 hand2.autoConfigureConnectedAnchor = false;
 
                 HandleBarCollision handleBarCollisionScript = ConnectedHandleBar.GetComponent<HandleBarCollision>();
+
+                // A left-facing cat's right hand is its first grip, which disconnectRightArm frees:
+                // it takes hold again where connectCat put it.
+                if (!hand1.enabled)
+                {
+                    hand1.enabled = true;
+                    hand1.connectedBody = handleBarCollisionScript.Anchor2 != null ? handleBarCollisionScript.Anchor.GetComponent<Rigidbody2D>() : handleBarBody;
+                }
 
                 if (handleBarCollisionScript.Anchor2 != null)
                 {
