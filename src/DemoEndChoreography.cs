@@ -101,7 +101,7 @@ public class DemoEndChoreography : MonoBehaviour
         }
 
         // Covers one ball left as well as zero, but only zero leads anywhere: the first zero frame
-        // sets a 4 s delay, and once it passes the wrap-up below runs once.
+        // sets a 4 s delay, and once it passes and the panel is free the wrap-up below runs once.
         if (GameManager.numBalls <= 1)
         {
 
@@ -110,7 +110,7 @@ public class DemoEndChoreography : MonoBehaviour
             if (GameManager.numBalls == 0 && timeToSayTimesUp < 0)
             {
                 timeToSayTimesUp = Time.time + 4;
-            } else if (GameManager.numBalls == 0 && !saidTimesUp && timeToSayTimesUp <= Time.time)
+            } else if (GameManager.numBalls == 0 && !saidTimesUp && timeToSayTimesUp <= Time.time && !dialogPanel.activeSelf)
             {
                 statement = "That's it! Let's see how we did!";
                 // Setting PreSuccess also stops the out-of-bounds triggers from disabling the win
@@ -130,8 +130,8 @@ public class DemoEndChoreography : MonoBehaviour
             }
 
       
-            // A line is only shown when the panel is free, but saidTimesUp is already set, so this
-            // line is lost if an intro line is still showing.
+            // The wrap-up waits above for the panel to be free, so this line follows any intro
+            // line still showing.
             if (statement != "" && !dialogPanel.activeSelf)
             {
             
