@@ -85,6 +85,17 @@ public class DialogTests : GameTest
     }
 
     [Fact]
+    public void A_scene_without_pointer_input_still_says_its_statements()
+    {
+        EngineHost.Build(() => dialog = Scenes.DialogPanel(new GameObject("ScoreCanvas")));
+        dialog.Speaker = DialogScript.Speakers.WaterBoss;
+        Scenes.Say(dialog, null, "0R1A", false);
+        EngineHost.Frames(2);
+        Assert.Equal("RA", dialog.statement);
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    [Fact]
     public void Voice_clips_play_for_the_vowels_on_the_cats_head()
     {
         Build();
@@ -135,6 +146,29 @@ public class DialogTests : GameTest
         Assert.False(dialog.gameObject.activeSelf);
         Scenes.RunTo(0, 2);
         Assert.Equal("Boo hoo.", Scenes.Shown(dialog));
+        Assert.Empty(EngineHost.Errors);
+    }
+
+    [Fact]
+    public void A_failed_chatter_roll_waits_for_the_next_interval()
+    {
+        Build(true, Emotions.Sad);
+        chat.RandomStatementFrequency = 1;
+        chat.OddsToSpeakUponFrequency = 0;
+        Scenes.RunTo(0, 1.1f);
+        chat.OddsToSpeakUponFrequency = 1;
+        Scenes.RunTo(0, 1.9f);
+        Assert.False(dialog.gameObject.activeSelf);
+        Scenes.RunTo(0, 2.2f);
+        Assert.Equal("Boo hoo.", dialog.statement);
+    }
+
+    [Fact]
+    public void Chatter_on_an_object_without_a_cat_starts_and_waits_quietly()
+    {
+        Build();
+        EngineHost.Build(() => new GameObject("Sign").AddComponent<CharacterDialog>().RandomStatements = new List<string>());
+        EngineHost.Frames(3);
         Assert.Empty(EngineHost.Errors);
     }
 
