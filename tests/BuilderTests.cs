@@ -98,11 +98,14 @@ public class BuilderTests : GameTest
         Assert.All(Named(bridge.gameObject, "board"), b => Assert.True(b.GetComponent<FixedJoint2D>().connectedBody != null));
     }
 
-    [Fact]
-    public void Sustained_load_on_the_boards_frays_the_rope_then_cuts_it()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void Sustained_load_on_the_boards_frays_the_rope_then_cuts_it_unless_the_rope_is_rigid(bool rigid)
     {
         BuildBridge(b =>
         {
+            b.HingeAngleLimit = rigid ? 0 : b.HingeAngleLimit;
             b.NumSnapsToBreakRope = 2;
             b.SnapsPerSecondOfImpact = 10;
         });
@@ -113,7 +116,12 @@ public class BuilderTests : GameTest
             EngineHost.Touch(board, ball, Vector2.zero, EngineHost.Contact.Stay);
         }
         EngineHost.Frame();
-        Assert.Single(Named(bridge.gameObject, "frayedLine"));
+        Assert.Empty(EngineHost.Errors);
+        Assert.Equal(rigid ? 0 : 1, Named(bridge.gameObject, "frayedLine").Length);
+        if (rigid)
+        {
+            return;
+        }
 
         for (int i = 0; i < 5; i++)
         {
@@ -123,26 +131,6 @@ public class BuilderTests : GameTest
         GameObject cut = Named(bridge.gameObject, "line").Single(l => l.GetComponent<SpriteRenderer>().sprite == bridge.LeftFray);
         Assert.Null(cut.GetComponent<HingeJoint2D>());
         Assert.Empty(EngineHost.Errors);
-    }
-
-    [Fact]
-    public void Load_on_a_rigid_bridge_snaps_nothing()
-    {
-        BuildBridge(b =>
-        {
-            b.HingeAngleLimit = 0;
-            b.NumSnapsToBreakRope = 2;
-            b.SnapsPerSecondOfImpact = 10;
-        });
-        Collider2D board = GameObject.Find("board3").GetComponent<Collider2D>(), ball = Level.Part(new GameObject("Ball"), "Body", Vector3.zero).GetComponent<Collider2D>();
-        for (int i = 0; i < 6; i++)
-        {
-            EngineHost.Touch(board, ball, Vector2.zero, EngineHost.Contact.Stay);
-        }
-        EngineHost.Frame();
-
-        Assert.Empty(EngineHost.Errors);
-        Assert.Empty(Named(bridge.gameObject, "frayedLine"));
     }
 
     [Theory]
