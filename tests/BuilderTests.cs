@@ -222,25 +222,12 @@ public class BuilderTests : GameTest
         Assert.Equal("Bottomline9", Assert.Single(mountainBridge.RightAnchorBottom.GetComponents<HingeJoint2D>()).connectedBody.name);
     }
 
-    [Fact]
-    public void A_fray_on_the_mountain_bridge_refits_the_hinge_hung_on_the_frayed_line()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void A_fray_on_the_mountain_bridge_refits_the_hinge_hung_on_the_frayed_line_unless_the_rope_is_rigid(bool rigid)
     {
-        BuildMountainBridge(2);
-        GameObject board = Named(mountainBridge.gameObject, "BottomBoard")[0], cart = Level.Part(new GameObject("Cart"), "Body", Vector3.zero);
-        for (int i = 0; i < 6; i++)
-        {
-            EngineHost.Touch(board.GetComponent<Collider2D>(), cart.GetComponent<Collider2D>(), Vector2.zero, EngineHost.Contact.Stay);
-        }
-        EngineHost.Frame();
-
-        GameObject frayed = GameManager.GetSelfAndAllChildren(mountainBridge.gameObject, false).Skip(1).Single(c => c.GetComponent<SpriteRenderer>().sprite == mountainBridge.FrayedLineSprite);
-        Assert.Contains(Object.FindObjectsOfType<HingeJoint2D>(), j => j.connectedBody == frayed.GetComponent<Rigidbody2D>() && j.connectedAnchor == new Vector2(0.35f, 0));
-    }
-
-    [Fact]
-    public void Load_on_a_rigid_mountain_bridge_snaps_nothing()
-    {
-        BuildMountainBridge(2, 0);
+        BuildMountainBridge(2, rigid ? 0 : 8);
         GameObject board = Named(mountainBridge.gameObject, "BottomBoard")[0], cart = Level.Part(new GameObject("Cart"), "Body", Vector3.zero);
         for (int i = 0; i < 6; i++)
         {
@@ -249,6 +236,12 @@ public class BuilderTests : GameTest
         EngineHost.Frame();
 
         Assert.Empty(EngineHost.Errors);
+        if (rigid)
+        {
+            return;
+        }
+        GameObject frayed = GameManager.GetSelfAndAllChildren(mountainBridge.gameObject, false).Skip(1).Single(c => c.GetComponent<SpriteRenderer>().sprite == mountainBridge.FrayedLineSprite);
+        Assert.Contains(Object.FindObjectsOfType<HingeJoint2D>(), j => j.connectedBody == frayed.GetComponent<Rigidbody2D>() && j.connectedAnchor == new Vector2(0.35f, 0));
     }
 
     [Fact]
