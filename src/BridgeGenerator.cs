@@ -46,15 +46,15 @@ public class BridgeGenerator : MonoBehaviour
     {
         // Objects on level layers use the newer wheel and zipline layers. Otherwise the original
         // layer numbers are used. The field defaults are replaced here.
-        if (gameObject.layer >= (int)BaseGameManager.LEVEL_LAYERS.START)
+        if (gameObject.layer >= (int)GameManager.GameObjectLayers.Background1)
         {
-            wheelLayer = (int)BaseGameManager.LEVEL_LAYERS.WHEEL_LEVEL;
-            zipLineLayer = (int)BaseGameManager.LEVEL_LAYERS.ZIPLINE;
+            wheelLayer = (int)GameManager.GameObjectLayers.Bg1WheelLayer;
+            zipLineLayer = (int)GameManager.GameObjectLayers.Bg1WheelLineLayer;
         }
         else
         {
-            wheelLayer = (int)BaseGameManager.LEVEL_LAYERS.ORIGINAL_WHEEL_LEVEL;
-            zipLineLayer = (int)BaseGameManager.LEVEL_LAYERS.ORIGINAL_ZIPLINE;
+            wheelLayer = (int)GameManager.GameObjectLayers.WheelLayer;
+            zipLineLayer = (int)GameManager.GameObjectLayers.ZipLineLayer;
         }
     }
 

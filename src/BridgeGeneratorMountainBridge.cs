@@ -40,7 +40,7 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
     /// <summary>
     /// These are defaults only; Start and GenerateBridge replace both through setLayers.
     /// </summary>
-    private int wheelLayer = (int)UnityLayer.RaceTrackMinus1, zipLineLayer = (int)UnityLayer.RaceTrackPlus3;
+    private int wheelLayer = (int)GameManager.GameObjectLayers.WheelLayer, zipLineLayer = (int)GameManager.GameObjectLayers.ZipLineLayer;
     private int numSnapsOccured, sortingOrderStart = 1;
 
     void Start() {
@@ -48,15 +48,14 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
     }
 
     private void setLayers() {
-        // Objects placed above the last indestructible tile layer use the Wheels and
-        // DestructibleTile3 pair instead of the race track pair. BrokenBoardScript uses the same
-        // threshold.
-        if (this.gameObject.layer >= (int)UnityLayer.LastIndesturctableTile + 1) {
-            wheelLayer = (int)UnityLayer.Wheels;
-            this.zipLineLayer = (int)UnityLayer.DestructibleTile3;
+        // Objects placed on the background layers use the Bg1 wheel and wheel line pair instead
+        // of the wheel and zip line pair. BrokenBoardScript uses the same threshold.
+        if (this.gameObject.layer >= (int)GameManager.GameObjectLayers.Background1) {
+            wheelLayer = (int)GameManager.GameObjectLayers.Bg1WheelLayer;
+            this.zipLineLayer = (int)GameManager.GameObjectLayers.Bg1WheelLineLayer;
         } else {
-            wheelLayer = (int)UnityLayer.RaceTrackMinus1;
-            this.zipLineLayer = (int)UnityLayer.RaceTrackPlus3;
+            wheelLayer = (int)GameManager.GameObjectLayers.WheelLayer;
+            this.zipLineLayer = (int)GameManager.GameObjectLayers.ZipLineLayer;
         }
     }
     private void GenerateTopRope() {

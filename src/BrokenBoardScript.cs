@@ -9,7 +9,7 @@ public class BrokenBoardScript : MonoBehaviour {
     public float Health = 80;
     public float Damage;
     public float AutoDamagePerSecond;
-    private int onlyCollidesWithTerrainLayer = (int)UnityLayer.DestructibleTile2MinusOne, wheelLayer = (int)UnityLayer.RaceTrackMinus1;
+    private int onlyCollidesWithTerrainLayer = (int)GameManager.GameObjectLayers.OnlyCollidesWithTerrain, wheelLayer = (int)GameManager.GameObjectLayers.WheelLayer;
     private SpriteRenderer spriteRenderer;
     private AudioSource audioSource;
     private bool blewUp;
@@ -19,12 +19,12 @@ public class BrokenBoardScript : MonoBehaviour {
         audioSource = this.GetComponent<AudioSource>();
     }
     private void setLayers() {
-        if (this.gameObject.layer >= (int)UnityLayer.LastIndesturctableTile + 1) {
-            this.onlyCollidesWithTerrainLayer = (int)UnityLayer.LastIndesturctableTile + 1;
-            this.wheelLayer = (int)UnityLayer.Wheels;
+        if (this.gameObject.layer >= (int)GameManager.GameObjectLayers.Background1) {
+            this.onlyCollidesWithTerrainLayer = (int)GameManager.GameObjectLayers.Background1;
+            this.wheelLayer = (int)GameManager.GameObjectLayers.Bg1WheelLayer;
         } else {
-            this.onlyCollidesWithTerrainLayer = (int)UnityLayer.DestructibleTile2MinusOne;
-            this.wheelLayer = (int)UnityLayer.RaceTrackMinus1;
+            this.onlyCollidesWithTerrainLayer = (int)GameManager.GameObjectLayers.OnlyCollidesWithTerrain;
+            this.wheelLayer = (int)GameManager.GameObjectLayers.WheelLayer;
         }
     }
     void OnCollisionEnter2D(Collision2D collision) {

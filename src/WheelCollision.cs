@@ -244,7 +244,7 @@ public class WheelCollision : MonoBehaviour
                             // is turned off here so it doesn't run on these parts, and the layer
                             // is set to the wheel layer.
                             topBroken.GetComponent<BrokenBoardScript>().enabled = false;
-                            GameManager.ChangeLayer(topBroken, PhysicsLayer.Wheel);
+                            GameManager.ChangeLayer(topBroken, (int)GameManager.GameObjectLayers.WheelLayer);
                             topBroken.transform.position = transform.position + new Vector3(0f, brokenWheel.bounds.extents.y, 0f);
                             var topJoint = topBroken.AddComponent<HingeJoint2D>();
                             // Auto-configuration is off so the anchor on the wheel stays at the
@@ -257,7 +257,7 @@ public class WheelCollision : MonoBehaviour
                             // 2. down
                             var bottomBroken = Object.Instantiate(brokenBoard);
                             bottomBroken.GetComponent<BrokenBoardScript>().enabled = false;
-                            GameManager.ChangeLayer(bottomBroken, PhysicsLayer.Wheel);
+                            GameManager.ChangeLayer(bottomBroken, (int)GameManager.GameObjectLayers.WheelLayer);
                             bottomBroken.transform.position = transform.position + new Vector3(0f, -brokenWheel.bounds.extents.y, 0f);
                             bottomBroken.transform.Rotate(new Vector3(0f, 0f, 180f));
                             var bottomJoint = bottomBroken.AddComponent<HingeJoint2D>();
@@ -269,7 +269,7 @@ public class WheelCollision : MonoBehaviour
                             // 3. left
                             var leftBroken = Object.Instantiate(brokenBoard);
                             leftBroken.GetComponent<BrokenBoardScript>().enabled = false;
-                            GameManager.ChangeLayer(leftBroken, PhysicsLayer.Wheel);
+                            GameManager.ChangeLayer(leftBroken, (int)GameManager.GameObjectLayers.WheelLayer);
                             leftBroken.transform.position = transform.position + new Vector3(-brokenWheel.bounds.extents.x, 0f, 0f);
                             leftBroken.transform.Rotate(new Vector3(0f, 0f, 90f));
                             var leftJoint = leftBroken.AddComponent<HingeJoint2D>();
@@ -281,7 +281,7 @@ public class WheelCollision : MonoBehaviour
                             // 4. right
                             var rightBroken = Object.Instantiate(brokenBoard);
                             rightBroken.GetComponent<BrokenBoardScript>().enabled = false;
-                            GameManager.ChangeLayer(rightBroken, PhysicsLayer.Wheel);
+                            GameManager.ChangeLayer(rightBroken, (int)GameManager.GameObjectLayers.WheelLayer);
                             rightBroken.transform.position = transform.position + new Vector3(brokenWheel.bounds.extents.x, 0f, 0f);
                             rightBroken.transform.Rotate(new Vector3(0f, 0f, 270f));
                             var rightJoint = rightBroken.AddComponent<HingeJoint2D>();
