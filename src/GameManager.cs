@@ -195,14 +195,14 @@ public class GameManager : ScriptableObject
         // j starts at i, not at i + 1, so each object's own colliders are also set to ignore each
         // other.
         for (int i = 0; i < gameObjectsToIgnore.Count; i++) {
-            Collider2D[] collidersAhead = gameObjectsToIgnore[i].GetComponents<Collider2D>();
-            if (collidersAhead != null) {
-                for (int d = 0; d < collidersAhead.Length; d++) {
+            Collider2D[] colliders = gameObjectsToIgnore[i].GetComponents<Collider2D>();
+            if (colliders != null) {
+                for (int d = 0; d < colliders.Length; d++) {
                     for (int j = i; j < gameObjectsToIgnore.Count; j++) {
                         Collider2D[] otherColliders = gameObjectsToIgnore[j].GetComponents<Collider2D>();
                         if (otherColliders != null) {
                             for (int e = 0; e < otherColliders.Length; e++) {
-                                Physics2D.IgnoreCollision(collidersAhead[d], otherColliders[e], true);							
+                                Physics2D.IgnoreCollision(colliders[d], otherColliders[e], true);							
                             }		
                         }
                     }
@@ -264,7 +264,7 @@ public class GameManager : ScriptableObject
     public static OriginalObjectVariables OriginalBallVariables { get; set; }
 
     //---------------------------------- CAMERAS ---------------------------//
-    private static GameObject _cameraFolder = null;
+    private static GameObject _cameraHolder = null;
     /// <summary>
     /// Prefers the CameraController's object and falls back to a scene object named "CameraHolder".
     /// The cache refills once the cached object is destroyed, because Unity's == null treats
@@ -272,13 +272,13 @@ public class GameManager : ScriptableObject
     /// </summary>
     public static GameObject CameraHolder {
         get {
-            if (_cameraFolder == null) {
-                _cameraFolder = CameraController != null ? CameraController.gameObject : null;
-                if (_cameraFolder == null) {
-                    _cameraFolder = GameObject.Find("CameraHolder");
+            if (_cameraHolder == null) {
+                _cameraHolder = CameraController != null ? CameraController.gameObject : null;
+                if (_cameraHolder == null) {
+                    _cameraHolder = GameObject.Find("CameraHolder");
                 }
             }
-            return _cameraFolder;
+            return _cameraHolder;
         }
     }
 
@@ -345,21 +345,21 @@ public class GameManager : ScriptableObject
     public static List<Rigidbody2D> getBodiesConnectedByJoints(GameObject parent) {
         List<Rigidbody2D> connectedBodies = new List<Rigidbody2D>();
         Joint2D[] allJoints = FindObjectsOfType<Joint2D>();
-        Rigidbody2D periphery = parent.GetComponent<Rigidbody2D>();
-        if (periphery != null) {
-            connectedBodies.Add(periphery);
+        Rigidbody2D parentBody = parent.GetComponent<Rigidbody2D>();
+        if (parentBody != null) {
+            connectedBodies.Add(parentBody);
         }
-        connectedBodies.AddRange(Array.FindAll(parent.GetComponentsInChildren<Rigidbody2D>(), body => body != periphery));
+        connectedBodies.AddRange(Array.FindAll(parent.GetComponentsInChildren<Rigidbody2D>(), body => body != parentBody));
 
         for (int i = 0; i < allJoints.Length; i++) {
             if (allJoints[i].connectedBody != null) {
-                Rigidbody2D senseRigidbody = allJoints[i].GetComponent<Rigidbody2D>();
-                if (senseRigidbody != null) {
-                    bool parentEnd = connectedBodies.Contains(allJoints[i].connectedBody);
-                    bool nonParentEnd = connectedBodies.Contains(senseRigidbody);
-                    if (parentEnd && !nonParentEnd) {
-                        connectedBodies.Add(senseRigidbody);
-                    } else if (!parentEnd && nonParentEnd) {
+                Rigidbody2D jointBody = allJoints[i].GetComponent<Rigidbody2D>();
+                if (jointBody != null) {
+                    bool connectedBodyListed = connectedBodies.Contains(allJoints[i].connectedBody);
+                    bool jointBodyListed = connectedBodies.Contains(jointBody);
+                    if (connectedBodyListed && !jointBodyListed) {
+                        connectedBodies.Add(jointBody);
+                    } else if (!connectedBodyListed && jointBodyListed) {
                         connectedBodies.Add(allJoints[i].connectedBody);
                     }
                 }
@@ -468,18 +468,17 @@ public class GameManager : ScriptableObject
     }
 
     /// <summary>
-    /// The local named isNull is true exactly when the component was found. The "null" text check
-    /// treats Unity's fake-null placeholder component as missing. Returns null when no ancestor has
-    /// the component.
+    /// The "null" text check treats Unity's fake-null placeholder component as missing. Returns null
+    /// when no ancestor has the component.
     /// </summary>
     public static GameObject getMeOrAncestorHavingComponent<T>(GameObject child) {
         var result = child.GetComponent<T>();
-        bool isNull = true;
+        bool hasComponent = true;
         if (result == null || result.ToString().ToLower() == "null") {
-            isNull = false;
+            hasComponent = false;
         }
 
-        if (child == null || isNull) {
+        if (child == null || hasComponent) {
             return child;
         }
         if (child.transform.parent == null) {
@@ -493,12 +492,12 @@ public class GameManager : ScriptableObject
     /// </summary>
     public static GameObject getMeOrDescendantHavingComponent<T>(GameObject parent) {
         var result = parent.GetComponent<T>();
-        bool isNull = true;
+        bool hasComponent = true;
         if (result == null || result.ToString().ToLower() == "null") {
-            isNull = false;
+            hasComponent = false;
         }
 
-        if (parent == null || isNull) {
+        if (parent == null || hasComponent) {
             return parent;
         }
 
@@ -597,14 +596,14 @@ public class GameManager : ScriptableObject
     /// into the range 180 to 360. Example: (-1, 0) in degrees gives 360 - 90 = 270.
     /// </summary>
     public static float VectorToAngle (Vector2 p_vector2, bool inDegrees) {
-        float angle = inDegrees ? Mathf.Rad2Deg : 1;
+        float unitFactor = inDegrees ? Mathf.Rad2Deg : 1;
 
         if (p_vector2.x < 0)
         {
-            return (inDegrees ? 360 : 2 * Mathf.PI) - (Mathf.Atan2 (p_vector2.x, p_vector2.y) * angle * -1);
+            return (inDegrees ? 360 : 2 * Mathf.PI) - (Mathf.Atan2 (p_vector2.x, p_vector2.y) * unitFactor * -1);
         }
 
-        return (Mathf.Atan2 (p_vector2.x, p_vector2.y) * angle);
+        return (Mathf.Atan2 (p_vector2.x, p_vector2.y) * unitFactor);
     }
 
     /// <summary>
