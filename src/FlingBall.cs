@@ -67,10 +67,10 @@ public class FlingBall : MonoBehaviour
                 ghostBallSprite.sprite = GetComponent<SpriteRenderer>().sprite;
                 ghostBallSprite.color = new Color(ghostBallSprite.color.r, ghostBallSprite.color.g, ghostBallSprite.color.b, .4f);
                 // Hidden until enableGhostBalls turns them on.
-                ghostBall.layer = 1;
+                ghostBall.layer = (int)GameManager.GameObjectLayers.TransparentFX;
                 ghostBall.GetComponent<SpriteRenderer>().enabled = false;
                 ghostBalls.Add(ghostBall);
-                ghostBallActiveTime.Add((float)i * .2f);
+                ghostBallActiveTime.Add(i * .2f);
             }
         }
         ballCollider.isTrigger = true;
