@@ -49,9 +49,9 @@ public class BallBounce : MonoBehaviour
 
         // did we hit the cat too? That would kill it
         if (collision.relativeVelocity.magnitude > 10) {
-            GameObject gameObject = GameManager.getMeOrAncestorHavingComponent<CatControllerScript>(collision.gameObject);
-            if (gameObject != null) {
-                CatControllerScript catControllerScript = gameObject.GetComponent<CatControllerScript>();
+            GameObject catObject = GameManager.getMeOrAncestorHavingComponent<CatControllerScript>(collision.gameObject);
+            if (catObject != null) {
+                CatControllerScript catControllerScript = catObject.GetComponent<CatControllerScript>();
                 if (catControllerScript != null && !catControllerScript.isDead) {
                     if (catControllerScript.canDieWhenHit) {
                         catControllerScript.KillCat(false);
