@@ -42,14 +42,14 @@ public class LauncherProperties : MonoBehaviour
         // Without the override nothing is written and CameraBounds keeps its current settings.
         if (OverrideCameraPosition)
         {
-            var camera = GameManager.CameraHolder.GetComponent<CameraBounds>();
-            if (camera != null)
+            var cameraBounds = GameManager.CameraHolder.GetComponent<CameraBounds>();
+            if (cameraBounds != null)
             {
-                camera.enabled = true;
-                camera.CameraTop = CameraTop;
-                camera.CameraBottom = CameraBottom;
-                camera.SideLeft = SideLeft;
-                camera.CameraSide = CameraSide;
+                cameraBounds.enabled = true;
+                cameraBounds.CameraTop = CameraTop;
+                cameraBounds.CameraBottom = CameraBottom;
+                cameraBounds.SideLeft = SideLeft;
+                cameraBounds.CameraSide = CameraSide;
             }
         }
     }

@@ -83,10 +83,10 @@ public class WinTriggerScript : MonoBehaviour
 
                 if (warpController == null)
                 {
-                    var camera = GameObject.Find("CameraHolder");
-                    if (camera != null)
+                    var cameraHolder = GameObject.Find("CameraHolder");
+                    if (cameraHolder != null)
                     {
-                        var followPlayer = camera.GetComponent<FollowPlayer>();
+                        var followPlayer = cameraHolder.GetComponent<FollowPlayer>();
                         if (followPlayer != null && warpControllerPrefab != null)
                         {
                             warpController = Instantiate(warpControllerPrefab, transform.position, Quaternion.identity);
