@@ -121,9 +121,9 @@ public class WarpScript : MonoBehaviour
     {
         foreach (GameObject g in ObjectsToWarp)
         {
-            foreach (GameObject g2 in GameManager.GetSelfAndAllChildren(g, true))
+            foreach (GameObject child in GameManager.GetSelfAndAllChildren(g, true))
             {
-                foreach (Component comp in g2.GetComponents<Component>())
+                foreach (Component comp in child.GetComponents<Component>())
                 {
                     // Every component except sprite renderers is stopped: rigidbodies become
                     // static, other behaviours are disabled, so only the visuals remain.
@@ -153,9 +153,9 @@ public class WarpScript : MonoBehaviour
     {
         foreach (GameObject g in ObjectsToWarp)
         {
-            foreach (GameObject g2 in GameManager.GetSelfAndAllChildren(g, true))
+            foreach (GameObject child in GameManager.GetSelfAndAllChildren(g, true))
             {
-                Rigidbody2D rigidbody2D = g2.GetComponent<Rigidbody2D>();
+                Rigidbody2D rigidbody2D = child.GetComponent<Rigidbody2D>();
                 if (rigidbody2D != null)
                 {
                     // Add throws if the same body is met twice, such as when one warped object is
@@ -276,9 +276,9 @@ public class WarpScript : MonoBehaviour
                 g.transform.localPosition = Vector3.MoveTowards(g.transform.localPosition, g.transform.localPosition * 2, Time.deltaTime * 4);
 
                 //rotate
-                float degrees = (Mathf.PI / 180f) * Time.deltaTime * starDis * -360f;
+                float radians = (Mathf.PI / 180f) * Time.deltaTime * starDis * -360f;
                 Vector3 pos = g.transform.localPosition;
-                pos = new Vector3(pos.x * Mathf.Cos(degrees) - pos.y * Mathf.Sin(degrees), pos.x * Mathf.Sin(degrees) + pos.y * Mathf.Cos(degrees));
+                pos = new Vector3(pos.x * Mathf.Cos(radians) - pos.y * Mathf.Sin(radians), pos.x * Mathf.Sin(radians) + pos.y * Mathf.Cos(radians));
                 g.transform.localPosition = pos;
 
                 g.transform.localScale = new Vector3(blackHoleBounds.x * 2 - starDis, blackHoleBounds.y * 2 - starDis, 1f);
@@ -296,9 +296,9 @@ public class WarpScript : MonoBehaviour
                 g.transform.position = Vector3.MoveTowards(g.transform.position, starParent.transform.position, Time.deltaTime * 4);
 
                 //rotate
-                float degrees = (Mathf.PI / 180f) * Time.deltaTime * starDis * 360f;
+                float radians = (Mathf.PI / 180f) * Time.deltaTime * starDis * 360f;
                 Vector3 pos = g.transform.localPosition;
-                pos = new Vector3(pos.x * Mathf.Cos(degrees) - pos.y * Mathf.Sin(degrees), pos.x * Mathf.Sin(degrees) + pos.y * Mathf.Cos(degrees));
+                pos = new Vector3(pos.x * Mathf.Cos(radians) - pos.y * Mathf.Sin(radians), pos.x * Mathf.Sin(radians) + pos.y * Mathf.Cos(radians));
                 g.transform.localPosition = pos;
 
                 g.transform.localScale = new Vector3(blackHoleBounds.x * 2 - starDis, blackHoleBounds.y * 2 - starDis, 1f);
