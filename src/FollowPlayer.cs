@@ -62,13 +62,13 @@ public class FollowPlayer : MonoBehaviour
     {
         float step = speed * Time.deltaTime;
         Vector3 followPosition = objectToFollow.transform.position;
-        Rigidbody2D followingProbably = objectToFollow.GetComponent<Rigidbody2D>();
+        Rigidbody2D followBody = objectToFollow.GetComponent<Rigidbody2D>();
         float followSpeed = 1f;
        
         
-        if (followingProbably != null)
+        if (followBody != null)
         {
-            if (followingProbably.bodyType == RigidbodyType2D.Dynamic) { followSpeed = followingProbably.velocity.magnitude; prevFollowObject = null; }
+            if (followBody.bodyType == RigidbodyType2D.Dynamic) { followSpeed = followBody.velocity.magnitude; prevFollowObject = null; }
             else {
                 // A speed needs the same target's position from the step before.
                 if (prevFollowObject == objectToFollow) { followSpeed = Vector3.Distance(followPosition, prevFollowPosition) / Time.deltaTime; }
@@ -88,12 +88,12 @@ public class FollowPlayer : MonoBehaviour
         }
         Vector3 newTarget = this.transform.position;
         float timeSinceUpdate = Time.fixedTime - lastTimeTargetUpdated;
-        bool sendingOverlay = false;
+        bool shiftingToTarget = false;
         // For updateShiftTime after UpdateTarget, the aim slides from the old view point to the
         // new target. One second into two, half of the starting gap is left.
         if (timeSinceUpdate < updateShiftTime)
         {
-            sendingOverlay = true;
+            shiftingToTarget = true;
             float timeUntilUpdate = updateShiftTime - timeSinceUpdate;
             newTarget = followPosition - origTargetDelta * (timeUntilUpdate/updateShiftTime);
             newTarget.z = this.transform.position.z;
@@ -106,7 +106,7 @@ public class FollowPlayer : MonoBehaviour
         var xCircleComponent = BufferCircleWidth * prevOrthoSize;
         var yCircleComponent = BufferCircleHeight * prevOrthoSize;
         BufferCircleOffset = new Vector3(xCircleComponent, -yCircleComponent, 0f);
-        if (sendingOverlay)
+        if (shiftingToTarget)
         {
             // While sliding, the box is snapped so the camera sits right on the aim plus
             // CameraOffset.
