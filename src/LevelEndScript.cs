@@ -168,7 +168,7 @@ public class LevelEndScript : MonoBehaviour {
 				numBallsToAdd = 0;
 				// Falls back to loading the next scene whenever the ad is disabled, has no
 				// controller, or has not loaded.
-				if (!ShowAdOnThisLevel || !(googleAdMobController != null) || !canShowAd) {
+				if (!ShowAdOnThisLevel || googleAdMobController == null || !canShowAd) {
 					goToNextScene();
 				}
 				else googleAdMobController.ShowInterstitialAd();
