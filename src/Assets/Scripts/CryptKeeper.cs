@@ -13,7 +13,7 @@ namespace Assets.Scripts
     {
         public static string generateKeyo()
         {
-            string name = "YOUR_SHARED_KEY";
+            string sharedKey = "YOUR_SHARED_KEY";
             DateTime theTime = DateTime.UtcNow;
             string timedString = theTime.ToString();
             string moreGarbage = "garbage";
@@ -23,7 +23,7 @@ namespace Assets.Scripts
             // The plaintext is the first timestamp, the fixed text, then the second, shifted
             // timestamp. DateTime.ToString follows the current culture, so the same instant can
             // render differently on different devices.
-            return Encrypto(timedString + moreGarbage + theTime.ToString() , name);
+            return Encrypto(timedString + moreGarbage + theTime.ToString() , sharedKey);
         }
         public static string Encrypto(this string text, string key)
         {
