@@ -22,7 +22,7 @@ public class GoogleAdMobController : MonoBehaviour
     public void RequestAndLoadInterstitialAd()
     {
         DestroyInterstitialAd();
-        InterstitialAd.Load(InterstitialAdUnitId, (ad, error) =>
+        InterstitialAd.Load(InterstitialAdUnitId, new AdRequest(), (ad, error) =>
         {
             if (ad == null)
             {
@@ -31,8 +31,8 @@ public class GoogleAdMobController : MonoBehaviour
                 return;
             }
             interstitialAd = ad;
-            interstitialAd.Opening += OnAdOpeningEvent.Invoke;
-            interstitialAd.Closed += OnAdClosedEvent.Invoke;
+            interstitialAd.OnAdFullScreenContentOpened += OnAdOpeningEvent.Invoke;
+            interstitialAd.OnAdFullScreenContentClosed += OnAdClosedEvent.Invoke;
             OnAdLoadedEvent.Invoke();
         });
     }

@@ -6,25 +6,34 @@ namespace GoogleMobileAds.Api
 {
     public class InterstitialAd
     {
-        public event Action Opening;
-        public event Action Closed;
+        public event Action OnAdFullScreenContentOpened;
+        public event Action OnAdFullScreenContentClosed;
 
         /// <summary>Loads a blank interstitial for the ad unit and hands it to the callback.</summary>
-        public static void Load(string adUnitId, Action<InterstitialAd, string> loaded)
+        public static void Load(string adUnitId, AdRequest request, Action<InterstitialAd, LoadAdError> loaded)
         {
             loaded(new InterstitialAd(), null);
         }
 
         public void Show()
         {
-            Opening?.Invoke();
-            Closed?.Invoke();
+            OnAdFullScreenContentOpened?.Invoke();
+            OnAdFullScreenContentClosed?.Invoke();
         }
 
         public void Destroy()
         {
-            Opening = null;
-            Closed = null;
+            OnAdFullScreenContentOpened = null;
+            OnAdFullScreenContentClosed = null;
         }
+    }
+
+    public class AdRequest
+    {
+    }
+
+    /// <summary>Why a load failed; the blank interstitial never fails to load.</summary>
+    public class LoadAdError
+    {
     }
 }
