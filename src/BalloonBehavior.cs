@@ -34,7 +34,7 @@ public class BalloonBehavior : MonoBehaviour
     /// <summary>
     /// Chosen from this object's layer in setLayers.
     /// </summary>
-    int breakWheelLayer = 13;
+    int breakWheelLayer = (int)GameManager.GameObjectLayers.BreakWheelLayer;
 
     Vector3 prevPosition;
     Vector2 prevAdjForce = Vector2.zero;
@@ -53,10 +53,10 @@ public class BalloonBehavior : MonoBehaviour
         startTime = Time.time;
     }
     private void setLayers() {
-        if (gameObject.layer == 23) {
-            breakWheelLayer = 27;
+        if (gameObject.layer == (int)GameManager.GameObjectLayers.Bg1WheelLayer) {
+            breakWheelLayer = (int)GameManager.GameObjectLayers.Bg1BreakWheelLayer;
         } else {
-            breakWheelLayer = 13;
+            breakWheelLayer = (int)GameManager.GameObjectLayers.BreakWheelLayer;
         }
     }
 
@@ -152,7 +152,7 @@ public class BalloonBehavior : MonoBehaviour
     private void OnCollisionEnter2D(Collision2D collision) {
         if (CatCanPopBalloon && collision.gameObject.tag == "Player") {
             Pop();
-        } else if (collision.collider.gameObject.layer == 12 || collision.collider.gameObject.layer == breakWheelLayer) {
+        } else if (collision.collider.gameObject.layer == (int)GameManager.GameObjectLayers.DeathGroundLayer || collision.collider.gameObject.layer == breakWheelLayer) {
             Pop();
 		} else if (collision.relativeVelocity.magnitude > 10) {
             audioSource.PlayOneShot(BounceSound, 0.1f);

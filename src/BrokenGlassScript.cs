@@ -11,10 +11,10 @@ public class BrokenGlassScript : MonoBehaviour
     public float Health = 80.0f;
 
     /// <summary>
-    /// Layer numbers are defaults only; setLayers picks the pair that matches this object's layer.
+    /// These layers are defaults only; setLayers picks the pair that matches this object's layer.
     /// </summary>
-    private int onlyCollidesWithTerrainLayer = 17;
-    private int wheelLayer = 9;
+    private int onlyCollidesWithTerrainLayer = (int)GameManager.GameObjectLayers.OnlyCollidesWithTerrain;
+    private int wheelLayer = (int)GameManager.GameObjectLayers.WheelLayer;
 
     private SpriteRenderer spriteRenderer;
 
@@ -31,16 +31,17 @@ public class BrokenGlassScript : MonoBehaviour
 
     private void setLayers()
     {
-        // Objects on layer 18 or higher use layers 18 and 23; all others use 17 and 9.
-        if (gameObject.layer >= 18) // Terrain layer and up
+        // Objects on the background layers use Background1 and Bg1WheelLayer; all others use
+        // OnlyCollidesWithTerrain and WheelLayer.
+        if (gameObject.layer >= (int)GameManager.GameObjectLayers.Background1)
         {
-            onlyCollidesWithTerrainLayer = 18;
-            wheelLayer = 23;
+            onlyCollidesWithTerrainLayer = (int)GameManager.GameObjectLayers.Background1;
+            wheelLayer = (int)GameManager.GameObjectLayers.Bg1WheelLayer;
         }
         else
         {
-            onlyCollidesWithTerrainLayer = 17;
-            wheelLayer = 9;
+            onlyCollidesWithTerrainLayer = (int)GameManager.GameObjectLayers.OnlyCollidesWithTerrain;
+            wheelLayer = (int)GameManager.GameObjectLayers.WheelLayer;
         }
     }
 

@@ -15,8 +15,8 @@ public class CoinAnimationSequencer : MonoBehaviour
         // Disable all animations to start
         foreach (GameObject child in allChildren)
         {
-            // Only children on layer 6 take part in the sequence.
-            if (child.layer == 6)
+            // Only children on the coin layer take part in the sequence.
+            if (child.layer == (int)GameManager.GameObjectLayers.CoinLayer)
             {
                 Animator coinAnimator = child.GetComponent<Animator>();
                 if (coinAnimator != null)
@@ -42,7 +42,7 @@ public class CoinAnimationSequencer : MonoBehaviour
             List<GameObject> allChildren = GameManager.GetSelfAndAllChildren(gameObject, false);
             foreach (GameObject child in allChildren)
             {
-                if (child.layer == 6)
+                if (child.layer == (int)GameManager.GameObjectLayers.CoinLayer)
                 {
                     count++;
                     Animator coinAnimator = child.GetComponent<Animator>();

@@ -9,7 +9,7 @@ public class DeathGroundCollision : MonoBehaviour {
 	public GameObject RockyCollider;
 	List<GameObject> rocks;
 	float rockWidth;
-	public int LayerToCheck = 12;
+	public int LayerToCheck = (int)GameManager.GameObjectLayers.DeathGroundLayer;
 	public string TagToCheck = "DeathTerrain";
 
 	LayerMask castMask;

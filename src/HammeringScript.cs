@@ -86,8 +86,9 @@ public class HammeringScript : MonoBehaviour
          {
 
             DropHammer();
-            // Moves the thrown hammer to layer 17 so it collides differently from the held one.
-            hammer.layer = 17;
+            // Moves the thrown hammer to the OnlyCollidesWithTerrain layer so it collides
+            // differently from the held one.
+            hammer.layer = (int)GameManager.GameObjectLayers.OnlyCollidesWithTerrain;
             Vector2 forceVector = throwTarget - new Vector2(hammer.transform.position.x, hammer.transform.position.y);
             Rigidbody2D hammerBody = hammer.GetComponent<Rigidbody2D>();
             // Subtracting current momentum cancels the swing so the hammer leaves at exactly
