@@ -60,8 +60,6 @@ public class DebrisGenerator : MonoBehaviour
         debrisObj.transform.position = new Vector3(Random.Range(screenLeft,screenRight), Random.Range(screenBottom,screenTop));
         // Random rotation is set on all three axes.
         debrisObj.transform.Rotate(new Vector3(Random.Range(0, 365), Random.Range(0, 365), Random.Range(0, 365)));
-
-        Rigidbody2D rb = debrisObj.GetComponent<Rigidbody2D>();
     }
 
     private void setDebrisInsideOuterWindBoxes(GameObject debrisObj)

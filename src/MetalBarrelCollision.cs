@@ -35,7 +35,7 @@ public class MetalBarrelCollision : MonoBehaviour
         //problem: destroy is deferred. By the time we get the flames the collider could be hit again and count strikes
         if (ExplodeOnNextImpact && ExplosionPrefab != null)
         {
-            GameObject exploding = (GameObject)Instantiate(ExplosionPrefab, transform.position, Quaternion.identity);
+            Instantiate(ExplosionPrefab, transform.position, Quaternion.identity);
             Destroy(this.gameObject);
         }
         else if (rigidbody.gravityScale < 1)
