@@ -48,7 +48,7 @@ public class SpawnerScript : MonoBehaviour
             if (!SpawnOnlyIfTriggerIsEmpty || (SpawnOnlyIfTriggerIsEmpty && objectsInsideTrigger.Count == 0))
             {
                 LastSpawnTime = Time.time;
-                GameObject spawnedObj = Instantiate(ObjectToSpawn, transform.position, transform.rotation) as GameObject;
+                GameObject spawnedObj = Instantiate(ObjectToSpawn, transform.position, transform.rotation);
 
                 // The recorded time is what the lifespan check in Update measures from.
                 spawnedObjects.Add(spawnedObj, Time.time);
@@ -148,9 +148,9 @@ public class SpawnerScript : MonoBehaviour
 
         if (DestroyConnectedObjectsOnDestroy)
         {
-            List<Rigidbody2D> between = GameManager.getBodiesConnectedByJoints(obj);
+            List<Rigidbody2D> connectedBodies = GameManager.getBodiesConnectedByJoints(obj);
 
-            foreach (Rigidbody2D rb2d in between)
+            foreach (Rigidbody2D rb2d in connectedBodies)
             {
                 if (!GameManager.isDescendantOf(rb2d.gameObject, obj))
                 {
