@@ -83,10 +83,10 @@ public class CrateScript : MonoBehaviour {
 						Vector3 cubeBounds = GetComponent<SpriteRenderer>().bounds.extents;
 						Vector3 cubePos = new Vector3(transform.position.x + Random.Range(-cubeBounds.x,cubeBounds.x), 
 							transform.position.y + Random.Range(-cubeBounds.y,cubeBounds.y), transform.position.z);
-						var temp = ObjectPool.GetNewBrokenBoard(brokenBoard, cubePos, transform.rotation);
-						Rigidbody2D tempRb = temp.GetComponent<Rigidbody2D>();
-						tempRb.AddForce(new Vector2(Random.Range(-MaxExplodeForce,MaxExplodeForce),Random.Range(-MaxExplodeForce,MaxExplodeForce)),ForceMode2D.Impulse);
-						tempRb.AddTorque(Random.Range(-MaxExplodeTorque,MaxExplodeTorque),ForceMode2D.Impulse);
+						var boardBit = ObjectPool.GetNewBrokenBoard(brokenBoard, cubePos, transform.rotation);
+						Rigidbody2D boardRb = boardBit.GetComponent<Rigidbody2D>();
+						boardRb.AddForce(new Vector2(Random.Range(-MaxExplodeForce,MaxExplodeForce),Random.Range(-MaxExplodeForce,MaxExplodeForce)),ForceMode2D.Impulse);
+						boardRb.AddTorque(Random.Range(-MaxExplodeTorque,MaxExplodeTorque),ForceMode2D.Impulse);
 					}
 				}
 				if (SpawnLooseBall) {

@@ -117,10 +117,10 @@ public class GlassBottleScript : MonoBehaviour
          {
             for (int i = 0; i < NumLooseBallsToSpawn; i++)
             {
-               GameObject ballPrefab = Instantiate<GameObject>(BallPrefab);
-               ballPrefab.GetComponent<FlingBall>().SetIsFlinged();
-               ballPrefab.transform.position = transform.position;
-               Rigidbody2D rb = ballPrefab.GetComponent<Rigidbody2D>();
+               GameObject looseBall = Instantiate<GameObject>(BallPrefab);
+               looseBall.GetComponent<FlingBall>().SetIsFlinged();
+               looseBall.transform.position = transform.position;
+               Rigidbody2D rb = looseBall.GetComponent<Rigidbody2D>();
                // Loose balls get twice the glass scatter force so they clear the shards.
                float explodeConst = MaxExplodeForce * 2;               
                rb.AddForce(new Vector2(Random.Range(-explodeConst, explodeConst), Random.Range(-explodeConst, explodeConst)), ForceMode2D.Impulse);
