@@ -38,7 +38,7 @@ public class CoinAnimationSequencer : MonoBehaviour
             int count = 0;
             // The spacing between coins started in one pass is 1/timeBetweenStarts - 1. Example:
             // 0.03 gives about 32.3, so coins 1, 33, 65 and so on start together.
-            float starter = 1 / timeBetweenStarts - 1;
+            float nextStartCount = 1 / timeBetweenStarts - 1;
             List<GameObject> allChildren = GameManager.GetSelfAndAllChildren(gameObject, false);
             foreach (GameObject child in allChildren)
             {
@@ -50,11 +50,11 @@ public class CoinAnimationSequencer : MonoBehaviour
                     {
                         // count includes coins that already run, so each pass starts the first
                         // idle coin and then idle coins at the spacing.
-                        if (!hasStarted || starter <= count)
+                        if (!hasStarted || nextStartCount <= count)
                         {
                             coinAnimator.enabled = true;
                             hasStarted = true;
-                            starter = starter + 1 / timeBetweenStarts - 1;
+                            nextStartCount = nextStartCount + 1 / timeBetweenStarts - 1;
                         }
                     }
                 }

@@ -18,10 +18,10 @@ public class ExplosionSplatter : MonoBehaviour {
 			// each sign chosen at random.
 			float x = Random.Range(0f, ExplosionForce);
 			float y = ExplosionForce - x;
-			float neg = Random.Range(0,2) > 0 ? 1f : -1f;
-			x *= neg;
-			neg = Random.Range(0,2) > 0 ? 1f : -1f;
-			y *= neg;
+			float sign = Random.Range(0,2) > 0 ? 1f : -1f;
+			x *= sign;
+			sign = Random.Range(0,2) > 0 ? 1f : -1f;
+			y *= sign;
 			// Applied as a default force for one step, not an impulse, so its effect depends on
 			// the splatter's mass.
 			rb.AddForce(new Vector2(x,y));
