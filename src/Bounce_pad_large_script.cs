@@ -3,16 +3,16 @@ using UnityEngine;
 public class Bounce_pad_large_script : MonoBehaviour
 {
     public GameObject parent;
-    GameObject boundPad;
+    GameObject bouncePad;
     BoxCollider2D bounce_pad_l_collider;
     Animator animator;
     // Start is called before the first frame update
     void Start()
     {
         // The first child of parent is the pad; its collider is stored here.
-        boundPad = parent.transform.GetChild(0).gameObject;
+        bouncePad = parent.transform.GetChild(0).gameObject;
         animator = parent.GetComponent<Animator>();
-        bounce_pad_l_collider = boundPad.GetComponent<BoxCollider2D>();
+        bounce_pad_l_collider = bouncePad.GetComponent<BoxCollider2D>();
     }
 
     // Update is called once per frame

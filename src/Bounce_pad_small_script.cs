@@ -3,7 +3,7 @@ using UnityEngine;
 public class Bounce_pad_small_script : MonoBehaviour
 {
     public GameObject parent;
-    GameObject boundPad;
+    GameObject bouncePad;
     BoxCollider2D bounce_pad_s_collider;
     Animator animator;
 
@@ -17,9 +17,9 @@ public class Bounce_pad_small_script : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        boundPad = parent.transform.GetChild(0).gameObject;
+        bouncePad = parent.transform.GetChild(0).gameObject;
         animator = parent.GetComponent<Animator>();
-        bounce_pad_s_collider = boundPad.GetComponent<BoxCollider2D>();
+        bounce_pad_s_collider = bouncePad.GetComponent<BoxCollider2D>();
     }
 
     // Update is called once per frame
