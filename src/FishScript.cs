@@ -71,9 +71,9 @@ public class FishScript : MonoBehaviour
         rigidBody = GetComponent<Rigidbody2D>();
         lifeStartTime = Time.time;
         lifeTime = 20;
-        // Starts on layer 17 and moves to 7 after 0.2 s; a thrown fish goes to layer 9 after 0.16
-        // s.
-        gameObject.layer = 17;
+        // Starts on the terrain-only layer and moves to the fish layer after 0.2 s; a thrown fish
+        // goes to the wheel layer after 0.16 s.
+        gameObject.layer = (int)GameManager.GameObjectLayers.OnlyCollidesWithTerrain;
         ignoreWinTriggerDestroy = false;
 
         audioSource = GetComponent<AudioSource>();
@@ -103,16 +103,16 @@ public class FishScript : MonoBehaviour
         {
             ignoreWinTriggerDestroy = true;
             ignoreWinTriggerDestroyOverride = false;
-            gameObject.layer = 7;
+            gameObject.layer = (int)GameManager.GameObjectLayers.FishLayer;
         }
-        if (gameObject.layer == 17 && Time.time - lifeStartTime > 0.2f)
+        if (gameObject.layer == (int)GameManager.GameObjectLayers.OnlyCollidesWithTerrain && Time.time - lifeStartTime > 0.2f)
         {
-            gameObject.layer = 7;
+            gameObject.layer = (int)GameManager.GameObjectLayers.FishLayer;
         }
         if (thrownTime > 0 && Time.time - thrownTime > 0.16f)
         {
             thrownTime = -1;
-            gameObject.layer = 9;
+            gameObject.layer = (int)GameManager.GameObjectLayers.WheelLayer;
         }
         if (!isDead && Time.time >= nextAnimationTime)
         {
@@ -234,7 +234,7 @@ public class FishScript : MonoBehaviour
                 fixedJoint.connectedBody = script.rightHand.GetComponent<Rigidbody2D>();
                 fixedJoint.anchor = Vector2.zero;
                 fixedJoint.connectedAnchor = Vector2.zero;
-                gameObject.layer = 7;
+                gameObject.layer = (int)GameManager.GameObjectLayers.FishLayer;
 
                 script.SetCatAction(CatAction.CatActions.Celebrate, Vector2.zero);
                 script.PlaySound(CatControllerScript.CatSound.CatchFish, false);
