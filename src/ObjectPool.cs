@@ -30,7 +30,7 @@ public class ObjectPool : ScriptableObject
         // through to a fresh Instantiate instead of being reused.
         if (obj == null)
         {
-            obj = (GameObject)Instantiate(prefabBoard, position, rotation);
+            obj = Instantiate(prefabBoard, position, rotation);
         }
         else
         {
@@ -52,7 +52,7 @@ public class ObjectPool : ScriptableObject
         }
         if (obj == null)
         {
-            obj = (GameObject)Instantiate(prefabGlass, position, rotation);
+            obj = Instantiate(prefabGlass, position, rotation);
         }
         else
         {
@@ -72,7 +72,7 @@ public class ObjectPool : ScriptableObject
         }
         if (obj == null)
         {
-            obj = (GameObject)Instantiate(prefabCircle, position, rotation);
+            obj = Instantiate(prefabCircle, position, rotation);
         }
         else
         {
@@ -92,7 +92,7 @@ public class ObjectPool : ScriptableObject
         }
         if (obj == null)
         {
-            obj = (GameObject)Instantiate(prefabBubble, position, rotation);
+            obj = Instantiate(prefabBubble, position, rotation);
         }
         else
         {
@@ -112,7 +112,7 @@ public class ObjectPool : ScriptableObject
         }
         if (obj == null)
         {
-            obj = (GameObject)Instantiate(prefabHairBall, position, rotation);
+            obj = Instantiate(prefabHairBall, position, rotation);
         }
         else
         {
@@ -132,7 +132,7 @@ public class ObjectPool : ScriptableObject
         }
         if (obj == null)
         {
-            obj = (GameObject)Instantiate(prefabDebris, position, rotation);
+            obj = Instantiate(prefabDebris, position, rotation);
         }
         else
         {
@@ -162,7 +162,7 @@ public class ObjectPool : ScriptableObject
             {
                 return null;
             }
-            obj = (GameObject)Instantiate(prefabFish, position, rotation);
+            obj = Instantiate(prefabFish, position, rotation);
             TotalFishCount++;
         }
         else
