@@ -186,9 +186,9 @@ public class Water_boss : MonoBehaviour
         // The fight starts here, so the time on the first launcher counts from now.
         timeStartedOnCurrentLauncher = Time.time;
 
-        var scoreCanvasCopy = GameObject.Find("ScoreCanvas");
+        var scoreCanvas = GameObject.Find("ScoreCanvas");
 
-        dialogPanel = GameManager.getDescendant(scoreCanvasCopy, "DialogPanel");
+        dialogPanel = GameManager.getDescendant(scoreCanvas, "DialogPanel");
         dialogScript = dialogPanel.GetComponent<DialogScript>();
     }
 
@@ -352,14 +352,14 @@ public class Water_boss : MonoBehaviour
 
                 // Fades red and blue out over 2.5 s from the last hit, turning the boss green;
                 // past 2.5 s the components go negative.
-                float tt = Time.time - lastHitTime;
-                float val = tt / 2.5f;
+                float timeSinceHit = Time.time - lastHitTime;
+                float val = timeSinceHit / 2.5f;
                 bossColor = new Color(1-val, 1, 1-val);
                 setBossColor(bossColor);
 
                 // After 2.5 s parts with rigidbodies are detached and flung apart; detaching all
                 // first keeps the second pass from moving parts that are still parented.
-                if (tt > 2.5f)
+                if (timeSinceHit > 2.5f)
                 {
                     numHits++;
                     animator.enabled = false;
@@ -385,7 +385,7 @@ public class Water_boss : MonoBehaviour
 
                         }
                     }
-                    var o = Instantiate(BossExplosionPrefab, transform.position, Quaternion.identity);
+                    Instantiate(BossExplosionPrefab, transform.position, Quaternion.identity);
                     
                 }
             }
@@ -432,14 +432,14 @@ public class Water_boss : MonoBehaviour
                         // if hit, freak out for a bit in the after hit path
                         if (lastHitTime > 0)
                         {
-                            float tt = Time.time - lastHitTime;
-                            if (tt >= afterHitAngryTime)
+                            float timeSinceHit = Time.time - lastHitTime;
+                            if (timeSinceHit >= afterHitAngryTime)
                             {
                                 lastHitTime = -1;
                                 loadPathPoints();
                                 bossColor = Color.white;
                                 setBossColor(bossColor);
-                            } else if (tt >= 1.2f)
+                            } else if (timeSinceHit >= 1.2f)
                             {
                                 if (animator.GetBool("isHit"))
                                 {
@@ -450,9 +450,9 @@ public class Water_boss : MonoBehaviour
                                     setBossColor(bossColor);
 
                                 }
-                                // Fraction of the second; e.g. tt 3.25 gives 0.25, which maps to
+                                // Fraction of the second; e.g. 3.25 s gives 0.25, which maps to
                                 // 0.5, and 3.75 gives 0.25 mapped to 0.5 as well.
-                                float val = tt - Mathf.FloorToInt(tt);
+                                float val = timeSinceHit - Mathf.FloorToInt(timeSinceHit);
                                 if (val < .5f)
                                 {
                                     val = val * 2;
@@ -650,10 +650,10 @@ public class Water_boss : MonoBehaviour
                                         objectToInstantiate = PufferPrefab;
                                         break;
                                 }
-                                GameObject thing = Instantiate(objectToInstantiate, position, Quaternion.identity);
+                                GameObject spitObject = Instantiate(objectToInstantiate, position, Quaternion.identity);
 
                                 // ignore the bosses collider, since new spit is right on the bosses face
-                                ColliderRules collisionScript = thing.AddComponent<ColliderRules>();
+                                ColliderRules collisionScript = spitObject.AddComponent<ColliderRules>();
                                 collisionScript.StartAsTrigger = false;
                                 collisionScript.ChangeFromTriggerOnFirstTriggerExit = false;
                                 collisionScript.colliderToIgnore = this.gameObject;
@@ -665,7 +665,7 @@ public class Water_boss : MonoBehaviour
                                 // Each axis is picked independently between the point's min and
                                 // max shot values.
                                 Vector2 shotVelocity = new Vector2(Random.Range(currentBossPathPointVars.shotVelocityMin.x, currentBossPathPointVars.shotVelocityMax.x), Random.Range(currentBossPathPointVars.shotVelocityMin.y, currentBossPathPointVars.shotVelocityMax.y));
-                                thing.GetComponent<Rigidbody2D>().AddForce(shotVelocity, ForceMode2D.Impulse);
+                                spitObject.GetComponent<Rigidbody2D>().AddForce(shotVelocity, ForceMode2D.Impulse);
 
                                 audioSource.pitch = Random.Range(.8f, 1.2f);                            
                                 audioSource.PlayOneShot(Spit, Random.Range(.7f, 1));
@@ -738,8 +738,8 @@ public class Water_boss : MonoBehaviour
             {
                 for(int i = 0; i < 5; i++)
                 {
-                    var thing = ObjectPool.GetNewWaterBubble(WaterBubblePrefab, spitLocation.transform.position + new Vector3(Random.Range(-1f, 1f), Random.Range(-1f, 1f)), Quaternion.identity).GetComponent<Rigidbody2D>(); 
-                    thing.AddForce(new Vector2(-1, 1) * Random.Range(1f, 20f) * thing.mass);
+                    var bubbleBody = ObjectPool.GetNewWaterBubble(WaterBubblePrefab, spitLocation.transform.position + new Vector3(Random.Range(-1f, 1f), Random.Range(-1f, 1f)), Quaternion.identity).GetComponent<Rigidbody2D>(); 
+                    bubbleBody.AddForce(new Vector2(-1, 1) * Random.Range(1f, 20f) * bubbleBody.mass);
                 }
             }
         }
