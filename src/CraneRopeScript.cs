@@ -135,18 +135,18 @@ public class CraneRopeScript : MonoBehaviour {
 		if (NumLinks > prevNumLinks) {
 			// Grows by one per frame: the new link is a clone of link 0, spliced in between link 0
 			// and the anchor body, so the anchor-side joint must be a HingeJoint2D.
-			GameObject BridgeCopy = GameObject.Instantiate(links[0]) as GameObject;
-			BridgeCopy.name = links[0].name;
-			BridgeCopy.transform.parent = links[0].transform.parent;
+			GameObject linkCopy = GameObject.Instantiate(links[0]);
+			linkCopy.name = links[0].name;
+			linkCopy.transform.parent = links[0].transform.parent;
 			
 			// remove any hinge joints on the copy
-			foreach (HingeJoint2D joint in BridgeCopy.GetComponents<HingeJoint2D> ()) {
+			foreach (HingeJoint2D joint in linkCopy.GetComponents<HingeJoint2D> ()) {
 				// Destroy is deferred to the end of the frame, so the clone briefly holds both the
 				// old and new hinge.
 				Destroy(joint);
 			}
 
-			BridgeCopy.transform.position = links[0].transform.position;
+			linkCopy.transform.position = links[0].transform.position;
 
 			// Attach 0 to copy and copy to connected body.
 			HingeJoint2D link0HingeJoint = links[0].GetComponent<HingeJoint2D>();
@@ -154,13 +154,13 @@ public class CraneRopeScript : MonoBehaviour {
 			// Manual anchors are set because auto-configuration would lock in the current,
 			// overlapping positions.
 			link0HingeJoint.autoConfigureConnectedAnchor = false;
-			link0HingeJoint.connectedBody = BridgeCopy.GetComponent<Rigidbody2D>();
+			link0HingeJoint.connectedBody = linkCopy.GetComponent<Rigidbody2D>();
 			link0HingeJoint.anchor = new Vector2 (0, linkDistance);
 			link0HingeJoint.connectedAnchor = Vector2.zero;
 			link0HingeJoint.useLimits = true;
 			JointAngleLimits2D jointLimits = new JointAngleLimits2D { min = -JointAngleLimits, max = JointAngleLimits }; 
 			link0HingeJoint.limits = jointLimits;
-			HingeJoint2D newHingeJoint = BridgeCopy.AddComponent<HingeJoint2D> ();
+			HingeJoint2D newHingeJoint = linkCopy.AddComponent<HingeJoint2D> ();
 			newHingeJoint.autoConfigureConnectedAnchor = false;
 			newHingeJoint.connectedBody = connectedBody;
 			newHingeJoint.anchor = new Vector2 (0, linkDistance);
@@ -169,7 +169,7 @@ public class CraneRopeScript : MonoBehaviour {
 			newHingeJoint.useLimits = false;
 			newHingeJoint.limits = jointLimits;
 
-			links.Insert(0, BridgeCopy);
+			links.Insert(0, linkCopy);
 			prevNumLinks += 1;
 
 		} else if (NumLinks < prevNumLinks) {
