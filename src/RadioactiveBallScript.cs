@@ -14,22 +14,22 @@ public class RadioactiveBallScript : MonoBehaviour {
     void Update () {
         if(collisionTime > 0)
         {
-            float diff = Time.time - collisionTime;
+            float timeSinceCollision = Time.time - collisionTime;
             // Scale grows 50 per second, so it passes 10 about 0.18 seconds after the hit; alpha
             // has then only faded to roughly 0.82.
-            float scale = 1 + diff * 50;
+            float scale = 1 + timeSinceCollision * 50;
 
             transform.localScale = new Vector3(
                 scale,
                 scale,
                 scale);
 
-            var ExplosionColor = 1 - diff;
+            var alpha = 1 - timeSinceCollision;
             spriteRenderer.color = new Color(
                 spriteRenderer.color.r, 
                 spriteRenderer.color.g, 
                 spriteRenderer.color.b,
-                ExplosionColor);
+                alpha);
 
             if (scale > 10)
             {
