@@ -74,8 +74,8 @@ public class WaterBossChoreography : MonoBehaviour
             // Looked up every frame; the cat's own dialog stays off so only the scripted lines are
             // heard.
             CatControllerScript catCS = FindObjectOfType<CatControllerScript>();
-            CharacterDialog cd = catCS.GetComponent<CharacterDialog>();
-            cd.enabled = false;
+            CharacterDialog catDialog = catCS.GetComponent<CharacterDialog>();
+            catDialog.enabled = false;
 
             // Change to color
             float elapsedTime = Time.time - startTime;
@@ -125,9 +125,9 @@ public class WaterBossChoreography : MonoBehaviour
                     script.isDead = true;
                 }
                 Puffer_squish[] pufferScripts = FindObjectsOfType<Puffer_squish>();
-                foreach (Puffer_squish sc in pufferScripts)
+                foreach (Puffer_squish puffer in pufferScripts)
                 {
-                    sc.KillPuffer();
+                    puffer.KillPuffer();
                 }
 
                 dialogPanel.SetActive(true);
@@ -163,7 +163,7 @@ public class WaterBossChoreography : MonoBehaviour
                 // The last line hands control back to the player, which also ends this Update's
                 // work.
                 GameManager.levelState = GameManager.LevelState.Playing;
-                cd.enabled = true;
+                catDialog.enabled = true;
             }
         }
     }
