@@ -267,10 +267,9 @@ public class DunkTankGameChoreography : MonoBehaviour
                     dialogPanel.SetActive(true);
                     dialogScript.Speaker = DialogScript.Speakers.CatFacingLeft;
                     dialogScript.SetCatControllerScript(carneyCatController);
-                    // The float overload of Random.Range excludes the max except in rare rounding,
-                    // and the cast truncates, so the index lands in 0..Count-1 for almost every
-                    // roll.
-                    dialogScript.statement = ouchStatements[(int)Random.Range(0, ouchStatements.Count)];
+                    // The int overload of Random.Range excludes the max, so the index lands in
+                    // 0..Count-1.
+                    dialogScript.statement = ouchStatements[Random.Range(0, ouchStatements.Count)];
                     dialogScript.statementStartTime = Time.time;
                     dialogScript.DoUpdate();
                     // Clearing the flag makes one hit produce one ouch line.
