@@ -272,13 +272,13 @@ public class WaterBoss2Choreography : MonoBehaviour
 
                     // Swaps the intact bridge pieces for the broken ones in the same step, so no
                     // frame shows both or neither.
-                    foreach (GameObject gameObject in OriginalBridgePiecesToDeactivate)
+                    foreach (GameObject piece in OriginalBridgePiecesToDeactivate)
                     {
-                        gameObject.SetActive(false);
+                        piece.SetActive(false);
                     }
-                    foreach (GameObject gameObject in BustedBridgePiecesToActivate)
+                    foreach (GameObject piece in BustedBridgePiecesToActivate)
                     {
-                        gameObject.SetActive(true);
+                        piece.SetActive(true);
                     }
 
                     mineCartTrainController.StopMineCartTrainRollingLoop();
