@@ -27,8 +27,8 @@ public class UnderwaterRocksBehavior : MonoBehaviour
                 }
             }
 
-            GameObject dBlastObj = Instantiate(Explosion, collision.gameObject.transform.position, collision.transform.rotation);
-            ExplosionBehavior exBehavior = dBlastObj.GetComponent<ExplosionBehavior>();
+            GameObject blast = Instantiate(Explosion, collision.gameObject.transform.position, collision.transform.rotation);
+            ExplosionBehavior exBehavior = blast.GetComponent<ExplosionBehavior>();
             // Setting min and max to the same value keeps the blast force fixed.
             exBehavior.MaxExplosionForce = ExplosionForce;
             exBehavior.MinExplosionForce = ExplosionForce;
