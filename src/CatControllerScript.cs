@@ -93,8 +93,8 @@ public class CatControllerScript : MonoBehaviour
 
     private PlayerControllerScript playerControllerScript;
     private List<GameObject> camerasFollowingMe = new List<GameObject>();
-    private int catLayer = 11;
-    private int ropeLayer = 10;
+    private int catLayer = (int)GameManager.GameObjectLayers.CatLayer;
+    private int ropeLayer = (int)GameManager.GameObjectLayers.RopeLayer;
     private string defaultSortingLayer = "Default";
     private string behindWheelSortingLayer = "BehindWheelLayer";
 
@@ -472,17 +472,17 @@ public class CatControllerScript : MonoBehaviour
         // Setting correct collider layers based on wether playing local or online
         private void setLayers()
         {
-            // Layer 18 and above selects the second pair of cat and rope layers. This keeps two
-            // groups of cats from colliding through shared layers.
-            if (gameObject.layer >= 18)
+            // The background layers (Background1 and above) select the Bg1 pair of cat and rope
+            // layers. This keeps two groups of cats from colliding through shared layers.
+            if (gameObject.layer >= (int)GameManager.GameObjectLayers.Background1)
             {
-                catLayer = 25;
-                ropeLayer = 24;
+                catLayer = (int)GameManager.GameObjectLayers.Bg1CatLayer;
+                ropeLayer = (int)GameManager.GameObjectLayers.Bg1RopeLayer;
             }
             else
             {
-                catLayer = 11;
-                ropeLayer = 10;
+                catLayer = (int)GameManager.GameObjectLayers.CatLayer;
+                ropeLayer = (int)GameManager.GameObjectLayers.RopeLayer;
             }
         }
 
