@@ -42,7 +42,7 @@ public class DialogScript : MonoBehaviour
     /// Alpha is divided by this while dragging and multiplied back afterwards, so dragging shows
     /// everything at one third of its opacity.
     /// </summary>
-    private float transluscentShift = 3f;
+    private float translucentShift = 3f;
     private bool didStart = false;
     private string prevLetter = "*";
     private FlingyCatsController flingyCatsController;
@@ -135,19 +135,19 @@ public class DialogScript : MonoBehaviour
             // every frame.
             if (flingyCatsController.Dragging && panelImage.color.a == normalPanelAlpha)
             {
-                panelImage.color = new Color(panelImage.color.r, panelImage.color.g, panelImage.color.b, normalPanelAlpha / transluscentShift);
-                dialogTextText.color = new Color(dialogTextText.color.r, dialogTextText.color.g, dialogTextText.color.b, dialogTextText.color.a / transluscentShift);
-                headPanelImage.color = new Color(headPanelImage.color.r, headPanelImage.color.g, headPanelImage.color.b, headPanelImage.color.a / transluscentShift);
-                headImage.color = new Color(headImage.color.r, headImage.color.g, headImage.color.b, headImage.color.a / transluscentShift);
-                hatImage.color = new Color(hatImage.color.r, hatImage.color.g, hatImage.color.b, hatImage.color.a / transluscentShift);
+                panelImage.color = new Color(panelImage.color.r, panelImage.color.g, panelImage.color.b, normalPanelAlpha / translucentShift);
+                dialogTextText.color = new Color(dialogTextText.color.r, dialogTextText.color.g, dialogTextText.color.b, dialogTextText.color.a / translucentShift);
+                headPanelImage.color = new Color(headPanelImage.color.r, headPanelImage.color.g, headPanelImage.color.b, headPanelImage.color.a / translucentShift);
+                headImage.color = new Color(headImage.color.r, headImage.color.g, headImage.color.b, headImage.color.a / translucentShift);
+                hatImage.color = new Color(hatImage.color.r, hatImage.color.g, hatImage.color.b, hatImage.color.a / translucentShift);
 
             } else if (!flingyCatsController.Dragging && panelImage.color.a != normalPanelAlpha)
             {
                 panelImage.color = new Color(panelImage.color.r, panelImage.color.g, panelImage.color.b, normalPanelAlpha);
-                dialogTextText.color = new Color(dialogTextText.color.r, dialogTextText.color.g, dialogTextText.color.b, dialogTextText.color.a * transluscentShift);
-                headPanelImage.color = new Color(headPanelImage.color.r, headPanelImage.color.g, headPanelImage.color.b, headPanelImage.color.a * transluscentShift);
-                headImage.color = new Color(headImage.color.r, headImage.color.g, headImage.color.b, headImage.color.a * transluscentShift);
-                hatImage.color = new Color(hatImage.color.r, hatImage.color.g, hatImage.color.b, hatImage.color.a * transluscentShift);
+                dialogTextText.color = new Color(dialogTextText.color.r, dialogTextText.color.g, dialogTextText.color.b, dialogTextText.color.a * translucentShift);
+                headPanelImage.color = new Color(headPanelImage.color.r, headPanelImage.color.g, headPanelImage.color.b, headPanelImage.color.a * translucentShift);
+                headImage.color = new Color(headImage.color.r, headImage.color.g, headImage.color.b, headImage.color.a * translucentShift);
+                hatImage.color = new Color(hatImage.color.r, hatImage.color.g, hatImage.color.b, hatImage.color.a * translucentShift);
             }
         }
 
@@ -169,7 +169,7 @@ public class DialogScript : MonoBehaviour
             // This start time makes the whole text count as already typed. A tap during typing
             // completes the text; a tap after it also removes the hold time, so the panel closes
             // at once. Example: 40 letters at 20/s gives skipStartTime = now - 2.
-            float skipStartTime = Time.time - (((float)statement.Length) / lettersPerSecond);
+            float skipStartTime = Time.time - (statement.Length / lettersPerSecond);
             if (skipStartTime < statementStartTime)
             {
                 statementStartTime = skipStartTime;
@@ -181,7 +181,7 @@ public class DialogScript : MonoBehaviour
 
         }
         
-        float dialogElapased = Time.time - statementStartTime;
+        float dialogElapsed = Time.time - statementStartTime;
 
         int indexSprite = 0;
         // A leading digit switches on the sprite-cue syntax. Digits in the text are face-sprite
@@ -233,7 +233,7 @@ public class DialogScript : MonoBehaviour
 
         // Example: 1.5 s elapsed at 20 letters/s shows the first 30 characters, capped at the
         // statement length.
-        int countStatementChars = (int)(dialogElapased * lettersPerSecond);
+        int countStatementChars = (int)(dialogElapsed * lettersPerSecond);
         if (countStatementChars > statement.Length)
         {
             countStatementChars = statement.Length;
@@ -242,10 +242,10 @@ public class DialogScript : MonoBehaviour
       
         // The panel hides after the typing time plus holdTimeAfterStatement. The typing time alone
         // marks the end of the cat's talking.
-        if (dialogElapased / ((((float)statement.Length) / lettersPerSecond) + holdTimeAfterStatement) >= 1)
+        if (dialogElapsed / ((statement.Length / lettersPerSecond) + holdTimeAfterStatement) >= 1)
         {
             gameObject.SetActive(false);
-        } else if (catControllerScript != null && (dialogElapased / (((float)(statement.Length)) / lettersPerSecond)) >= 1 && AutoTalk)
+        } else if (catControllerScript != null && (dialogElapsed / (statement.Length / lettersPerSecond)) >= 1 && AutoTalk)
         {
             catControllerScript.catIsTalking = false;
 
@@ -351,7 +351,7 @@ public class DialogScript : MonoBehaviour
                     // hat becomes 32x16.
                     hatPanelRectTransform.localPosition = catControllerScript.catHat.Offset * hatImage.sprite.pixelsPerUnit;
 
-                    float ratioImgToViewer = (float)(headImage.sprite.rect.width > headImage.sprite.rect.height ? 100f / headImage.sprite.rect.width : 100f / headImage.sprite.rect.height);
+                    float ratioImgToViewer = headImage.sprite.rect.width > headImage.sprite.rect.height ? 100f / headImage.sprite.rect.width : 100f / headImage.sprite.rect.height;
                     hatPanelRectTransform.sizeDelta = hatImage.sprite.rect.size * ratioImgToViewer;
                   
                 }
@@ -396,7 +396,7 @@ public class DialogScript : MonoBehaviour
             // Characters that are not letters also leave it unchanged.
             if (letter != prevLetter)
             {
-                int spriteIndnex = 0;
+                int spriteIndex = 0;
                 switch (letter.ToLower())
                 {
                     case "a":
@@ -405,7 +405,7 @@ public class DialogScript : MonoBehaviour
                     case "o":
                     case "u":
                     case "y":
-                        spriteIndnex = 2;
+                        spriteIndex = 2;
                         break;
 
                     case "b":
@@ -413,27 +413,27 @@ public class DialogScript : MonoBehaviour
                     case "p":
                         // B, m and p usually show a closed mouth (3), and about one time in five
                         // the blink variant (4).
-                        spriteIndnex = Random.value > .8 ? 4 : 3;
+                        spriteIndex = Random.value > .8 ? 4 : 3;
                         break;
 
                     case "t":
                         if (statement.Length > (index + 1) && statement.Substring(index + 1, 1).ToLower() == "h")
                         {
-                            spriteIndnex = 1;
+                            spriteIndex = 1;
                         }
                         else
                         {
-                            spriteIndnex = 0;
+                            spriteIndex = 0;
                         }
                         break;
 
                     case "h":
                         if (prevLetter.ToLower() == "t")
                         {
-                            spriteIndnex = 1;
+                            spriteIndex = 1;
                         }
                         else {
-                            spriteIndnex = 0;
+                            spriteIndex = 0;
                         }
                         break;
 
@@ -453,7 +453,7 @@ public class DialogScript : MonoBehaviour
                     case "w":
                     case "x":
                     case "z":
-                        spriteIndnex = 0;
+                        spriteIndex = 0;
                         break;
 
                     default:
@@ -461,7 +461,7 @@ public class DialogScript : MonoBehaviour
                 }
 
                 prevLetter = letter;
-                return getCatSprite(spriteIndnex);
+                return getCatSprite(spriteIndex);
             }
         }
 
@@ -580,11 +580,11 @@ public class DialogScript : MonoBehaviour
     {
   
         Sprite emotionCatSprite = null;
-        Sprite tempSprite = null;
+        Sprite fallbackSprite = null;
         int headIndex = -1;
         if (catControllerScript.catObject != null && catControllerScript.catObject.Heads != null && catControllerScript.catObject.Heads.Count > 0)
         {
-            tempSprite = catControllerScript.catObject.Heads[0].HeadSprite;
+            fallbackSprite = catControllerScript.catObject.Heads[0].HeadSprite;
             foreach (CatHead catHead in catControllerScript.catObject.Heads)
             {
                 bool match = false;
@@ -674,14 +674,14 @@ public class DialogScript : MonoBehaviour
                         break;
                     } else
                     {
-                        tempSprite = catHead.HeadSprite;
+                        fallbackSprite = catHead.HeadSprite;
                     }
 
                 }
 
             }
           
-            emotionCatSprite = emotionCatSprite == null ? tempSprite : emotionCatSprite;
+            emotionCatSprite = emotionCatSprite == null ? fallbackSprite : emotionCatSprite;
             if (headIndex >= 0)
             {
                 // Records the last matched head even when the sprite came from a different,
