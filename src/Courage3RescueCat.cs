@@ -27,13 +27,13 @@ public class Courage3RescueCat : CatAI
     public override void ThinkAndDo()
     {
         // Distance is measured between body parts, not root objects.
-        float distFromOwl = (player1Body.transform.position - CatBody.transform.position).magnitude;
+        float distFromPlayer1 = (player1Body.transform.position - CatBody.transform.position).magnitude;
         switch (CatState)
         {
             case CatStates.Hanging:
                 // Each state waits on a distance or on time since stateStartTime before moving on,
                 // so speeches do not overlap.
-                if (distFromOwl < 150)
+                if (distFromPlayer1 < 150)
                 {
                     playerControllerScript.SpeakingWords = "HELP!             \nHEEEEELLLP!!";
                     CatState = CatStates.SaidHelp1;
@@ -42,7 +42,7 @@ public class Courage3RescueCat : CatAI
                 break;
 
             case CatStates.SaidHelp1:
-                if (distFromOwl < 20 && Time.fixedTime - stateStartTime > 6)
+                if (distFromPlayer1 < 20 && Time.fixedTime - stateStartTime > 6)
                 {
                     playerControllerScript.SpeakingWords = "I can't hang on much longer! Please help me!!";
                     CatState = CatStates.SaidHelp2;
@@ -141,7 +141,7 @@ public class Courage3RescueCat : CatAI
             }
             else if (textDisplayed == playerControllerScript.SpeakingWords)
             {
-                if (Time.fixedTime - timeStartedSpeaking >= holdTimeAfterTextIsDisplayed + (float)textDisplayed.Length / lettersPerSecond)
+                if (Time.fixedTime - timeStartedSpeaking >= holdTimeAfterTextIsDisplayed + textDisplayed.Length / lettersPerSecond)
                 {
                     playerControllerScript.SpeakingWords = "";
                     textDisplayed = "";
@@ -153,7 +153,7 @@ public class Courage3RescueCat : CatAI
             else
             {
                 float sayingWordsDuration = Time.fixedTime - timeStartedSpeaking;
-                int numLettersDisplayed = 1 + (int)((float)sayingWordsDuration * lettersPerSecond);
+                int numLettersDisplayed = 1 + (int)(sayingWordsDuration * lettersPerSecond);
                 // Clamp so Substring never runs past the end of the text.
                 if(numLettersDisplayed > playerControllerScript.SpeakingWords.Length)
                 {

@@ -141,16 +141,16 @@ public class TrapezeCat : CatAI
                 }
                 // Value is the projected height above the target when the cat reaches its x; NaN
                 // when unreachable or heading away.
-                KeyValuePair<bool, float> CatrangeChecker = ObjectsOnCollisionCourse(this.CatBody, targetHandleBar, false, true);
-                if (!CatrangeChecker.Key)   // If no collision between this cat and its target handlebar, steer towards it!
+                KeyValuePair<bool, float> collisionCourse = ObjectsOnCollisionCourse(this.CatBody, targetHandleBar, false, true);
+                if (!collisionCourse.Key)   // If no collision between this cat and its target handlebar, steer towards it!
                 {
                     // Projected to pass more than a body height under the bar, so press jump; NaN
                     // fails every comparison and presses nothing.
-                    if (CatrangeChecker.Value < -CatBody.GetComponent<Collider2D>().bounds.extents.y * 2)  // Less than, no longer on a direct collision course
+                    if (collisionCourse.Value < -CatBody.GetComponent<Collider2D>().bounds.extents.y * 2)  // Less than, no longer on a direct collision course
                     {
                         this.playerControllerScript.PressingJumpButton = true;
                     }
-                    else if (CatrangeChecker.Value < 0) // If the target handlebar is above the cat
+                    else if (collisionCourse.Value < 0) // If the target handlebar is above the cat
                     {
                         if (catRigidBody.velocity.x > 0)
                         {
@@ -163,7 +163,7 @@ public class TrapezeCat : CatAI
                             this.playerControllerScript.PressingLeftButton = true;
                         }
                     }
-                    else if (CatrangeChecker.Value > CatBody.GetComponent<Collider2D>().bounds.extents.y)
+                    else if (collisionCourse.Value > CatBody.GetComponent<Collider2D>().bounds.extents.y)
                     {
                         // Projected above the bar and within four half-widths of it horizontally:
                         // press against the current motion to drop onto it.
@@ -208,7 +208,7 @@ public class TrapezeCat : CatAI
                 {
                     // FindIntersection's x is compared with positive infinity to tell a meeting of
                     // segments from none.
-                    if (GameManager.FindIntersection((Vector2)catProjectionLine[catLoopIndex - 1], catProjectionLine[catLoopIndex], (Vector2)targetProjectionLine[targetLoopIndex - 1], targetProjectionLine[targetLoopIndex], true).x != float.PositiveInfinity)
+                    if (GameManager.FindIntersection(catProjectionLine[catLoopIndex - 1], catProjectionLine[catLoopIndex], targetProjectionLine[targetLoopIndex - 1], targetProjectionLine[targetLoopIndex], true).x != float.PositiveInfinity)
                     {
                         return true;
                     }
@@ -324,7 +324,7 @@ public class TrapezeCat : CatAI
             {
                 // Hold for 5 s after typing ends; 40 letters take 2 s, so the bubble closes 7 s
                 // after it began.
-                if (Time.fixedTime - timeStartedSpeaking >= holdTimeAfterTextIsDisplayed + (float)textDisplayed.Length / lettersPerSecond)
+                if (Time.fixedTime - timeStartedSpeaking >= holdTimeAfterTextIsDisplayed + textDisplayed.Length / lettersPerSecond)
                 {
                     playerControllerScript.SpeakingWords = "";
                     textDisplayed = "";
@@ -338,7 +338,7 @@ public class TrapezeCat : CatAI
                 float sayingWordsDuration = Time.fixedTime - timeStartedSpeaking;
                 // One letter at once, then 20 per second; after 0.5 s this shows 11 letters,
                 // capped at the text length.
-                int numLettersDisplayed = 1 + (int)((float)sayingWordsDuration * lettersPerSecond);
+                int numLettersDisplayed = 1 + (int)(sayingWordsDuration * lettersPerSecond);
                 if (numLettersDisplayed > playerControllerScript.SpeakingWords.Length)
                 {
                     numLettersDisplayed = playerControllerScript.SpeakingWords.Length;
