@@ -33,7 +33,7 @@ public class CatAI
         if (GameManager.ShowCatAIProjectionLines)
         {
             //Add a line to represent the cat AI Projection Lines
-            projectionLine = gameObject.AddComponent<LineRenderer>() as LineRenderer;
+            projectionLine = gameObject.AddComponent<LineRenderer>();
             projectionLine.positionCount = 10;
         }
 
@@ -47,12 +47,12 @@ public class CatAI
             LetGoForce = new Vector2(0, leftHand.GetComponent<Rigidbody2D>().mass * 1000f * Time.fixedDeltaTime);
         }
 
-        CatControllerScript playerController = gameObject.GetComponent<CatControllerScript>();
-        if (playerController != null)
+        CatControllerScript catController = gameObject.GetComponent<CatControllerScript>();
+        if (catController != null)
         {
             // Same value on both axes; GetProjectionLinePoints flips the x part when the cat moves
             // left.
-            ThrustForce = new Vector2(TotalMass * playerController.thrustForcePower * Time.fixedDeltaTime, TotalMass * playerController.thrustForcePower * Time.fixedDeltaTime);
+            ThrustForce = new Vector2(TotalMass * catController.thrustForcePower * Time.fixedDeltaTime, TotalMass * catController.thrustForcePower * Time.fixedDeltaTime);
         }
     }
     public GameObject gameObject { get; set; }
@@ -121,7 +121,7 @@ public class CatAI
         Vector3[] points = new Vector3[10];
         for (int i = 0; i < points.Length; i++)
         {
-            float currentPointTime = (float)i * 0.2f;
+            float currentPointTime = i * 0.2f;
             // Gravity uses 0.45 rather than 0.5 of g·t²; at t = 1 s with g = -9.81 the drop is
             // about 4.41 units.
             points[i] = initialPosition + (initialVelocity + pointForce + thrustForce) * currentPointTime + (useGravity ? Physics2D.gravity * currentPointTime * currentPointTime * 0.45f : Vector2.zero);
