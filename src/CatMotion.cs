@@ -127,14 +127,13 @@ public class CatMotion
     private Vector2 getOppositeEndOfConnectedBody() // returns vector for far end of connected body, in proper unity coordinates
     {
         GameObject attachedGameObject = TheJoint.connectedBody.gameObject;
-        float radiantZ = Mathf.Deg2Rad * (attachedGameObject.transform.rotation.eulerAngles.z - 180);
+        float radiansZ = Mathf.Deg2Rad * (attachedGameObject.transform.rotation.eulerAngles.z - 180);
         Sprite sprite = attachedGameObject.GetComponent<SpriteRenderer>().sprite;
         // The longer sprite side in world units is taken as the limb length, assuming the limb
         // lies along its longest axis.
         float maxLen = (sprite.rect.width > sprite.rect.height ? sprite.rect.width : sprite.rect.height) / sprite.pixelsPerUnit;
         float radius = maxLen * 0.5f; // half because rotation is about center
-        Vector2 nearEnd = new Vector2(attachedGameObject.transform.position.x + Mathf.Cos(radiantZ) * radius, attachedGameObject.transform.position.y + Mathf.Sin(radiantZ) * radius);
-        return nearEnd;
+        return new Vector2(attachedGameObject.transform.position.x + Mathf.Cos(radiansZ) * radius, attachedGameObject.transform.position.y + Mathf.Sin(radiansZ) * radius);
     }
 
     float spriteOffset = 0f;
@@ -188,12 +187,11 @@ public class CatMotion
     private Vector2 getNearEndOfConnectedBody() // returns vector for near end of connected body, in proper unity coordinates
     {
         GameObject attachedGameObject = TheJoint.connectedBody.gameObject;
-        float radiantZ = Mathf.Deg2Rad * (attachedGameObject.transform.rotation.eulerAngles.z - 180);
+        float radiansZ = Mathf.Deg2Rad * (attachedGameObject.transform.rotation.eulerAngles.z - 180);
         Sprite sprite = attachedGameObject.GetComponent<SpriteRenderer>().sprite;
         float maxLen = (sprite.rect.width > sprite.rect.height ? sprite.rect.width : sprite.rect.height) / sprite.pixelsPerUnit;
         float radius = maxLen * 0.5f; // half because rotation is about center
-        Vector2 farEnd = new Vector2(attachedGameObject.transform.position.x - Mathf.Cos(radiantZ) * radius, attachedGameObject.transform.position.y - Mathf.Sin(radiantZ) * radius);
-        return farEnd;
+        return new Vector2(attachedGameObject.transform.position.x - Mathf.Cos(radiansZ) * radius, attachedGameObject.transform.position.y - Mathf.Sin(radiansZ) * radius);
     }
 
     private void performMotorMotion()
