@@ -268,8 +268,7 @@ public class CatControllerScript : MonoBehaviour
                 {
                     if (Random.value <= 0.25f)
                     {
-                        var index = Random.Range(0, 5);
-                        Emotion = (CatControllerScript.Emotions) index;
+                        Emotion = (CatControllerScript.Emotions) Random.Range(0, 5);
                     }
                 }
             }
@@ -506,11 +505,11 @@ public class CatControllerScript : MonoBehaviour
                 {
                     // The followed object may be a limb, so this walks up to the object holding
                     // CatControllerScript before comparing it with this cat.
-                    GameObject obj = GameManager.getMeOrAncestorHavingComponent<CatControllerScript>(mainCameraParentObjFollowPlayer.objectToFollow);
+                    GameObject followedCat = GameManager.getMeOrAncestorHavingComponent<CatControllerScript>(mainCameraParentObjFollowPlayer.objectToFollow);
 
-                    if (obj != null)
+                    if (followedCat != null)
                     {
-                        if (obj == gameObject)
+                        if (followedCat == gameObject)
                         {
                             camerasFollowingMe.Add(mainCameraParentObject);
                         }
