@@ -30,8 +30,8 @@ public class BridgeGenerator : MonoBehaviour
     public float FragileBoardPercent = 0.5f;
     public float FragileBoardBreakForce = 100f;
 
-    private int wheelLayer = 9;
-    private int zipLineLayer = 14;
+    private int wheelLayer = (int)GameManager.GameObjectLayers.WheelLayer;
+    private int zipLineLayer = (int)GameManager.GameObjectLayers.ZipLineLayer;
 
     public bool Reload = false;
     private int numSnapsOccured = 0;

@@ -156,8 +156,8 @@ public class MineCartRiderScript : MonoBehaviour {
 	void OnCollisionEnter2D(Collision2D collision) {
 		if (DestroyOnDeathGroundCollision) {
 			if (playerControllerScript == null) {
-				// Only an empty cart is removed on hitting layer 12.
-				if (collision.gameObject.layer == 12) {
+				// Only an empty cart is removed on hitting the death ground layer.
+				if (collision.gameObject.layer == (int)GameManager.GameObjectLayers.DeathGroundLayer) {
 					Destroy(gameObject);
 				}
 			}

@@ -40,8 +40,8 @@ public class StandardRopeScript : MonoBehaviour
     public int NumLinks;
     public float RopeAngle = 270f;
     public float JointAngleLimits = 0.13f;
-    int ropeLayer = 10;
-    int wheelLineLayer = 8;
+    int ropeLayer = (int)GameManager.GameObjectLayers.RopeLayer;
+    int wheelLineLayer = (int)GameManager.GameObjectLayers.WheelLineLayer;
     int sortingOrderStart = 101;
     private bool isCatConnected = false;
     private float timeCatConnectedToSceneEndRope = 0f;
@@ -127,21 +127,21 @@ public class StandardRopeScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Layer pairs follow the rope's own layer: 9 gives 10/8 and 23 gives 24/22; other layers keep
-    /// the previous values.
+    /// Layer pairs follow the rope's own layer: WheelLayer gives RopeLayer/WheelLineLayer and
+    /// Bg1WheelLayer gives Bg1RopeLayer/Bg1WheelLineLayer; other layers keep the previous values.
     /// </summary>
     private void setLayers()
     {
-        if (gameObject.layer == 9)
+        if (gameObject.layer == (int)GameManager.GameObjectLayers.WheelLayer)
         {
-            ropeLayer = 10;
-            wheelLineLayer = 8;
+            ropeLayer = (int)GameManager.GameObjectLayers.RopeLayer;
+            wheelLineLayer = (int)GameManager.GameObjectLayers.WheelLineLayer;
             return;
         }
-        if (gameObject.layer == 23)
+        if (gameObject.layer == (int)GameManager.GameObjectLayers.Bg1WheelLayer)
         {
-            ropeLayer = 24;
-            wheelLineLayer = 22;
+            ropeLayer = (int)GameManager.GameObjectLayers.Bg1RopeLayer;
+            wheelLineLayer = (int)GameManager.GameObjectLayers.Bg1WheelLineLayer;
             return;
         }
     }

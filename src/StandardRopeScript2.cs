@@ -15,8 +15,8 @@ public class StandardRopeScript2 : MonoBehaviour
     public float RopeAngle = 270f;
     public float JointAngleLimits = 13;
 
-    private int ropeLayer = 10;
-    private int wheelLineLayer = 8;
+    private int ropeLayer = (int)GameManager.GameObjectLayers.RopeLayer;
+    private int wheelLineLayer = (int)GameManager.GameObjectLayers.WheelLineLayer;
 
     int sortingOrderStart = 101;
 
@@ -72,17 +72,17 @@ public class StandardRopeScript2 : MonoBehaviour
 
     void setLayers()
     {
-        // Layers 9 and 23 each select their own rope and wheel-line layers; any other layer keeps
-        // the previous values.
-        if (gameObject.layer == 9) //platfroms
+        // WheelLayer and Bg1WheelLayer each select their own rope and wheel-line layers; any other
+        // layer keeps the previous values.
+        if (gameObject.layer == (int)GameManager.GameObjectLayers.WheelLayer) //platfroms
         {
-            ropeLayer = 10; //rope
-            wheelLineLayer = 8;
+            ropeLayer = (int)GameManager.GameObjectLayers.RopeLayer; //rope
+            wheelLineLayer = (int)GameManager.GameObjectLayers.WheelLineLayer;
         }
-        else if (gameObject.layer == 23)
+        else if (gameObject.layer == (int)GameManager.GameObjectLayers.Bg1WheelLayer)
         {
-            ropeLayer = 24;
-            wheelLineLayer = 22;
+            ropeLayer = (int)GameManager.GameObjectLayers.Bg1RopeLayer;
+            wheelLineLayer = (int)GameManager.GameObjectLayers.Bg1WheelLineLayer;
         }
     }
 

@@ -7,8 +7,8 @@ public class WheelCollision : MonoBehaviour
     private List<ContactPoint2D> contacts = new List<ContactPoint2D>();
     private Vector2 collisionDirection = new Vector2(0, 0);
 
-    private int wheelLayer = 9;
-    private int breakWheelLayer = 13;
+    private int wheelLayer = (int)GameManager.GameObjectLayers.WheelLayer;
+    private int breakWheelLayer = (int)GameManager.GameObjectLayers.BreakWheelLayer;
 
     public int collisionCount;
     public Text DebugText;
@@ -49,17 +49,17 @@ public class WheelCollision : MonoBehaviour
 
     private void setLayers()
     {
-        // Layers from 18 upward use a second set of wheel and breaker layers; the same offsets
+        // Layers from Background1 upward use a second set of wheel and breaker layers; the same offsets
         // apply to both sets.
-        if (gameObject.layer >= 18)
+        if (gameObject.layer >= (int)GameManager.GameObjectLayers.Background1)
         {
-            wheelLayer = 23;
-            breakWheelLayer = 27;
+            wheelLayer = (int)GameManager.GameObjectLayers.Bg1WheelLayer;
+            breakWheelLayer = (int)GameManager.GameObjectLayers.Bg1BreakWheelLayer;
         }
         else
         {
-            wheelLayer = 9;
-            breakWheelLayer = 13;
+            wheelLayer = (int)GameManager.GameObjectLayers.WheelLayer;
+            breakWheelLayer = (int)GameManager.GameObjectLayers.BreakWheelLayer;
         }
     }
     /// <summary>

@@ -27,7 +27,7 @@ public class ZipLineGenerator : MonoBehaviour
     public float taughtness = 0.05f;
     public float HingeAngleLimit = 8;
 
-    private int zipLineLayer = 14;
+    private int zipLineLayer = (int)GameManager.GameObjectLayers.ZipLineLayer;
     private int sortingOrderStart = 1;
 
     // Start is called before the first frame update
@@ -38,15 +38,15 @@ public class ZipLineGenerator : MonoBehaviour
 
     private void setLayers()
     { 
-        if(gameObject.layer >= 18)
+        if(gameObject.layer >= (int)GameManager.GameObjectLayers.Background1)
         {
-            //if the zipline is created in a layer that is at or above 18 (the underwater scene / platform layer)
-            //then make all objects layer 22 (the underwater child level item layer)
-            zipLineLayer = 22;
+            //if the zipline is created in a layer that is at or above Background1 (the underwater scene / platform layer)
+            //then make all objects layer Bg1WheelLineLayer (the underwater child level item layer)
+            zipLineLayer = (int)GameManager.GameObjectLayers.Bg1WheelLineLayer;
         }
         else
         {
-            zipLineLayer = 14;
+            zipLineLayer = (int)GameManager.GameObjectLayers.ZipLineLayer;
         }
     }
 
