@@ -234,37 +234,37 @@ public class StandardRopeScript : MonoBehaviour
         Rigidbody2D prev_body = tKBody;
         // The first offset is half the link plus half the knot, minus 3 pixels of overlap. For
         // example, a 32px link and a 16px knot at 100 ppu give 0.16+0.08-0.03 = 0.21 units.
-        float rope_length = ((Link.rect.height / Link.pixelsPerUnit) * 0.5f)
+        float step_length = ((Link.rect.height / Link.pixelsPerUnit) * 0.5f)
             + ((TopKnot.rect.height / TopKnot.pixelsPerUnit) * 0.5f)
             - (3f/Link.pixelsPerUnit);
         Vector2 newBodyPos;
         float rope_angle_rad = RopeAngle * Mathf.Deg2Rad;
         for (int i = 0; i < NumLinks; i++)
         {
-            GameObject obj = new GameObject(NameTag + "link" + i.ToString());
-            obj.transform.parent = gameObject.transform;
-            obj.layer = ropeLayer;
-            SpriteRenderer newSprite = obj.AddComponent<SpriteRenderer>();
+            GameObject linkObject = new GameObject(NameTag + "link" + i.ToString());
+            linkObject.transform.parent = gameObject.transform;
+            linkObject.layer = ropeLayer;
+            SpriteRenderer newSprite = linkObject.AddComponent<SpriteRenderer>();
             newSprite.sprite = Link;
             newSprite.sortingOrder = sortingOrderStart + (NumLinks + 2) - i;
-            Rigidbody2D newBody = obj.AddComponent<Rigidbody2D>();
+            Rigidbody2D newBody = linkObject.AddComponent<Rigidbody2D>();
             newBody.mass = LinkMass;
 
             // Each link is placed along RopeAngle from the previous body; 270 degrees points
             // straight down.
-            newBodyPos = new Vector2(((float)Mathf.Cos(rope_angle_rad) * rope_length) + prev_body.transform.position.x, ((float)Mathf.Sin(rope_angle_rad) * rope_length) + prev_body.transform.position.y);
-            obj.transform.position = new Vector3(newBodyPos.x, newBodyPos.y, 0.0f);
-            obj.transform.eulerAngles = angles;
+            newBodyPos = new Vector2((Mathf.Cos(rope_angle_rad) * step_length) + prev_body.transform.position.x, (Mathf.Sin(rope_angle_rad) * step_length) + prev_body.transform.position.y);
+            linkObject.transform.position = new Vector3(newBodyPos.x, newBodyPos.y, 0.0f);
+            linkObject.transform.eulerAngles = angles;
             // Limits under 0.01 are treated as rigid, so a FixedJoint2D is used instead of a
             // hinge.
             if (JointAngleLimits < 0.01f)
             {
-                FixedJoint2D newFixedJoint = obj.AddComponent<FixedJoint2D>();
+                FixedJoint2D newFixedJoint = linkObject.AddComponent<FixedJoint2D>();
                 newFixedJoint.connectedBody = prev_body;
             }
             else
             {
-                HingeJoint2D newJoint = obj.AddComponent<HingeJoint2D>();
+                HingeJoint2D newJoint = linkObject.AddComponent<HingeJoint2D>();
                 newJoint.connectedBody = prev_body;
                 newJoint.useLimits = true;
                 newJoint.limits = limits;
@@ -273,12 +273,12 @@ public class StandardRopeScript : MonoBehaviour
             prev_body = newBody;
 
             // After the first link, the spacing is a full link height minus the 3-pixel overlap.
-            rope_length = (Link.rect.height / Link.pixelsPerUnit)
+            step_length = (Link.rect.height / Link.pixelsPerUnit)
                 - (3f/Link.pixelsPerUnit);
         }
 
         // The handle bar offset is half the bar plus half a link, minus the same overlap.
-        rope_length = ((HandleBar.rect.height / HandleBar.pixelsPerUnit)
+        step_length = ((HandleBar.rect.height / HandleBar.pixelsPerUnit)
             * 0.5f)
             + ((Link.rect.height / Link.pixelsPerUnit)
             * 0.5f)
@@ -303,7 +303,7 @@ public class StandardRopeScript : MonoBehaviour
         {
             handleBarBody = handleBar.AddComponent<Rigidbody2D>();
         }
-        newBodyPos = new Vector2(((float)Mathf.Cos(rope_angle_rad) * rope_length) + prev_body.transform.position.x, ((float)Mathf.Sin(rope_angle_rad) * rope_length) + prev_body.transform.position.y);
+        newBodyPos = new Vector2((Mathf.Cos(rope_angle_rad) * step_length) + prev_body.transform.position.x, (Mathf.Sin(rope_angle_rad) * step_length) + prev_body.transform.position.y);
         handleBar.transform.position = new Vector3(newBodyPos.x, newBodyPos.y, 0.0f);
         handleBar.transform.eulerAngles = angles;
 
