@@ -109,7 +109,6 @@ public class StandardRopeScript2 : MonoBehaviour
 
         Vector3 orientation = new Vector3(0f, 0f, RopeAngle + LinkOrientation);
 
-        GameObject platform;
         JointAngleLimits2D jointLimits = new JointAngleLimits2D();
         jointLimits.min = -JointAngleLimits;
         jointLimits.max = JointAngleLimits;
@@ -123,7 +122,7 @@ public class StandardRopeScript2 : MonoBehaviour
         float distance = linklength / Link.pixelsPerUnit - (linkwidth + 6) / Link.pixelsPerUnit;
 
 
-        float kstep = RopeAngle * (Mathf.PI / 180.0f);
+        float ropeAngleRad = RopeAngle * Mathf.Deg2Rad;
         Rigidbody2D parentRigidBody = GetComponent<Rigidbody2D>();
         if (parentRigidBody == null) { parentRigidBody = gameObject.AddComponent<Rigidbody2D>(); }
         for (int k = 0; k < NumLinks; ++k)
@@ -137,13 +136,13 @@ public class StandardRopeScript2 : MonoBehaviour
             renderer.sprite = Link;
             // Sorting order falls as k rises, so earlier links draw over later ones; with 10
             // links, link 0 gets 113 and link 9 gets 104.
-            renderer.sortingOrder = sortingOrderStart + (int)(NumLinks + 2) - k;
+            renderer.sortingOrder = sortingOrderStart + (NumLinks + 2) - k;
 
-            Rigidbody2D platformRigidBody = ropesegment.AddComponent<Rigidbody2D>();
-            platformRigidBody.mass = LinkMass;
+            Rigidbody2D segmentRigidBody = ropesegment.AddComponent<Rigidbody2D>();
+            segmentRigidBody.mass = LinkMass;
             // The offset uses the parent body's position, so every link after the first is placed
             // relative to the link just created, one spacing further along the rope angle.
-            Vector2 NewRopePos = new Vector2(((float)Mathf.Cos(kstep) * distance) + parentRigidBody.transform.position.x, ((float)Mathf.Sin(kstep) * distance) + parentRigidBody.transform.position.y);
+            Vector2 NewRopePos = new Vector2((Mathf.Cos(ropeAngleRad) * distance) + parentRigidBody.transform.position.x, (Mathf.Sin(ropeAngleRad) * distance) + parentRigidBody.transform.position.y);
             ropesegment.transform.position = new Vector3(NewRopePos.x, NewRopePos.y, 0f);
             ropesegment.transform.eulerAngles = orientation;
 
@@ -155,17 +154,17 @@ public class StandardRopeScript2 : MonoBehaviour
             }
             else
             {
-                HingeJoint2D platformhingeJoint = ropesegment.AddComponent<HingeJoint2D>();
-                platformhingeJoint.connectedBody = parentRigidBody;
+                HingeJoint2D segmentHingeJoint = ropesegment.AddComponent<HingeJoint2D>();
+                segmentHingeJoint.connectedBody = parentRigidBody;
                 // The hinge sits half a spacing behind the link's centre, at the joint with the
                 // previous segment.
-                platformhingeJoint.anchor = new Vector2(-distance * 0.5f, 0f);
-                platformhingeJoint.useLimits = true;
-                platformhingeJoint.limits = jointLimits;
+                segmentHingeJoint.anchor = new Vector2(-distance * 0.5f, 0f);
+                segmentHingeJoint.useLimits = true;
+                segmentHingeJoint.limits = jointLimits;
             }
             // Each new link becomes the body the next link is jointed to, so the chain hangs
             // segment by segment from this object.
-            parentRigidBody = platformRigidBody;
+            parentRigidBody = segmentRigidBody;
             // Links after the first are spaced by their length minus only 3 pixels, so each
             // overlaps the previous one slightly; e.g. 64 pixels at 100 per unit gives 0.61.
             distance = linklength / Link.pixelsPerUnit - (3) / Link.pixelsPerUnit; // -(3) is the part that squeezes them together to remove links between each joint
