@@ -72,13 +72,13 @@ public class ZipLineGenerator : MonoBehaviour
         float angleBetweenRadians = -(GameManager.VectorToAngle(RightAnchor.transform.position - LeftAnchor.transform.position, true) - 90) * Mathf.Deg2Rad;
         Vector3 startPoint = LeftAnchor.transform.position;
 
-        // dim1 is the longer side of the sprite and dim2 the shorter. Subtracting the thickness
-        // below makes neighbouring segments overlap by that much. For example, a 1.0 x 0.2 sprite
-        // gives a step of 0.8.
-        float dim1 = LineSprite.bounds.extents.x > LineSprite.bounds.extents.y ? LineSprite.bounds.extents.x * 2 : LineSprite.bounds.extents.y * 2;
-        float dim2 = LineSprite.bounds.extents.x < LineSprite.bounds.extents.y ? LineSprite.bounds.extents.x * 2 : LineSprite.bounds.extents.y * 2;
-        float lineSpriteSize = dim1;
-        lineSpriteSize -= dim2; //essentially assumes that the dim with the highest value is the length of the line segment
+        // spriteLength is the longer side of the sprite and spriteThickness the shorter.
+        // Subtracting the thickness below makes neighbouring segments overlap by that much. For
+        // example, a 1.0 x 0.2 sprite gives a step of 0.8.
+        float spriteLength = LineSprite.bounds.extents.x > LineSprite.bounds.extents.y ? LineSprite.bounds.extents.x * 2 : LineSprite.bounds.extents.y * 2;
+        float spriteThickness = LineSprite.bounds.extents.x < LineSprite.bounds.extents.y ? LineSprite.bounds.extents.x * 2 : LineSprite.bounds.extents.y * 2;
+        float lineSpriteSize = spriteLength;
+        lineSpriteSize -= spriteThickness; //essentially assumes that the dim with the highest value is the length of the line segment
 
         float distance = Vector3.Distance(LeftAnchor.transform.position, RightAnchor.transform.position);
         // The cast truncates, so the links fall short of the gap, and fitSizeScale stretches them
