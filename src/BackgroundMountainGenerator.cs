@@ -134,12 +134,12 @@ public class BackgroundMountainGenerator : MonoBehaviour {
                 Vector3 position = spline.GetPosition(i);
                 Vector3 nextPosition = spline.GetPosition(i + 1);
 
-                Vector3 sumOfPoints = nextPosition - prevPosition;
-                float angle = Mathf.Atan2(sumOfPoints.y, sumOfPoints.x);
+                Vector3 prevToNext = nextPosition - prevPosition;
+                float angle = Mathf.Atan2(prevToNext.y, prevToNext.x);
 
                 // The tangent follows the line from the previous point to the next, split by the
                 // lengths of each side and scaled to a quarter.
-                Vector2 tangent = new Vector3(Mathf.Cos(angle), Mathf.Sin(angle)) * sumOfPoints.magnitude;
+                Vector2 tangent = new Vector3(Mathf.Cos(angle), Mathf.Sin(angle)) * prevToNext.magnitude;
 
                 float sumOfMagnitudes = (nextPosition - position).magnitude + (position - prevPosition).magnitude;
 
@@ -147,15 +147,15 @@ public class BackgroundMountainGenerator : MonoBehaviour {
                 float weightOfNext = (nextPosition - position).magnitude / sumOfMagnitudes;
 
                 spline.SetTangentMode(i, ShapeTangentMode.Continuous);
-                Vector3 tangent2 = spline.GetLeftTangent(i);
-                tangent2 = -tangent * weightOfPrev * 0.25f;
+                Vector3 leftTangent = spline.GetLeftTangent(i);
+                leftTangent = -tangent * weightOfPrev * 0.25f;
 
-                spline.SetLeftTangent(i, tangent2);
+                spline.SetLeftTangent(i, leftTangent);
 
-                Vector3 tangent3 = spline.GetRightTangent(i);
-                tangent3 = tangent * weightOfNext * 0.25f;
+                Vector3 rightTangent = spline.GetRightTangent(i);
+                rightTangent = tangent * weightOfNext * 0.25f;
 
-                spline.SetRightTangent(i, tangent3);
+                spline.SetRightTangent(i, rightTangent);
             }
 
             // Asks Update to place top sprites once the edge collider has picked up the new shape.
@@ -241,9 +241,9 @@ public class BackgroundMountainGenerator : MonoBehaviour {
     /// </summary>
     void setUpTopSprites() {
         // let's remove any sprites we already have (we DO need this if we're in "editor mode" and keep regenerating the mountain)
-        foreach (GameObject gameObject in GameManager.GetSelfAndAllChildren(gameObject, true)) {
-            if (gameObject.name == TopSpriteGameObjectName) {
-                DestroyImmediate(gameObject);
+        foreach (GameObject child in GameManager.GetSelfAndAllChildren(gameObject, true)) {
+            if (child.name == TopSpriteGameObjectName) {
+                DestroyImmediate(child);
             }
         }
 
