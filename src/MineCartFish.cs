@@ -88,11 +88,11 @@ public class MineCartFish : MonoBehaviour
             int maxNumFishInBasket = Random.Range(10, 20);
             // Fish are spread about 1.4 units across the cart: 0.7 divided by half the count,
             // times offsets from -count/2 up to count/2 - 1.
-            float sweepAngle = 0.7f / (maxNumFishInBasket * 0.5f);
+            float fishSpacing = 0.7f / (maxNumFishInBasket * 0.5f);
 
             for (int i = 0; i < maxNumFishInBasket; i++)
             {
-                GameObject newFish = ObjectPool.GetNewFish(FishPrefab, transform.position + transform.right * (i - maxNumFishInBasket * 0.5f) * sweepAngle + transform.up * Random.Range(0.3f, 1.3f), Quaternion.identity);
+                GameObject newFish = ObjectPool.GetNewFish(FishPrefab, transform.position + transform.right * (i - maxNumFishInBasket * 0.5f) * fishSpacing + transform.up * Random.Range(0.3f, 1.3f), Quaternion.identity);
 
                 if (newFish != null)
                 {
