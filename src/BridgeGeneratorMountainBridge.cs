@@ -61,14 +61,14 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
     private void GenerateTopRope() {
         
         // Direction from the left to the right top anchor, in radians, for the Cos/Sin steps
-        // below. 57.29578 converts it back to degrees for eulerAngles.
+        // below. Mathf.Rad2Deg converts it back to degrees for eulerAngles.
         float rotationInRadians = -(GameManager.VectorToAngle(RightAnchorTop.transform.position - LeftAnchorTop.transform.position, true) - 90) * Mathf.Deg2Rad;
         Rigidbody2D previousLink;
         // The long side of the sprite is the link length and the short side is the join width,
         // whichever way the sprite is drawn. Extents (0.5, 0.1) give length 1 and joinWidth 0.2.
         float length = this.LineSprite.bounds.extents.x > this.LineSprite.bounds.extents.y ? this.LineSprite.bounds.extents.x * 2 : this.LineSprite.bounds.extents.y * 2, joinWidth = this.LineSprite.bounds.extents.x < this.LineSprite.bounds.extents.y ? this.LineSprite.bounds.extents.x * 2 : this.LineSprite.bounds.extents.y * 2;
         float distance = Vector3.Distance(LeftAnchorTop.transform.position, RightAnchorTop.transform.position);
-        Vector3 newAngle = new Vector3(0, 0, rotationInRadians * 57.29578f);
+        Vector3 newAngle = new Vector3(0, 0, rotationInRadians * Mathf.Rad2Deg);
         JointAngleLimits2D limits = new JointAngleLimits2D { min = -HingeAngleLimit, max = HingeAngleLimit };
 
         previousLink = LeftAnchorTop.GetComponent<Rigidbody2D>();
@@ -147,7 +147,7 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
         GameObject closest = getClosestLink(bottomLink.transform.position, "topline");
         float distance = Vector3.Distance(bottomLink.transform.position, closest.transform.position);
 
-        Vector3 newAngle = new Vector3(0, 0, rotationInRadians * 57.29578f);
+        Vector3 newAngle = new Vector3(0, 0, rotationInRadians * Mathf.Rad2Deg);
         JointAngleLimits2D limits = new JointAngleLimits2D { min = -HingeAngleLimit, max = HingeAngleLimit };
 
         previousLink = bottomLink.GetComponent<Rigidbody2D>();
@@ -218,7 +218,7 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
             length = (lineLength + boardLength) * .5f;//have each piece independent, not scale
 
         float distance = Vector3.Distance(LeftAnchorBottom.transform.position, RightAnchorBottom.transform.position);
-        Vector3 newAngle = new Vector3(0, 0, rotationInRadians * 57.29578f);
+        Vector3 newAngle = new Vector3(0, 0, rotationInRadians * Mathf.Rad2Deg);
         JointAngleLimits2D limits = new JointAngleLimits2D { min = -HingeAngleLimit, max = HingeAngleLimit };
 
         previousLink = LeftAnchorBottom.GetComponent<Rigidbody2D>();
@@ -409,16 +409,16 @@ public class BridgeGeneratorMountainBridge : MonoBehaviour {
             rightAnchorTopList.Add(RightAnchorTop.transform.parent.gameObject);
         }
         for (int i = this.gameObject.transform.childCount - 1; i >= 0; i--) {
-            GameObject gameObject = this.gameObject.transform.GetChild(i).gameObject;
-            if (!leftAnchorTopList.Contains(gameObject) && !rightAnchorTopList.Contains(gameObject)) {
+            GameObject child = this.gameObject.transform.GetChild(i).gameObject;
+            if (!leftAnchorTopList.Contains(child) && !rightAnchorTopList.Contains(child)) {
 
                 if (immediate) {
-                    DestroyImmediate(gameObject);
+                    DestroyImmediate(child);
                 } else {
                     // Destroy waits for the end of the frame, so the child is detached first and
                     // the new ropes cannot find the old links.
-                    gameObject.transform.parent = null;
-                    Destroy(gameObject);
+                    child.transform.parent = null;
+                    Destroy(child);
                 }
             }
         }
