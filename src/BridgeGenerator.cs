@@ -93,7 +93,7 @@ public class BridgeGenerator : MonoBehaviour
         Rigidbody2D prevRigidBody = LeftAnchor.GetComponent<Rigidbody2D>();
         // The first link is centred half a link length from the left anchor, along the bridge
         // direction.
-        Vector2 spawnPointOnX01 = new Vector2(Mathf.Cos(angle) * lineLengthMax * 0.5f + prevRigidBody.position.x, Mathf.Sin(angle) * lineLengthMax * 0.5f + prevRigidBody.position.y);
+        Vector2 spawnPoint = new Vector2(Mathf.Cos(angle) * lineLengthMax * 0.5f + prevRigidBody.position.x, Mathf.Sin(angle) * lineLengthMax * 0.5f + prevRigidBody.position.y);
         for (int i = 0; i < NumLinks; i++)
         {
             GameObject newObj = new GameObject("line" + i.ToString());
@@ -108,9 +108,9 @@ public class BridgeGenerator : MonoBehaviour
             newObjRigidBody.mass = LineMass;
             if (i > 0)
             {
-                spawnPointOnX01 = new Vector2(Mathf.Cos(angle) * lineLengthMax + prevRigidBody.position.x, Mathf.Sin(angle) * lineLengthMax + prevRigidBody.position.y);
+                spawnPoint = new Vector2(Mathf.Cos(angle) * lineLengthMax + prevRigidBody.position.x, Mathf.Sin(angle) * lineLengthMax + prevRigidBody.position.y);
             }
-            newObj.transform.position = new Vector3(spawnPointOnX01.x, spawnPointOnX01.y, 0f);
+            newObj.transform.position = new Vector3(spawnPoint.x, spawnPoint.y, 0f);
             newObj.transform.eulerAngles = rotEuler + new Vector3(0f, 0f, LineRotation);
             // A limit this small counts as rigid, so a FixedJoint2D replaces the hinge.
             if(HingeAngleLimit < 0.01f)
@@ -141,10 +141,10 @@ public class BridgeGenerator : MonoBehaviour
         prevRigidBody.transform.localScale = new Vector3(lineScale, 1, 1);
 
         //Put the end point on the anchor
-        spawnPointOnX01 = new Vector2(RightAnchor.transform.position.x - Mathf.Cos(angle) * lineLengthMax * lineScale * 0.5f, RightAnchor.transform.position.y - Mathf.Sin(angle) * lineLengthMax * lineScale * 0.5f);
+        spawnPoint = new Vector2(RightAnchor.transform.position.x - Mathf.Cos(angle) * lineLengthMax * lineScale * 0.5f, RightAnchor.transform.position.y - Mathf.Sin(angle) * lineLengthMax * lineScale * 0.5f);
         // The scaled last link is moved so that its far end sits on the right anchor, which
         // absorbs any gap left by the whole links.
-        prevRigidBody.transform.position = spawnPointOnX01;
+        prevRigidBody.transform.position = spawnPoint;
 
         //Connect the rigidbodies with HingeJoints if needed
         HingeJoint2D[] joints = RightAnchor.GetComponents<HingeJoint2D>();
@@ -176,7 +176,7 @@ public class BridgeGenerator : MonoBehaviour
         // board length 1 and spacing 0.3 give 10 / 1.15 - 1 = 7.69, so 7 boards. A negative result
         // places no boards.
         int numBoards = (int)(totalBridgeLength / spaceBetween - SpaceToBoardFromAnchor * 2f);
-        spawnPointOnX01 = new Vector2((Mathf.Cos(angle) * spaceBetween) + LeftAnchor.transform.position.x + SpaceToBoardFromAnchor - spaceBetween * 0.5f, (Mathf.Sin(angle) * spaceBetween) + LeftAnchor.transform.position.y + BoardYAdjust);
+        spawnPoint = new Vector2((Mathf.Cos(angle) * spaceBetween) + LeftAnchor.transform.position.x + SpaceToBoardFromAnchor - spaceBetween * 0.5f, (Mathf.Sin(angle) * spaceBetween) + LeftAnchor.transform.position.y + BoardYAdjust);
         for (int i = 0; i < numBoards; i++)
         {
             // Random.value can reach 1, so a percent of 1 or more makes every board fragile.
@@ -211,28 +211,28 @@ public class BridgeGenerator : MonoBehaviour
 
             if (i > 0)
             {
-                spawnPointOnX01 = new Vector2((Mathf.Cos(angle) * spaceBetween) + prevRigidBody.position.x, (Mathf.Sin(angle) * spaceBetween) + prevRigidBody.position.y);
+                spawnPoint = new Vector2((Mathf.Cos(angle) * spaceBetween) + prevRigidBody.position.x, (Mathf.Sin(angle) * spaceBetween) + prevRigidBody.position.y);
             }
-            newObj.transform.position = new Vector3(spawnPointOnX01.x, spawnPointOnX01.y, 0f);
+            newObj.transform.position = new Vector3(spawnPoint.x, spawnPoint.y, 0f);
             newObj.transform.eulerAngles = rotEuler + new Vector3(0f, 0f, BoardRotation);
 
             if (isFragile)
             {
 
-                HingeJoint2D joint1 = newObj.AddComponent<HingeJoint2D>();
+                HingeJoint2D leftJoint = newObj.AddComponent<HingeJoint2D>();
                 Vector3 boardAnchorPoint = new Vector3(boardLengthMax * 0.5f + boardLengthMin * 0.5f, boardLengthMin * 0.5f, 0);
-                joint1.anchor = new Vector2(-boardAnchorPoint.x, boardAnchorPoint.y);
-                joint1.connectedBody = getClosestLink(newObj.transform.position - new Vector3(boardAnchorPoint.x, 0f)).GetComponent<Rigidbody2D>();
+                leftJoint.anchor = new Vector2(-boardAnchorPoint.x, boardAnchorPoint.y);
+                leftJoint.connectedBody = getClosestLink(newObj.transform.position - new Vector3(boardAnchorPoint.x, 0f)).GetComponent<Rigidbody2D>();
 
-                HingeJoint2D joint2 = newObj.AddComponent<HingeJoint2D>();
-                joint2.anchor = new Vector2(boardAnchorPoint.x, boardAnchorPoint.y);
-                joint2.connectedBody = getClosestLink(newObj.transform.position + new Vector3(boardAnchorPoint.x, 0f)).GetComponent<Rigidbody2D>();
+                HingeJoint2D rightJoint = newObj.AddComponent<HingeJoint2D>();
+                rightJoint.anchor = new Vector2(boardAnchorPoint.x, boardAnchorPoint.y);
+                rightJoint.connectedBody = getClosestLink(newObj.transform.position + new Vector3(boardAnchorPoint.x, 0f)).GetComponent<Rigidbody2D>();
 
-                joint1.breakForce = FragileBoardBreakForce;
-                joint1.breakTorque = FragileBoardBreakForce;
+                leftJoint.breakForce = FragileBoardBreakForce;
+                leftJoint.breakTorque = FragileBoardBreakForce;
 
-                joint2.breakForce = FragileBoardBreakForce;
-                joint2.breakTorque = FragileBoardBreakForce;
+                rightJoint.breakForce = FragileBoardBreakForce;
+                rightJoint.breakTorque = FragileBoardBreakForce;
 
                 // About one fragile board in five starts with one end loose. A zero break force
                 // lets that joint break at the first physics step, while the other end stays
@@ -242,13 +242,13 @@ public class BridgeGenerator : MonoBehaviour
                     //break off one end of the board,but not both
                     if(Random.value > 0.5)
                     {
-                        joint1.breakForce = 0;
-                        joint1.breakTorque = 0;
+                        leftJoint.breakForce = 0;
+                        leftJoint.breakTorque = 0;
                     }
                     else
                     {
-                        joint2.breakForce = 0;
-                        joint2.breakTorque = 0;
+                        rightJoint.breakForce = 0;
+                        rightJoint.breakTorque = 0;
                     }
                 }
             }
@@ -290,15 +290,15 @@ public class BridgeGenerator : MonoBehaviour
     {
         // The anchors, their children and their parents are kept, so they survive regeneration
         // when they sit under this object.
-        List<GameObject> exclusions = GameManager.GetSelfAndAllChildren(LeftAnchor, true);
+        List<GameObject> leftExclusions = GameManager.GetSelfAndAllChildren(LeftAnchor, true);
         if (LeftAnchor.transform.parent != null && LeftAnchor.transform.parent != gameObject.transform)
         {
-            exclusions.Add(LeftAnchor.transform.parent.gameObject);
+            leftExclusions.Add(LeftAnchor.transform.parent.gameObject);
         }
-        List<GameObject> exclusions2 = GameManager.GetSelfAndAllChildren(RightAnchor, true);
+        List<GameObject> rightExclusions = GameManager.GetSelfAndAllChildren(RightAnchor, true);
         if (RightAnchor.transform.parent != null && RightAnchor.transform.parent != gameObject.transform)
         {
-            exclusions2.Add(RightAnchor.transform.parent.gameObject);
+            rightExclusions.Add(RightAnchor.transform.parent.gameObject);
         }
 
         // Iterates backwards because DestroyImmediate (or detaching) removes the child from the
@@ -306,7 +306,7 @@ public class BridgeGenerator : MonoBehaviour
         for (int i = gameObject.transform.childCount - 1; i >= 0; i--)
         {
             GameObject child = gameObject.transform.GetChild(i).gameObject;
-            if (!exclusions.Contains(child) && !exclusions2.Contains(child))
+            if (!leftExclusions.Contains(child) && !rightExclusions.Contains(child))
             {
                 if(immediate)
                     DestroyImmediate(child);
